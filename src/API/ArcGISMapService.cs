@@ -1,0 +1,16 @@
+using Esri.ArcGISMapsSDK.Components;
+using Esri.HPFramework;
+using Shared;
+using UnityEngine;
+
+namespace API
+{
+    public class ArcGISMapService : MonoBehaviour
+    {
+        private void Awake()
+        {
+            var arcGisMapComponent = GetComponent<ArcGISMapComponent>();
+            arcGisMapComponent.APIKey = UserHolder.UserInfo.ArcGisKey;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Unity.Mathematics;
+using UnityEngine;
+
+public struct AcgGisCameraData
+{
+    public double3 Position;
+    public quaternion Rotation;
+
+    public AcgGisCameraData(double3 position, quaternion rotation)
+    {
+        Position = position;
+        Rotation = rotation;
+    }
+}

@@ -1,0 +1,41 @@
+using Esri.ArcGISMapsSDK.Components;
+
+
+/// <summary>
+/// Forwards settings to the components passed in; each call assumes its component is non-null.
+/// </summary>
+public class ArcGisObjectController
+{
+    private ArcGISLocationComponent _locationComponent;
+    private SceneObjectScaleController _scaleController;
+    private ArcGisObjectMovement2 _arcGisObjectMovement2;
+    public ArcGisObjectController(ArcGISLocationComponent locationComponent, SceneObjectScaleController scaleController, ArcGisObjectMovement2 arcGisObjectMovement2)
+    {
+        _locationComponent = locationComponent;
+        _scaleController = scaleController;
+        _arcGisObjectMovement2 = arcGisObjectMovement2;
+    }
+    
+    public void SetRelativeGroundOffset(float offset)
+    {
+        _locationComponent.SurfacePlacementOffset = offset;
+    }
+    
+    public void SetObjectSize(float multiplier)
+    {
+        _scaleController.UpdateBaseScale(multiplier);
+    }
+
+    public void LaunchLevitation(bool isEnabled, float freq, float amplutude)
+    {
+        // When disabled, freq and amplitude are ignored and levitation stops.
+        if (isEnabled)
+        {
+            _arcGisObjectMovement2.StartLevitation(freq, amplutude);
+        }
+        else
+        {
+            _arcGisObjectMovement2.StopLevitation();
+        }
+    }
+}

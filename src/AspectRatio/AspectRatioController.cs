@@ -1,0 +1,36 @@
+using System;
+using UnityEngine;
+
+namespace AspectRatio
+{
+    public class AspectRatioController
+    {
+        private AspectRatioData _data = new AspectRatioData();
+        private AspectRatioView _view;
+        public Action<(int width, int height)> OnResolutionChanged;
+
+        public AspectRatioController(AspectRatioView view)
+        {
+            _view = view;
+            Subscribe();
+        }
+
+        private void Subscribe()
+        {
+            _view.OnAspectRatioChanged += HandleAspectRatioChanged;
+        }
+
+        private void HandleAspectRatioChanged(AspectRatio ratio)
+        {
+            var res = _data.GetResolution(ratio);
+            var width = res.width;
+            var height = res.height;
+            OnResolutionChanged?.Invoke((width, height));
+        }
+
+        public void Dispose()
+        {
+            _view.OnAspectRatioChanged -= HandleAspectRatioChanged;
+        }
+    }
+}

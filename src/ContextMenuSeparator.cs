@@ -1,0 +1,8 @@
+using System;
+
+public class ContextMenuSeparator : ContextMenuEntry
+{
+    public ContextMenuSeparator() : base("---", null, (Action)null)
+    {
+    }
+}

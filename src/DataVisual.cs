@@ -1,0 +1,13 @@
+using Demo.Scripts.Runtime.JJGeoView;
+using Statistics.Data;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+
+/// <summary>
+/// Plain class, not a MonoBehaviour, so it cannot be added as a component.
+/// </summary>
+public class DataVisual
+{
+   
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EternalObject : MonoBehaviour
+{
+    private void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+}

@@ -1,0 +1,19 @@
+using ObjectsBrowser.Scripts.Controller;
+using TMPro;
+using UnityEngine;
+
+namespace ObjectsBrowser.Scripts
+{
+    public class BuilderTest : MonoBehaviour
+    {
+        public ObjectsBrowser.Scripts.View.ItemView itemPrefab;
+        public ObjectsBrowser.Scripts.View.CategoryNameView categoryNameViewPrefab;
+        public Transform content;
+        
+        private async void Start()
+        {
+            var b  = new BrowserBuilder(content.GetComponent<RectTransform>(),  FindAnyObjectByType<TMP_InputField>(), itemPrefab, categoryNameViewPrefab);
+            await b.BuildAsync2();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObjectsBrowser.Scripts.Messages
+{
+    public struct AliasChangedMsg
+    {
+        public string NewAlias;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ObjectsBrowser.Scripts.Model
+{
+    public class ItemImages
+    {
+        public Sprite[] AnimImages;
+    }
+}

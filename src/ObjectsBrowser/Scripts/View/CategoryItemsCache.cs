@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ObjectsBrowser.Scripts.View
+{
+    public class CategoryItemsCache
+    {
+        public static Dictionary<string, ItemView> CategoryItems = new();
+        public static Dictionary<string, CategoryNameView> CategoryIdToCategoryViews = new();
+    }
+}

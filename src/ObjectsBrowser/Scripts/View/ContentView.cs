@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ObjectsBrowser.Scripts.View
+{
+    public class ContentView : MonoBehaviour
+    {
+        
+    }
+}

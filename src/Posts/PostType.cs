@@ -1,0 +1,7 @@
+namespace Posts
+{
+    public enum PostType
+    {
+        CategoryItemChanges = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace Preview
+{
+    public enum PreviewMode
+    {
+        RotateObject = 1,
+        RotateCamera = 2
+    }
+}

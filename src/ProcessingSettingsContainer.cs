@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class ProcessingSettingsContainer
+{
+    public CirclingAroundSettings CirclingSettings;
+    public TrackFollowingSettings TrackSettings;
+    public PointToPointSettings PointToPointSettings;
+}

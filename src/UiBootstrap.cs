@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class UiBootstrap : MonoBehaviour
+{
+    void Start()
+    {
+    }
+}

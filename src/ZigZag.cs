@@ -1,0 +1,62 @@
+using Unity.Mathematics;
+using UnityEngine;
+
+public struct AnchorData
+{
+    public System.Collections.Generic.List<double3> BezierPositions;
+    public System.Collections.Generic.List<BezierData> BezierData;
+    public System.Collections.Generic.List<ZigZagData> ZigZagData;
+    public System.Collections.Generic.List<double3> DirectionPointPositions;
+    public System.Collections.Generic.List<double3> BreadcrumbsPositions;
+
+
+    public AnchorData(System.Collections.Generic.List<double3> vector3s, System.Collections.Generic.List<BezierData> bezierData, System.Collections.Generic.List<ZigZagData> zigZagData, System.Collections.Generic.List<double3> directionPointPositions,
+        System.Collections.Generic.List<double3> breadcrumbsPositions)
+    {
+        BezierPositions = vector3s;
+        BezierData = bezierData;
+        ZigZagData = zigZagData;
+        DirectionPointPositions = directionPointPositions;
+        BreadcrumbsPositions = breadcrumbsPositions;
+    }
+}
+
+public struct BezierData
+{
+    public float Time;
+    public double3 Position;
+    public float Alpha1;
+    public quaternion Rotation;
+    public BezierControlPointsData BezierControlPoints;
+
+    public BezierData(float time, double3 position, float alpha1, quaternion rotation, BezierControlPointsData bezierControlPoints)
+    {
+        Time = time;
+        Alpha1 = alpha1;
+        Position = position;
+        Rotation = rotation;
+        BezierControlPoints = bezierControlPoints;
+    }
+}
+
+public struct ZigZagData
+{
+    public double3 Position;
+    public Quaternion Rotation;
+    public float Time;
+    public float Alpha1;
+    public float Alpha0;
+    public float AngleXZ;
+    public bool IsNextTurnSame;
+
+    public ZigZagData(double3 position, Quaternion rotation, float time, float alpha1, float alpha0, float angle, bool value)
+    {
+        Position = position;
+        Rotation = rotation;
+        Time = time;
+        Alpha1 = alpha1;
+        Alpha0 = alpha0;
+        AngleXZ = angle;
+        IsNextTurnSame = value;
+    }
+}
