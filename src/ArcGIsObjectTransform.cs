@@ -1,6 +1,5 @@
 using System.Collections;
 using Esri.ArcGISMapsSDK.Components;
-using Esri.ArcGISMapsSDK.Utils.GeoCoord;
 using Esri.GameEngine.Geometry;
 using Esri.HPFramework;
 using Unity.Mathematics;

@@ -1,4 +1,3 @@
-using Esri.ArcGISMapsSDK.Utils.GeoCoord;
 using System;
 using System.Linq;
 using Esri.ArcGISMapsSDK.Components;

@@ -1,6 +1,5 @@
 using System.Collections;
 using Esri.ArcGISMapsSDK.Components;
-using Esri.ArcGISMapsSDK.Utils.GeoCoord;
 using Esri.HPFramework;
 using Unity.Mathematics;
 using UnityEngine;

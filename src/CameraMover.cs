@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Unity.Mathematics;
 using UnityEngine;
-using static Unity.VisualScripting.Metadata;
 
 public class CameraMover : MonoBehaviour
 {

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 using MVC.Models.Builders;
+using MVC.Entity;
 
 public class ClipController : IEntityContextSource, IEntityContextConsumer, ISelectionVisualConsumer
 {

@@ -8,6 +8,7 @@ using MVC.View.Explorer.ContextMenu;
 using Nenuacho.SimpleMessenger.Scripts;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using PeldarenGIS.Geointerface;
 
 public class ContextMenuInputHandler : MonoBehaviour
 {

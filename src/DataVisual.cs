@@ -1,5 +1,3 @@
-using Demo.Scripts.Runtime.JJGeoView;
-using Statistics.Data;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MVC.Models.Builders;
-using MVC.Models.Context;
-using MVC.Models.Tables;
 
 public class EntityCloner
 {

@@ -1,5 +1,3 @@
-using ArcGIS.Samples.Managers;
-using ArcGIS.Samples.Utils;
 using Esri.ArcGISMapsSDK.Utils.Math;
 using System.Collections.Generic;
 using Esri.GameEngine.Geometry;

@@ -4,7 +4,6 @@ using System.Xml;
 using UnityEngine;
 using System;
 using Nenuacho.SimpleMessenger.Scripts;
-using static ClipTimeline;
 using System.IO.Compression;
 
 public static class GPXRouteParser

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using PeldarenGIS.Geointerface;
 
 [RequireComponent(typeof(LineRenderer))]
 public class LineClickListener : MonoBehaviour

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Esri.ArcGISMapsSDK.Components;
 using UnityEngine;
 using UnityEngine.Rendering;
+using PeldarenGIS.Geointerface;
 
 public class LineCreator : MonoBehaviour
 {

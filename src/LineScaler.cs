@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using PeldarenGIS.Geointerface;
 
 public class LineScaler : MonoBehaviour
 {

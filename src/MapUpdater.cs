@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Esri.ArcGISMapsSDK.Components;
-using Esri.ArcGISMapsSDK.Utils.GeoCoord;
 using Esri.ArcGISMapsSDK.Samples.Components;
 using Esri.GameEngine.Geometry;
 using Esri.HPFramework;

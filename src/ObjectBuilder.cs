@@ -1,5 +1,4 @@
 using Esri.ArcGISMapsSDK.Components;
-using Esri.GameEngine.Location;
 using MVC.EntityProperty;
 using MVC.Login;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Esri.ArcGISMapsSDK.Components;
-using Esri.GameEngine.Location;
 using MVC.EntityProperty;
 using MVC.Login;
 using System.Collections.Generic;
@@ -9,6 +8,7 @@ using System.Threading.Tasks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using PeldarenGIS.Geointerface;
 
 public class PlacemarkObjectBuilder : ObjectBuilder
 {

@@ -6,6 +6,8 @@ using Esri.GameEngine.Geometry;
 using Esri.HPFramework;
 using Unity.Mathematics;
 using UnityEngine;
+using PeldarenGIS.Geointerface;
+using ZendeLor.MapsSDK.UI;
 
 public class PointToPointBuilder : MonoBehaviour
 {

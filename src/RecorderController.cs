@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using AspectRatio;
 using FFmpegOut;
 using MVC.EntityProperty;
-using QuickOutline;
 using Statistics;
 using TMPro;
 using Unity.VisualScripting;

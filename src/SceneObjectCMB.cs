@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Enviroment;
 using UnityEngine;
+using PeldarenGIS.Geointerface;
 
 
 public class SceneObjectCMB : ContextMenuBuilder

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using MVC.Entity;
 
 /// <summary>
 /// Детектор наведения мыши на дочерние элементы UI.

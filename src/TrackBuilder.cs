@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Unity.Mathematics;
 using UnityEngine;
+using static MVC.Entity.TrackFollowingController;
 
 
 public class TrackBuilder : MonoBehaviour

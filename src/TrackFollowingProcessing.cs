@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using Esri.HPFramework;
 using Unity.Mathematics;
 using UnityEngine;
+using MVC.Entity;
+using static MVC.Entity.TrackFollowingController;
 
 public class TrackFollowingProcessing : ClipProcessing, IRecordable
 {

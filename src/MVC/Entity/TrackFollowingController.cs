@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using ArcGISMapsSDK.Components;
-using ArcGISMapsSDK.Utils.GeoCoord;
-using JetBrains.Annotations;
 using Unity.Mathematics;
 using UnityEngine;
 using static System.Linq.Enumerable;
-using static ArcGISMapsSDK.Utils.GeoCoord.CoordinateConversion;
 
 namespace MVC.Entity
 {

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using MVC.EntityProperty.Object3D.Properties;
 using Esri.ArcGISMapsSDK.Components;
+using PeldarenGIS.Geointerface;
 
 namespace MVC.EntityProperty
 {

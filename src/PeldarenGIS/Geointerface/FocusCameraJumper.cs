@@ -1,4 +1,3 @@
-using ArcGISMapsSDK.Utils.GeoCoord;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
 using System.Collections;

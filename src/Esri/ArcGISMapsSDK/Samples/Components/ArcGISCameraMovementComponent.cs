@@ -1,4 +1,3 @@
-using Esri.GameEngine.Location;
 using Esri.HPFramework;
 using Unity.Mathematics;
 using UnityEngine;
@@ -15,7 +14,6 @@ using System.Collections.Generic;
 using Esri.GameEngine.Map;
 using Shared;
 using System.Linq;
-using Esri.ArcGISMapsSDK.Utils.GeoCoord;
 using TMPro;
 using System;
 

@@ -1,4 +1,3 @@
-using JetBrains.Annotations;
 using TMPro;
 using System.Linq;
 using System;

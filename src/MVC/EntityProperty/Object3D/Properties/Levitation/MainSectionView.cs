@@ -7,7 +7,7 @@ using ObjectsBrowser.Scripts.Messages;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using MVC.EntityProperty.Object3D.Controls;
+using Controls;
 using MVC.EntityProperty.Object3D.Shared;
 using System.Net;
 

@@ -1,0 +1,6 @@
+public enum ClipEntityType
+{
+    Placemark,
+    Track,
+    Object3D
+}

@@ -1,0 +1,4 @@
+public interface ILoggerTarget
+{
+    void Log(ILogMessage log);
+}

@@ -1,0 +1,8 @@
+public enum KMLDataMode
+{
+    None,
+    Track,
+    Zoom,
+    PointToPoint,
+    Circling
+}

@@ -1,0 +1,6 @@
+public enum MessageType
+{
+    Info,
+    Warning,
+    FatalError
+}

@@ -1,0 +1,5 @@
+public enum ObjectType
+{
+    Placemark,
+    Object3D
+}

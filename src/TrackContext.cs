@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// A track of an event: its row and its points in order.
+/// </summary>
+public class TrackContext : IEntityClipContext
+{
+    private const double EarthRadius = 6371008.8;
+
+    public TrackTable Table { get; }
+    IEntityTable IEntityContext.Table => Table;
+    public List<PointTable> Points { get; }
+
+    public bool IsVisible { get; set; } = true;
+    public bool IsPrivate { get; set; }
+    public bool IsClipOwner { get; set; }
+    /// <summary>
+    /// Whether the clip follows this track; starts as the track's own IsActive.
+    /// </summary>
+    public bool IsActiveInClip { get; set; }
+
+    public TrackContext(TrackTable table, List<PointTable> points)
+    {
+        Table = table;
+        Points = points ?? new List<PointTable>();
+        IsActiveInClip = table.IsActive;
+    }
+
+    /// <summary>
+    /// The centre of the points' extent. Altitude is a height from which the whole track is seen:
+    /// the highest point plus the length of the extent's diagonal.
+    /// </summary>
+    public GeoPoint GetCoordinate()
+    {
+        if (Points.Count == 0) return default;
+
+        double minLon = double.MaxValue, maxLon = double.MinValue;
+        double minLat = double.MaxValue, maxLat = double.MinValue;
+        double maxAlt = double.MinValue;
+        foreach (var p in Points)
+        {
+            minLon = Math.Min(minLon, p.Longitude);
+            maxLon = Math.Max(maxLon, p.Longitude);
+            minLat = Math.Min(minLat, p.Latitude);
+            maxLat = Math.Max(maxLat, p.Latitude);
+            maxAlt = Math.Max(maxAlt, p.Altitude);
+        }
+
+        double extent = GetDistance(minLat, minLon, maxLat, maxLon);
+        return new GeoPoint((minLon + maxLon) / 2, (minLat + maxLat) / 2, maxAlt + extent);
+    }
+
+    /// <summary>
+    /// A track has no object row: only what every entity row has (event, order, name) is taken.
+    /// </summary>
+    void IEntityClipContext.MigrateTable(ObjectTable from)
+    {
+        if (from == null) return;
+        Table.EventTableId = from.EventTableId;
+        Table.Order = from.Order;
+        Table.Name = from.Name;
+    }
+
+    /// <summary>
+    /// A track keeps no property table, so there is nothing to take over.
+    /// </summary>
+    void IEntityClipContext.MigratePropertiesTable(PropertyObjectTable from)
+    {
+    }
+
+    private static double GetDistance(double lat1, double lon1, double lat2, double lon2)
+    {
+        double toRad = Math.PI / 180;
+        double dLat = (lat2 - lat1) * toRad;
+        double dLon = (lon2 - lon1) * toRad;
+        double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2)
+                 + Math.Cos(lat1 * toRad) * Math.Cos(lat2 * toRad) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
+        return 2 * EarthRadius * Math.Asin(Math.Min(1, Math.Sqrt(a)));
+    }
+}
