@@ -1,4 +1,3 @@
-using Processing.Validation;
 using UnityEngine;
 
 [CreateAssetMenu(fileName = "TrackFollowingSettings", menuName = "ProcessingSettings/TrackFollowing")]
