@@ -1,0 +1,7 @@
+using Xunit;
+
+// Tests that touch the Unity host's static state run one at a time.
+[CollectionDefinition("Host", DisableParallelization = true)]
+public class HostCollection
+{
+}
