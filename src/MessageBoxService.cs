@@ -10,7 +10,9 @@ public class MessageBoxService
     public void Show(BaseMessageRequest request)
     {
         Debug.Log($"[MessageBox] {request.Type}: {request.Text}");
-        var view = Object.FindObjectOfType<SystemBoxView>(true);
+        BaseMessageBoxView view = request is LoginMsgRequest
+            ? Object.FindObjectOfType<LoginBoxView>(true)
+            : Object.FindObjectOfType<SystemBoxView>(true);
         if (view == null)
         {
             Debug.LogWarning("[MessageBox] No message box view in the scene");

@@ -31,6 +31,8 @@ namespace Player
             explorer.tag = "Explorer";
             explorer.layer = LayerMask.NameToLayer("ExplorerPanel");
             Set(canvas.AddComponent<UIController>(), "explorerPanel", explorer.GetComponent<CanvasGroup>());
+            Set(explorer.AddComponent<HorizontalPanelController>(), "panel", explorer.GetComponent<RectTransform>());
+            Child(canvas, "UIScale", typeof(UIScaleManager), typeof(UIScaleController));
             GameObject switcher = Child(canvas, "MapLayerSwitcher", typeof(MapLayerSwitcher));
             Set(switcher.GetComponent<MapLayerSwitcher>(), "_mapComponent", map.GetComponent<ArcGISMapComponent>());
             GameObject watermarks = Child(canvas, "Watermarks", typeof(WatermarkController));
@@ -42,7 +44,7 @@ namespace Player
         // the camera tagged MainCamera, placed by its location component looking straight down on the whole globe.
         private static GameObject Map()
         {
-            GameObject map = Root("ArcGISMap", typeof(HPRoot), typeof(ArcGISMapComponent));
+            GameObject map = Root("ArcGISMap", typeof(HPRoot), typeof(ArcGISMapComponent), typeof(API.ArcGISMapService));
             GameObject camera = Child(map, "ArcGISCamera", typeof(Camera), typeof(HDAdditionalCameraData), typeof(ArcGISCameraComponent),
                 typeof(ArcGISLocationComponent), typeof(ArcGISCameraControllerComponent), typeof(ClippingPlanesController), typeof(SkyColorController));
             camera.tag = "MainCamera";

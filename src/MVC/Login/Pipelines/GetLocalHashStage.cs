@@ -30,7 +30,7 @@ namespace MVC.Login.Pipelines
             _checkArcgisStage = checkArcgisStage;
             _authStage = authorizeOnSiteStage;
             _loginSvc = loginSvc;
-            _dbPath = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "help_users_desk.db");
+            _dbPath = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "help_users_trial.db");
             EnsureDatabaseAndTable();
         }
         

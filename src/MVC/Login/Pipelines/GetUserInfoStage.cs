@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Login;
 using MVC.EntityProperty;
 using MVC.Login.Messages;
-using MVC.Login.Pages;
 using MVC.Login.Svc;
 using Nenuacho.SimpleMessenger.Scripts;
 using Shared;

@@ -1,0 +1,7 @@
+namespace MVC.Login.Messages
+{
+    // The user says the licence is paid.
+    public class PaymentDoneMsg
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Notification.Messages
+{
+    // A message box was closed.
+    public class MessageHiddenMsg
+    {
+    }
+}
