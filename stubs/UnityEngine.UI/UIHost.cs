@@ -41,11 +41,6 @@ namespace UnityEngine.EventSystems
                 EventDispatch.Execute<IPointerClickHandler>(press, h => h.OnPointerClick(data));
         }
 
-        public static void RightClick(GameObject target) => Click(target, PointerEventData.InputButton.Right);
-
-        // A double click is two clicks, the second with clickCount 2; the caller runs frames between them.
-        public static void SecondClick(GameObject target) => Click(target, PointerEventData.InputButton.Left, 2);
-
         // Press on source, drag to target (the pointer moves from the mouse position, or from/to when given), release.
         public static void Drag(GameObject source, GameObject target, Vector2? from = null, Vector2? to = null)
         {

@@ -47,7 +47,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         private static readonly HashSet<int> buttons = new HashSet<int>();
         private static readonly HashSet<int> buttonsDown = new HashSet<int>();
         private static readonly HashSet<int> buttonsUp = new HashSet<int>();
@@ -60,7 +59,6 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             down.Clear();
-            up.Clear();
             buttonsDown.Clear();
             buttonsUp.Clear();
             foreach (KeyCode k in Host.pendingDown)
@@ -70,10 +68,7 @@ namespace UnityEngine
             }
             foreach (KeyCode k in Host.pendingUp)
             {
-                if (held.Remove(k))
-                {
-                    up.Add(k);
-                }
+                held.Remove(k);
             }
             foreach (int b in Host.pendingButtonDown)
             {
@@ -101,7 +96,6 @@ namespace UnityEngine
         {
             held.Clear();
             down.Clear();
-            up.Clear();
             buttons.Clear();
             buttonsDown.Clear();
             buttonsUp.Clear();
@@ -113,8 +107,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
         public static bool GetMouseButton(int button) => buttons.Contains(button);
 
