@@ -1,3 +1,4 @@
+using MVC.Entity;
 using MVC.Models.Builders;
 
 public class ClipVersionController

@@ -14,7 +14,7 @@ public class ContextMenuEntry
 
     public bool Enabled = true;
 
-    public ContextMenuEntry(string label, string hotkey, Action callback, List<ContextMenuEntry> subItems = null)
+    public ContextMenuEntry(string label, string hotkey = null, Action onClick = null, List<ContextMenuEntry> subItems = null)
     {
         Label = label;
         Hotkey = hotkey;
@@ -22,21 +22,21 @@ public class ContextMenuEntry
         Enabled = true;
 
         CallbackAsync = () => {
-            callback?.Invoke();
+            onClick?.Invoke();
             return Task.CompletedTask;
         };
     }
 
-    public ContextMenuEntry(string label, string hotkey, Func<Task> callbackAsync, List<ContextMenuEntry> subItems = null)
+    public ContextMenuEntry(string label, string hotkey = null, Func<Task> onClickTask = null, List<ContextMenuEntry> subItems = null)
     {
         Label = label;
         Hotkey = hotkey;
         SubItems = subItems;
         Enabled = true;
-        CallbackAsync = callbackAsync ?? (() => Task.CompletedTask);
+        CallbackAsync = onClickTask ?? (() => Task.CompletedTask);
     }
 
-    public ContextMenuEntry(string label, string hotkey, Action callback, bool enabled, List<ContextMenuEntry> subItems = null)
+    public ContextMenuEntry(string label, string hotkey, Action onClick, bool enabled, List<ContextMenuEntry> subItems = null)
     {
         Label = label;
         Hotkey = hotkey;
@@ -44,7 +44,7 @@ public class ContextMenuEntry
         Enabled = enabled;
 
         CallbackAsync = () => {
-            callback?.Invoke();
+            onClick?.Invoke();
             return Task.CompletedTask;
         };
     }

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using UnityBuildingBlocks;
 using Enviroment;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;

@@ -1,6 +1,5 @@
 using ObjectsBrowser.Scripts.View;
 using System;
-using Types.Replay;
 using UnityEngine;
 
 public static class StringFormatting

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Unity.Mathematics;
 using UnityEngine;
+using MVC.Entity;
 using static MVC.Entity.TrackFollowingController;
 
 
@@ -103,7 +104,7 @@ public class TrackBuilder : MonoBehaviour
         double3 nextPoint = worldPositions.Count > 1 ? worldPositions[1] : worldPositions[0];
         bool isStart = true;
         bool isEnd = anchorDatas.Count == 1;
-        quaternion rotation = _trackFollowingProcessing.MapMover.CalculateCameraPositionAndRotation(position, nextPoint, angleOffsetX, angleOffsetY).rotation;
+        quaternion rotation = _trackFollowingProcessing.MapMover.CalculateCameraPositionAndRotation(position, nextPoint, angleOffsetX, angleOffsetY).Item2;
 
         if (withUvertureAndFinal && Math.Abs(sideFlyOffset) > 0.001f)
         {

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Unity.Mathematics;
 
 /// <summary>
 /// A track of an event: its row and its points in order.
@@ -11,6 +13,10 @@ public class TrackContext : IEntityClipContext
     public TrackTable Table { get; }
     IEntityTable IEntityContext.Table => Table;
     public List<PointTable> Points { get; }
+    /// <summary>
+    /// The points as universe positions, in order.
+    /// </summary>
+    public List<double3> WorldPositions => Points.Select(p => new GeoPoint(p.Longitude, p.Latitude, p.Altitude).ConvertGeographicToWorld()).ToList();
 
     public bool IsVisible { get; set; } = true;
     public bool IsPrivate { get; set; }

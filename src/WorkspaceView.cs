@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TMPro;
-using Types.Replay;
 using UnityBuildingBlocks;
 using UnityEngine;
 using UnityEngine.UI;

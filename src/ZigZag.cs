@@ -10,14 +10,14 @@ public struct AnchorData
     public System.Collections.Generic.List<double3> BreadcrumbsPositions;
 
 
-    public AnchorData(System.Collections.Generic.List<double3> vector3s, System.Collections.Generic.List<BezierData> bezierData, System.Collections.Generic.List<ZigZagData> zigZagData, System.Collections.Generic.List<double3> directionPointPositions,
-        System.Collections.Generic.List<double3> breadcrumbsPositions)
+    public AnchorData(System.Collections.Generic.List<double3> bezierPositions, System.Collections.Generic.List<BezierData> controlPointList, System.Collections.Generic.List<ZigZagData> zigzagDataList, System.Collections.Generic.List<double3> originCameraPositions,
+        System.Collections.Generic.List<double3> wayPoints)
     {
-        BezierPositions = vector3s;
-        BezierData = bezierData;
-        ZigZagData = zigZagData;
-        DirectionPointPositions = directionPointPositions;
-        BreadcrumbsPositions = breadcrumbsPositions;
+        BezierPositions = bezierPositions;
+        BezierData = controlPointList;
+        ZigZagData = zigzagDataList;
+        DirectionPointPositions = originCameraPositions;
+        BreadcrumbsPositions = wayPoints;
     }
 }
 

@@ -249,6 +249,12 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => values[name] = value;
 
         public void Clear() => values.Clear();
+
+        internal void CopyFrom(MaterialPropertyBlock other)
+        {
+            foreach (var pair in other.values)
+                values[pair.Key] = pair.Value;
+        }
     }
 
     public class Renderer : Component
@@ -277,6 +283,16 @@ namespace UnityEngine
         public void SetPropertyBlock(MaterialPropertyBlock block) => blocks[-1] = block;
 
         public void SetPropertyBlock(MaterialPropertyBlock block, int materialIndex) => blocks[materialIndex] = block;
+
+        public int sortingOrder { get; set; }
+
+        // Fills the block with what was last set for the material, or clears it.
+        public void GetPropertyBlock(MaterialPropertyBlock block, int materialIndex)
+        {
+            block.Clear();
+            if (blocks.TryGetValue(materialIndex, out MaterialPropertyBlock stored) && stored != block)
+                block.CopyFrom(stored);
+        }
     }
 
     public class LineRenderer : Renderer
@@ -357,6 +373,11 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh mesh { get; set; } = new Mesh();
+    }
+
+    public static class ImageConversion
+    {
+        public static bool LoadImage(Texture2D texture, byte[] data) => texture.LoadImage(data);
     }
 
     public static class Gizmos

@@ -10,7 +10,6 @@ using MVC.EntityProperty.Object3D.Properties.VerticalMovement;
 using Newtonsoft.Json;
 using ObjectsBrowser.Scripts;
 using ObjectsBrowser.Scripts.DTO;
-using ObjectsBrowser.Scripts.Logger;
 using ObjectsBrowser.Scripts.Model;
 using ObjectsBrowser.Scripts.View;
 using TMPro;

@@ -1,5 +1,4 @@
 using System;
-using ObjectsBrowser.Scripts.Logger;
 
 namespace MVC.EntityProperty
 {

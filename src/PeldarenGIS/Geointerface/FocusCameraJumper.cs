@@ -202,7 +202,7 @@ namespace PeldarenGIS.Geointerface
                 }
             }
 
-            yield return mapMover.FlyThroughPoints(wayPoints, camUP);
+            yield return mapMover.FlyThroughPoints(wayPoints, camUP, 5f);
             _currentFlightCoroutine = null;
         }
 

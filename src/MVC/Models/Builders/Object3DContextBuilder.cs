@@ -7,5 +7,7 @@ namespace MVC.Models.Builders
             table.ObjectType = ObjectType.Object3D;
             return new ObjectContext(table, propertyObjectTable);
         }
+
+        public System.Threading.Tasks.Task<ObjectContext> Build(string name, string prefabId, GeoPoint point, int eventTableId, int order) => throw new System.NotImplementedException("TODO-FILL");
     }
 }

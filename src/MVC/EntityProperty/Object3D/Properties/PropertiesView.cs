@@ -5,7 +5,6 @@ using MVC.EntityProperty.Object3D.Properties.HorizontalMovement;
 using MVC.EntityProperty.Object3D.Properties.Levitation;
 using MVC.EntityProperty.Object3D.Properties.Operator;
 using MVC.EntityProperty.Object3D.Properties.VerticalMovement;
-using ObjectsBrowser.Scripts.Logger;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -179,10 +179,10 @@ namespace MVC.EntityProperty.Object3D.Properties
                 // True only when every public field matches the default. A type with no public
                 // fields counts as matching. CurrentData must share the type of InitialData.
                 var fields = InitialData.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
-                foreach (var field in fields)
+                foreach (var @field in fields)
                 {
-                    var initialValue = field.GetValue(InitialData);
-                    var currentValue = field.GetValue(CurrentData);
+                    var initialValue = @field.GetValue(InitialData);
+                    var currentValue = @field.GetValue(CurrentData);
                     if (!Equals(initialValue, currentValue))
                         return false;
                 }

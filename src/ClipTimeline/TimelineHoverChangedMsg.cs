@@ -1,0 +1,12 @@
+namespace ClipTimeline
+{
+    public class TimelineHoverChangedMsg
+    {
+        public bool IsHovered { get; }
+
+        public TimelineHoverChangedMsg(bool isHovered)
+        {
+            IsHovered = isHovered;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+public enum ExplorerPanelType
+{
+    Workspace,
+    Event,
+    Clip,
+    None
+}

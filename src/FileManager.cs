@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FileManager : MonoBehaviour
+{
+    public void OpenFiles(KMLDataMode mode) => throw new System.NotImplementedException("TODO-FILL");
+}

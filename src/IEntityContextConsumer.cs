@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public interface IEntityContextConsumer
+{
+    bool IsConsumerOpened { get; }
+    void ApplyEntitiesContextChange(List<IEntityContext> contextList);
+}

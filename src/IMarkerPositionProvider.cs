@@ -1,0 +1,5 @@
+public interface IMarkerPositionProvider
+{
+    void Rewind(float time);
+    float GetTimeFromProgress(float progress);
+}

@@ -1,0 +1,4 @@
+public interface IObjectStyleUpdatable
+{
+    void UpdateStyle(StyleState styleState);
+}

@@ -1,0 +1,5 @@
+public interface ISelectionVisualConsumer
+{
+    SelectionManager SelectionManager { set; }
+    void UpdateSelectionVisual(IEntityContext context, bool isSelected);
+}

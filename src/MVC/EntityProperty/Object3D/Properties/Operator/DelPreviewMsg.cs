@@ -1,0 +1,6 @@
+namespace MVC.EntityProperty.Object3D.Properties.Operator
+{
+    public struct DelPreviewMsg
+    {
+    }
+}

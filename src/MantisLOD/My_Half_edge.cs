@@ -1,0 +1,6 @@
+namespace MantisLOD
+{
+    class My_Half_edge
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public enum ModeType
+{
+    Walking,
+    Cycling,
+    Driving
+}

@@ -1,0 +1,4 @@
+public class NeedSaveMsg
+{
+    public bool NeedSave;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ObjectsBrowser.Scripts.Infrastructure
+{
+    public static class WebpConverter
+    {
+        public static byte[] CaptureScreenshotAsWebP(Camera camera, int quality) => throw new System.NotImplementedException("TODO-FILL");
+    }
+}

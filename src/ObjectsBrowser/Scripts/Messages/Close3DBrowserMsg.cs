@@ -1,0 +1,6 @@
+namespace ObjectsBrowser.Scripts.Messages
+{
+    public struct Close3DBrowserMsg
+    {
+    }
+}

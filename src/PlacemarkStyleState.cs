@@ -1,0 +1,4 @@
+public class PlacemarkStyleState : StyleState
+{
+    public string Lable;
+}

@@ -1,0 +1,4 @@
+public class TrackStyleState : StyleState
+{
+    public bool IsActive = true;
+}

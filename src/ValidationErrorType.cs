@@ -1,0 +1,8 @@
+public enum ValidationErrorType
+{
+    NoTrack,
+    NoStartPoint,
+    NoFinishPoint,
+    InvalidBreakingPointsStart,
+    InvalidBreakingPointsEnd
+}
