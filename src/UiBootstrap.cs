@@ -1,8 +1,91 @@
+using System.Collections.Generic;
+using Esri.HPFramework;
+using MVC.Entity;
+using MVC.EntityProperty;
+using MVC.EntityProperty.Object3D.Properties;
+using PeldarenGIS.Geointerface;
 using UnityEngine;
 
+/// <summary>
+/// The start of the main window: waits for the database, loads the workspace, creates the
+/// controllers with the scene's views, joins them and opens the workspace.
+/// </summary>
 public class UiBootstrap : MonoBehaviour
 {
-    void Start()
+    private const int UserId = 1;
+
+    [SerializeField] private WorkspaceView workspaceView;
+    [SerializeField] private EventView eventView;
+    [SerializeField] private ClipView clipView;
+    [SerializeField] private ExplorerPanelSwitcher panelSwitcher;
+    [SerializeField] private TopBarView topBarView;
+    [SerializeField] private PropPanelView propPanelView;
+    [SerializeField] private SaveConfirmView saveConfirmView;
+    [SerializeField] private MapMover mapMover;
+    [SerializeField] private HPTransform mapCamera;
+    [SerializeField] private MapUpdater mapUpdater;
+    [SerializeField] private ElevationHelper elevationHelper;
+    [SerializeField] private SceneEntitiesController sceneEntitiesController;
+    [SerializeField] private TrackBuilder trackBuilder;
+    [SerializeField] private RecorderController recorderController;
+    [SerializeField] private TimelineHoverDetector timelineHoverDetector;
+    [SerializeField] private VideoPlayer videoPlayer;
+    [SerializeField] private FocusCameraJumper focusCameraJumper;
+    [SerializeField] private ProcessingSettingsContainer processingSettings;
+
+    private readonly HashSet<EventContext> _loadedEvents = new();
+    private ContextDataLoader _loader;
+    private EventController _eventController;
+
+    private async void Start()
     {
+        var data = SqlDataBootstrap.Instance;
+        await data.WaitForInitializationAsync();
+        _loader = data.ContextDataLoader;
+        var saver = data.ContextDataSaver;
+        var workspace = await _loader.LoadWorkspaceContextAsync(UserId);
+        var user = await _loader.GetUserAsync(UserId);
+
+        var uploadProvider = new EntityUploadProvider(saver, new TrackAltitudeUpdater(elevationHelper), mapUpdater);
+        var propPanelController = new PropPanelController(propPanelView, saveConfirmView);
+        var creatorFactory = new EntityCreatorFactory(uploadProvider, propPanelController);
+        var clipboard = new ClipboardService();
+        var workspaceController = new WorkspaceController(workspaceView);
+        _eventController = new EventController(eventView, mapMover, mapCamera, saver, uploadProvider, clipboard, creatorFactory);
+        var clipController = new ClipController(_eventController, clipView, processingSettings, uploadProvider, trackBuilder,
+            clipboard, saver, recorderController, timelineHoverDetector, videoPlayer, creatorFactory);
+        uploadProvider.Init(_eventController, clipController);
+        var tracker = new ContextChangeTracker(data.DataMaintenance, saver, _loader, workspaceController, _eventController, clipController);
+        focusCameraJumper.Init(_eventController, clipController, sceneEntitiesController);
+        new EntityLinker(workspaceController, _eventController, clipController, sceneEntitiesController, timelineHoverDetector,
+            videoPlayer, new MapZoomController(), propPanelController, tracker, focusCameraJumper, new SelectionManager());
+
+        workspaceView.Init();
+        eventView.Init();
+        topBarView.Init(panelSwitcher);
+        topBarView.OnAddEventButtonClick += workspaceController.HandleCreateEventClicked;
+
+        workspaceController.OnEventUIClicked += OpenEvent;
+        workspaceController.OnEventRemoved += context => _loadedEvents.Remove(context);
+        _eventController.OnEventQuit += _ =>
+        {
+            panelSwitcher.Switch(ExplorerPanelType.Workspace);
+            sceneEntitiesController.InitWorkspaceObjects();
+        };
+
+        workspaceController.Open(workspace, user?.LastEventId);
+    }
+
+    // The event's content is loaded the first time it opens.
+    private async void OpenEvent(EventContext context)
+    {
+        bool isFirstOpening = _loadedEvents.Add(context);
+        if (isFirstOpening)
+        {
+            var loaded = await _loader.LoadEventContentAsync(context.EventTable);
+            context.Entities.AddRange(loaded.Entities);
+        }
+        panelSwitcher.Switch(ExplorerPanelType.Event);
+        _eventController.Open(context, isFirstOpening);
     }
 }

@@ -56,7 +56,10 @@ public class WorkspaceController : IHotkeyContext
         OnWorkspaceOpened?.Invoke(_context);
     }
 
-    public void HandleCreateEventClicked()
+    /// <summary>
+    /// Adds a new event; its row shows, in edit mode, once the event is saved.
+    /// </summary>
+    public async void HandleCreateEventClicked()
     {
         var events = _context.EventsContext;
         var table = new EventTable
@@ -68,10 +71,14 @@ public class WorkspaceController : IHotkeyContext
         };
         var context = new EventContext(table);
         events.Add(context);
+        OnEventCreated?.Invoke(context);
 
+        while (context.EventTable.Id == 0)
+        {
+            await Task.Yield();
+        }
         _view.CreateEventUI(context, startEditing: true);
         _view.OnEventUISelected?.Invoke(context);
-        OnEventCreated?.Invoke(context);
     }
 
     /// <summary>

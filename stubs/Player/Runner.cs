@@ -288,7 +288,7 @@ namespace Player
             Host.PointerTarget = source;
             Host.MouseDown(0);
             Frame();
-            UIHost.Drag(source, target);
+            UIHost.Drag(source, target, source.transform.position, target.transform.position);
             Host.MouseUp(0);
             Frame();
         }

@@ -5,6 +5,13 @@ using Esri.GameEngine.Geometry;
 using Esri.HPFramework;
 using FFmpegOut;
 using MVC;
+using MVC.Entity;
+using MVC.EntityProperty;
+using MVC.EntityProperty.Object3D.Movement;
+using MVC.EntityProperty.Object3D.Properties;
+using PeldarenGIS.Geointerface;
+using TMPro;
+using UnityBuildingBlocks;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
@@ -17,7 +24,7 @@ namespace Player
         [Scene]
         private static void DevelopScene()
         {
-            Root("UiBootstrap", typeof(UiBootstrap));
+            GameObject bootstrap = Root("UiBootstrap", typeof(UiBootstrap), typeof(HotkeyRouter));
             EventSystem();
             GameObject map = Map();
             GameObject volume = Root("Sky and Fog Volume", typeof(Volume), typeof(HdrpSkyRuntimeSwitch));
@@ -25,18 +32,31 @@ namespace Player
             // The capture starts disabled: an enabled CameraCapture records every frame.
             GameObject warmupper = Root("FFmpegWarmupper", typeof(FFmpegWarmupper));
             Child(warmupper, "_warmupCapture", typeof(CameraCapture)).GetComponent<CameraCapture>().enabled = false;
+            Set(bootstrap.GetComponent<UiBootstrap>(), "processingSettings", new ProcessingSettingsContainer
+            {
+                CirclingSettings = ScriptableObject.CreateInstance<CirclingAroundSettings>(),
+                TrackSettings = TrackFollowingDefaults(),
+                PointToPointSettings = ScriptableObject.CreateInstance<PointToPointSettings>()
+            });
+            SceneEntities(map);
+            Processing(map);
 
             GameObject canvas = Canvas();
-            GameObject explorer = Child(canvas, "Explorer", typeof(CanvasGroup));
+            GameObject explorer = Child(canvas, "Explorer", typeof(CanvasGroup), typeof(ExplorerPanelCMB));
             explorer.tag = "Explorer";
             explorer.layer = LayerMask.NameToLayer("ExplorerPanel");
             Set(canvas.AddComponent<UIController>(), "explorerPanel", explorer.GetComponent<CanvasGroup>());
             Set(explorer.AddComponent<HorizontalPanelController>(), "panel", explorer.GetComponent<RectTransform>());
+            ExplorerPanels(explorer);
+            TopBar(canvas);
+            PropPanel(canvas);
             Child(canvas, "UIScale", typeof(UIScaleManager), typeof(UIScaleController));
             GameObject switcher = Child(canvas, "MapLayerSwitcher", typeof(MapLayerSwitcher));
             Set(switcher.GetComponent<MapLayerSwitcher>(), "_mapComponent", map.GetComponent<ArcGISMapComponent>());
             GameObject watermarks = Child(canvas, "Watermarks", typeof(WatermarkController));
             Child(watermarks, "Watermark", typeof(Image)).tag = "Watermark";
+            Timeline(canvas);
+            Recorder(canvas, map);
             MessageBox(canvas);
         }
 
@@ -44,15 +64,199 @@ namespace Player
         // the camera tagged MainCamera, placed by its location component looking straight down on the whole globe.
         private static GameObject Map()
         {
-            GameObject map = Root("ArcGISMap", typeof(HPRoot), typeof(ArcGISMapComponent), typeof(API.ArcGISMapService));
+            GameObject map = Root("ArcGISMap", typeof(HPRoot), typeof(ArcGISMapComponent), typeof(API.ArcGISMapService), typeof(MapUpdater),
+                typeof(ElevationHelper), typeof(MapMover));
             GameObject camera = Child(map, "ArcGISCamera", typeof(Camera), typeof(HDAdditionalCameraData), typeof(ArcGISCameraComponent),
-                typeof(ArcGISLocationComponent), typeof(ArcGISCameraControllerComponent), typeof(ClippingPlanesController), typeof(SkyColorController));
+                typeof(ArcGISLocationComponent), typeof(ArcGISCameraControllerComponent), typeof(ClippingPlanesController), typeof(SkyColorController),
+                typeof(FocusCameraJumper));
             camera.tag = "MainCamera";
             var location = camera.GetComponent<ArcGISLocationComponent>();
             location.Position = new ArcGISPoint(0, 30, 10_000_000, ArcGISSpatialReference.WGS84());
             location.Rotation = new ArcGISRotation(0, 0, 0);
             Set(camera.GetComponent<SkyColorController>(), "arGISLocation", location);
+            Set(map.GetComponent<MapUpdater>(), "mapLocationComponent", location);
+            Set(camera.GetComponent<FocusCameraJumper>(), "mapLocation", location);
+            camera.AddComponent<UnityEngine.EventSystems.PhysicsRaycaster>().eventMask = new LayerMask { value = 1 << SceneObjectLayer };
             return map;
+        }
+
+        private static TrackFollowingSettings TrackFollowingDefaults()
+        {
+            var settings = ScriptableObject.CreateInstance<TrackFollowingSettings>();
+            settings.ClipTime = 10;
+            settings.Altitude = 3000;
+            settings.LabelsAppear = 2;
+            settings.TiltAngle = 30;
+            return settings;
+        }
+
+        // The builders of the map objects and the prefabs they copy: a placemark is a world-space canvas with its
+        // icon and label; a 3D object's placeholder stands until its model is loaded.
+        private static void SceneEntities(GameObject map)
+        {
+            GameObject entities = Child(map, "SceneEntities", typeof(SceneEntitiesController));
+            Child(entities, "Placemarks", typeof(PlacemarkObjectBuilder));
+            Set(Child(entities, "Objects3D", typeof(Object3DBuilder)).GetComponent<Object3DBuilder>(), "prefab", Object3DPlaceholder());
+            Child(entities, "Tracks", typeof(LineCreator));
+            Set(entities.GetComponentInChildren<PlacemarkObjectBuilder>(), "_markerPrefab", PlacemarkPrefab());
+        }
+
+        private static GameObject PlacemarkPrefab()
+        {
+            GameObject marker = Prefab("Placemark", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(HPTransform),
+                typeof(ArcGISLocationComponent), typeof(BoxCollider), typeof(PlacemarkerObject), typeof(SceneObjectScaleController),
+                typeof(ArcGisObjectMovement2), typeof(PlaceMarkersVisibility), typeof(SceneObjectCMB));
+            marker.layer = SceneObjectLayer;
+            GameObject panel = Child(marker, "Panel", typeof(CanvasGroup), typeof(VerticalLayoutGroup));
+            GameObject maskWrapper = Child(panel, "MaskWrapper", typeof(Image), typeof(Mask));
+            GameObject icon = Child(maskWrapper, "Icon", typeof(Image));
+            GameObject background = Child(panel, "LableBackground", typeof(Image));
+            GameObject maskText = Child(panel, "MaskText", typeof(Image), typeof(Mask));
+            GameObject label = Child(maskText, "Lable", typeof(TextMeshProUGUI));
+            GameObject helper = Child(marker, "ColliderHelper", typeof(BoxCollider), typeof(CustomColliderHelper));
+            Set(marker.GetComponent<PlacemarkerObject>(), "Comonents", new PlacemarkComonents
+            {
+                Canvas = marker.GetComponent<Canvas>(),
+                CanvasGroupPanel = panel.GetComponent<CanvasGroup>(),
+                LableBackground = background,
+                MaskWrapper = maskWrapper.GetComponent<Mask>(),
+                MaskText = maskText.GetComponent<Mask>(),
+                Icon = icon.GetComponent<Image>(),
+                Lable = label.GetComponent<TextMeshProUGUI>(),
+                LableTransform = label.GetComponent<RectTransform>(),
+                VerticalGroup = panel.GetComponent<VerticalLayoutGroup>(),
+                CustomColliderHelper = helper.GetComponent<CustomColliderHelper>(),
+                ColliderHelper = helper.GetComponent<BoxCollider>()
+            });
+            return marker;
+        }
+
+        private static GameObject Object3DPlaceholder()
+        {
+            GameObject placeholder = Prefab("Object3DPlaceholder", typeof(HPTransform), typeof(ArcGISLocationComponent), typeof(BoxCollider),
+                typeof(Object3D), typeof(ArcGisObjectMovement), typeof(FadeOuter), typeof(SceneObjectCMB));
+            placeholder.layer = SceneObjectLayer;
+            Child(placeholder, "Model");
+            return placeholder;
+        }
+
+        // The camera paths of the clips and what they drive.
+        private static void Processing(GameObject map)
+        {
+            GameObject processing = Root("Processing", typeof(TrackFollowingProcessing), typeof(CirclingAroundProcessing), typeof(PoitToPointProcessing),
+                typeof(TrackBuilder), typeof(TimelineDataFiller), typeof(PointToPointBuilder), typeof(TrackAnimator), typeof(PlaceMarkersVisualController),
+                typeof(ModeSwitcher), typeof(RayController), typeof(VideoRecorder), typeof(RecordingInfo), typeof(JsonManager), typeof(AutoTrackRebaseController),
+                typeof(GlobalLineScaler), typeof(DataBridge));
+            HPTransform camera = map.GetComponentInChildren<Camera>().GetComponent<HPTransform>();
+            Set(processing.GetComponent<TrackFollowingProcessing>(), "_mapCameraHpTransform", camera);
+            Set(processing.GetComponent<ModeSwitcher>(), "_camera", camera.gameObject);
+            Set(processing.GetComponent<RayController>(), "_target", camera.gameObject);
+
+            // The recording cameras: the map UI one draws while previewing, the world UI one while recording. Their
+            // captures, frame rate and tile controllers start disabled (an enabled capture records every frame).
+            var recorder = processing.GetComponent<VideoRecorder>();
+            Set(recorder, "_worldCamera", camera.GetComponent<Camera>());
+            Set(recorder, "_mapCamera", camera.GetComponent<Camera>());
+            foreach (string rig in new[] { "mapUi", "worldUi" })
+            {
+                GameObject rigCamera = Child(camera.gameObject, rig + "Camera", typeof(Camera), typeof(CameraCapture), typeof(FrameRateController),
+                    typeof(CaptureTileLoadController));
+                rigCamera.GetComponent<CameraCapture>().enabled = false;
+                rigCamera.GetComponent<FrameRateController>().enabled = false;
+                rigCamera.GetComponent<CaptureTileLoadController>().enabled = false;
+                rigCamera.GetComponent<Camera>().enabled = rig == "mapUi";
+                Set(recorder, "_" + rig + "Camera", rigCamera.GetComponent<Camera>());
+                Set(recorder, "_" + rig + "Recorder", rigCamera.GetComponent<CameraCapture>());
+                Set(recorder, "_" + rig + "RateController", rigCamera.GetComponent<FrameRateController>());
+                Set(recorder, "_" + rig + "LoadController", rigCamera.GetComponent<CaptureTileLoadController>());
+            }
+        }
+
+        // The explorer shows one panel at a time: the workspace's events, the open event's entities, the open clip.
+        private static void ExplorerPanels(GameObject explorer)
+        {
+            GameObject workspace = Child(explorer, "WorkspacePanel", typeof(WorkspaceView));
+            Set(workspace.GetComponent<WorkspaceView>(), "eventsContainer", List(workspace, "events").transform);
+            Set(workspace.GetComponent<WorkspaceView>(), "eventUIPrefab", EventRow());
+
+            GameObject eventPanel = Child(explorer, "EventPanel", typeof(EventView));
+            Set(eventPanel.GetComponent<EventView>(), "container", List(eventPanel, "entities").transform);
+            Set(eventPanel.GetComponent<EventView>(), "entityStringPrefab", EntityRow());
+
+            GameObject clip = Child(explorer, "ClipPanel", typeof(ClipView));
+            Child(clip, "circlingAroundView", typeof(CirclingAroundView));
+            Child(clip, "pointToPointView", typeof(PointToPointView));
+            Child(clip, "trackFollowingView", typeof(TrackFollowingView));
+
+            var switcher = explorer.AddComponent<ExplorerPanelSwitcher>();
+            Set(switcher, "workspacePanel", workspace);
+            Set(switcher, "eventPanel", eventPanel);
+            Set(switcher, "clipPanel", clip);
+        }
+
+        // A list that rows are dragged in: stacked top to bottom.
+        private static GameObject List(GameObject panel, string name) => Child(panel, name, typeof(VerticalLayoutGroup), typeof(DropContainer));
+
+        private static GameObject EventRow()
+        {
+            GameObject row = Prefab("EventRow", typeof(RectTransform), typeof(CanvasGroup), typeof(EventStringInfo), typeof(UIDragReorderItem));
+            row.layer = UiLayer;
+            return row;
+        }
+
+        private static GameObject EntityRow()
+        {
+            GameObject row = Prefab("EntityRow", typeof(RectTransform), typeof(CanvasGroup), typeof(EntityStringInfo), typeof(UIDragReorderItem));
+            row.layer = UiLayer;
+            return row;
+        }
+
+        // The top bar's buttons are found by name.
+        private static void TopBar(GameObject canvas)
+        {
+            GameObject bar = Child(canvas, "TopBar", typeof(TopBarView));
+            bar.tag = "TopBar";
+            GameObject buttons = Child(bar, "ExplorerButtonsSection");
+            foreach (string name in new[] { "ImportButton", "AddEventButton", "SearchingButton" })
+            {
+                Child(buttons, name, typeof(Image), typeof(Button));
+            }
+            Set(bar.GetComponent<TopBarView>(), "ExplorerButtonsSection", buttons.transform);
+        }
+
+        // The properties panel: one sections view for 3D objects, one for placemarks, the track view; the save box.
+        private static void PropPanel(GameObject canvas)
+        {
+            GameObject panel = Child(canvas, "PropPanel", typeof(CanvasGroup), typeof(PropPanelView));
+            Set(panel.GetComponent<PropPanelView>(), "mode3DView", Child(panel, "Object3DProperties", typeof(PropertiesView)).GetComponent<PropertiesView>());
+            Set(panel.GetComponent<PropPanelView>(), "mode2DView", Child(panel, "PlacemarkProperties", typeof(PropertiesView)).GetComponent<PropertiesView>());
+            Child(panel, "sharingContainer", typeof(Toggle));
+            GameObject save = Child(canvas, "SaveConfirmView", typeof(CanvasGroup), typeof(SaveConfirmView));
+            foreach (string name in new[] { "SaveBtn", "DontSaveBtn", "CancelBtn" })
+            {
+                Child(save, name, typeof(Image), typeof(Button));
+            }
+            Root("SceneObjectDrag", typeof(SceneObjectDragController));
+        }
+
+        // The timeline under the map: the slider, its hover detector, the play button.
+        private static void Timeline(GameObject canvas)
+        {
+            GameObject timeline = Child(canvas, "Timeline", typeof(TimelineCursorController), typeof(VideoPlayer));
+            Child(timeline, "timeLine", typeof(TimelineHoverDetector));
+        }
+
+        // The record button and what a recording switches: the aspect ratio view, the progress circle.
+        private static void Recorder(GameObject canvas, GameObject map)
+        {
+            GameObject recorder = Child(canvas, "Recorder", typeof(RecorderController));
+            GameObject ratio = Child(recorder, "AspectRatio", typeof(AspectRatio.AspectRatioView));
+            Set(recorder.GetComponent<RecorderController>(), "recordingCanvas", canvas.GetComponent<Canvas>());
+            Set(recorder.GetComponent<RecorderController>(), "mainCamera", map.GetComponentInChildren<Camera>());
+            CameraCapture world = map.transform.Find("ArcGISCamera/worldUiCamera").GetComponent<CameraCapture>();
+            CameraCapture mapUi = map.transform.Find("ArcGISCamera/mapUiCamera").GetComponent<CameraCapture>();
+            Set(recorder.GetComponent<RecorderController>(), "_mainCameraCapture", world);
+            Set(recorder.GetComponent<RecorderController>(), "cameraCaptures", new[] { world, mapUi });
         }
     }
 }

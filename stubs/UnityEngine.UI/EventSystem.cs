@@ -125,13 +125,17 @@ namespace UnityEngine.EventSystems
         private void Update()
         {
             if (current == this)
+            {
                 UIHost.Hover(Host.PointerTarget);
+                if (Host.PointerTarget == null)
+                    PhysicsRaycaster.Dispatch();
+            }
         }
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            var target = Host.PointerTarget;
+            var target = Host.PointerTarget ?? PhysicsRaycaster.Hit();
             if (target == null || !target.activeInHierarchy)
                 return;
             for (var t = target.transform; t != null; t = t.parent)
@@ -140,7 +144,7 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject()
         {
-            var target = Host.PointerTarget;
+            var target = Host.PointerTarget ?? PhysicsRaycaster.Hit();
             return target != null && target.activeInHierarchy;
         }
 
@@ -155,6 +159,60 @@ namespace UnityEngine.EventSystems
                 EventDispatch.Execute<IDeselectHandler>(old, h => h.OnDeselect(data));
             if (selected != null)
                 EventDispatch.Execute<ISelectHandler>(selected, h => h.OnSelect(data));
+        }
+    }
+
+    // On a camera: the objects on its event layers under the mouse take the pointer when no UI is there, as Unity's
+    // physics raycaster gives them; a press and release on the same object is a click (two within 0.3 s, a double click).
+    public class PhysicsRaycaster : UIBehaviour
+    {
+        public LayerMask eventMask { get; set; } = new LayerMask { value = ~0 };
+
+        private static GameObject pressed;
+        private static GameObject lastClicked;
+        private static float lastClickTime;
+        private static int clickCount;
+
+        internal static GameObject Hit()
+        {
+            var raycaster = FindObjectOfType<PhysicsRaycaster>();
+            var camera = raycaster != null ? raycaster.GetComponent<Camera>() : null;
+            if (camera == null || !raycaster.enabled)
+                return null;
+            return Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, float.PositiveInfinity, raycaster.eventMask)
+                ? hit.collider.gameObject
+                : null;
+        }
+
+        internal static void Dispatch()
+        {
+            for (int button = 0; button < 2; button++)
+            {
+                var data = new PointerEventData(EventSystem.current)
+                {
+                    position = Input.mousePosition,
+                    button = button == 0 ? PointerEventData.InputButton.Left : PointerEventData.InputButton.Right
+                };
+                if (Input.GetMouseButtonDown(button))
+                {
+                    pressed = Hit();
+                    EventDispatch.ExecuteHierarchy<IPointerDownHandler>(pressed, h => h.OnPointerDown(data));
+                }
+                if (Input.GetMouseButtonUp(button) && pressed != null)
+                {
+                    var target = Hit();
+                    EventDispatch.ExecuteHierarchy<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
+                    if (target == pressed)
+                    {
+                        clickCount = target == lastClicked && Time.time - lastClickTime < 0.3f ? clickCount + 1 : 1;
+                        lastClicked = target;
+                        lastClickTime = Time.time;
+                        data.clickCount = clickCount;
+                        EventDispatch.ExecuteHierarchy<IPointerClickHandler>(target, h => h.OnPointerClick(data));
+                    }
+                    pressed = null;
+                }
+            }
         }
     }
 

@@ -1,16 +1,79 @@
 using System;
+using Esri.ArcGISMapsSDK.Components;
+using Esri.GameEngine.Geometry;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace MVC.EntityProperty.Object3D.Movement
 {
+    /// <summary>
+    /// While the properties panel is open, the open entity's map object can be dragged over the
+    /// globe with the left mouse button; its row takes the new place when the button is released.
+    /// </summary>
     public class SceneObjectDragController : MonoBehaviour
     {
         public event Action<IEntityContext> OnEntityContextChanged;
 
-        public void Init() => throw new System.NotImplementedException("TODO-FILL");
+        private SceneEntitiesController _sceneEntitiesController;
+        private ArcGISMapComponent _map;
+        private IEntityClipContext _context;
+        private ArcGISLocationComponent _location;
+        private bool _isDragging;
 
-        public void Enable(IEntityClipContext context) => throw new System.NotImplementedException("TODO-FILL");
+        public void Init()
+        {
+            _sceneEntitiesController = FindAnyObjectByType<SceneEntitiesController>();
+            _map = FindAnyObjectByType<ArcGISMapComponent>();
+        }
 
-        public void Disable() => throw new System.NotImplementedException("TODO-FILL");
+        public void Enable(IEntityClipContext context)
+        {
+            _context = context;
+            var sceneObject = _sceneEntitiesController.GetObjectById(context.Table.EventTableId, context.Table.Id, context.GetType());
+            _location = sceneObject != null && sceneObject.GetComponent<IDraggable>() != null
+                ? sceneObject.GetComponent<ArcGISLocationComponent>()
+                : null;
+        }
+
+        public void Disable()
+        {
+            _context = null;
+            _location = null;
+            _isDragging = false;
+        }
+
+        private void Update()
+        {
+            if (_location == null || Camera.main == null)
+                return;
+
+            Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
+            if (Input.GetMouseButtonDown(0) && !IsPointerOverUI()
+                && Physics.Raycast(ray, out RaycastHit objectHit) && objectHit.collider.transform.IsChildOf(_location.transform))
+            {
+                _isDragging = true;
+            }
+
+            if (_isDragging && Input.GetMouseButton(0)
+                && Physics.Raycast(ray, out RaycastHit groundHit, float.MaxValue, LayerMask.GetMask("Default")))
+            {
+                ArcGISPoint ground = _map.EngineToGeographic(groundHit.point);
+                ArcGISPoint old = _location.Position;
+                _location.Position = new ArcGISPoint(ground.X, ground.Y, old.Z, old.SpatialReference);
+            }
+
+            if (_isDragging && Input.GetMouseButtonUp(0))
+            {
+                _isDragging = false;
+                if (_context.Table is ObjectTable table)
+                {
+                    table.Longitude = _location.Position.X;
+                    table.Latitude = _location.Position.Y;
+                }
+                OnEntityContextChanged?.Invoke(_context);
+            }
+        }
+
+        private static bool IsPointerOverUI() => EventSystem.current != null && EventSystem.current.IsPointerOverGameObject();
     }
 }
