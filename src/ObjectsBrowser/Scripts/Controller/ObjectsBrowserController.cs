@@ -77,6 +77,11 @@ namespace ObjectsBrowser.Scripts.Controller
         {
             GeoPoint geoPoint = default;
             PropertyObjectTable oldPropsTable = default;
+            if (string.IsNullOrWhiteSpace(_selectedItemId))
+            {
+                Debug.LogError("Не выбран объект для добавления");
+                return;
+            }
             //если прошло по старту, то у нас есть вьюшка с типом
             ObjectTypeDTO type;
             if (CategoryItemsCache.CategoryItems.TryGetValue(_selectedItemId, out var itemView))
@@ -107,11 +112,6 @@ namespace ObjectsBrowser.Scripts.Controller
             else
             {
                 geoPoint = _clickedOnMapPoint.ToGeoPoint();
-                if (string.IsNullOrWhiteSpace(_selectedItemId))
-                {
-                    Debug.LogError("Не выбран объект для добавления");
-                    return;
-                }
             }
 
             IEntityClipContext context = null;

@@ -1,0 +1,318 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Controls;
+using Esri.ArcGISMapsSDK.Components;
+using Esri.GameEngine.Geometry;
+using MVC.EntityProperty;
+using MVC.EntityProperty.Object3D.Properties;
+using MVC.EntityProperty.Object3D.Properties.Levitation;
+using MVC.EntityProperty.Object3D.Properties.Operator;
+using MVC.EntityProperty.Object3D.Shared;
+using MVC.Login;
+using MVC.Models.Builders;
+using Nenuacho.SimpleMessenger.Scripts;
+using ObjectsBrowser.Scripts.Controller;
+using ObjectsBrowser.Scripts.Messages;
+using ObjectsBrowser.Scripts.Model;
+using ObjectsBrowser.Scripts.View;
+using PeldarenGIS.Geointerface;
+using Player;
+using Preview;
+using SceneObjects.SceneSpawners;
+using Server;
+using Shared;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// The 3D browser and the catalogue, against the server stand-in: the browser's tiles and search field, the model
+// cache, a new object's defaults, and the operator's publishing from the 3D-object panel.
+[Collection("Host")]
+public class BrowserTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "browser-tests", Guid.NewGuid().ToString());
+    private readonly AppServer _server = new AppServer(TestServerAddress.Url);
+
+    public BrowserTests()
+    {
+        Host.Reset();
+        Host.SetDataPath(_dir);
+        Dispatcher.Default.UnsubAll();
+        PropertiesDataStorage.PropertiesData.Clear();
+        UserHolder.UserInfo = new UserInfo();
+        _server.Start();
+    }
+
+    public void Dispose()
+    {
+        _server.Dispose();
+        UserHolder.UserInfo = new UserInfo();
+        Host.Reset();
+    }
+
+    // The program's awaits go on at the start of a frame: frames run until the condition holds.
+    private static void Frames(Func<bool> done)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "timed out");
+            Host.RunFrame();
+            Thread.Sleep(1);
+        }
+    }
+
+    private static T Await<T>(Task<T> task)
+    {
+        Frames(() => task.IsCompleted);
+        return task.GetAwaiter().GetResult();
+    }
+
+    private static void Await(Task task) => Await(task.ContinueWith(t => { t.GetAwaiter().GetResult(); return 0; }));
+
+    private static void Do(params string[] commands)
+    {
+        foreach (string command in commands)
+            Runner.Execute(command);
+    }
+
+    private static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent.transform, false);
+        foreach (var type in components)
+            go.AddComponent(type);
+        return go;
+    }
+
+    // Each null serialized field of a component or GameObject type gets a child named after it, as the player's
+    // scene table fills them.
+    private static T Fill<T>(T owner) where T : Component
+    {
+        foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsNotSerialized
+                || field.GetValue(owner) is UnityEngine.Object set && set != null)
+                continue;
+            if (field.FieldType == typeof(GameObject))
+                field.SetValue(owner, Child(owner.gameObject, field.Name));
+            else if (typeof(Component).IsAssignableFrom(field.FieldType))
+                field.SetValue(owner, Child(owner.gameObject, field.Name, field.FieldType).GetComponent(field.FieldType));
+        }
+        return owner;
+    }
+
+    // The browser as the scene holds it: a canvas, a scroll view whose content (250 wide) takes the category names
+    // (30 high) and the tiles (100 by 100, white borders), the search field, close and select buttons; the canvas
+    // starts disabled, the browser closed.
+    private static ObjectBrowserView Browser()
+    {
+        var tile = Host.CreatePrefab("ItemView");
+        tile.AddComponent<RectTransform>();
+        tile.AddComponent<Image>().color = Color.white;
+        Fill(tile.AddComponent<ItemView>());
+        Child(tile, "TagsTMP", typeof(TextMeshProUGUI));
+        Child(tile, "AliasTMP", typeof(TextMeshProUGUI));
+        var name = Host.CreatePrefab("CategoryNameView");
+        name.AddComponent<RectTransform>().sizeDelta = new Vector2(250, 30);
+        Fill(name.AddComponent<CategoryNameView>());
+
+        var go = new GameObject("ObjectBrowserView", typeof(RectTransform), typeof(Canvas));
+        go.GetComponent<Canvas>().enabled = false;
+        go.SetActive(false);
+        var view = go.AddComponent<ObjectBrowserView>();
+        view.contentRect = (RectTransform)Child(Child(go, "Scroll", typeof(ScrollRect)), "Content").transform;
+        view.contentRect.sizeDelta = new Vector2(250, 0);
+        view.itemPrefab = tile.GetComponent<ItemView>();
+        view.categoryNameViewPrefab = name.GetComponent<CategoryNameView>();
+        Fill(view);
+        go.SetActive(true);
+        return view;
+    }
+
+    private static ObjectBrowserView OpenedBrowser()
+    {
+        var view = Browser();
+        Await(new ObjectsBrowserController().InitAsync(view, null, null));
+        return view;
+    }
+
+    private static string[] Shown() =>
+        CategoryItemsCache.CategoryItems.Where(p => p.Value.gameObject.activeSelf).Select(p => p.Key).ToArray();
+
+    [Fact]
+    public void TheBrowserShowsTheServersCatalogueItsSearchFieldFiltersTheTilesAndAClickSelectsOne()
+    {
+        var box = new GameObject("SystemBoxView", typeof(RectTransform));
+        box.SetActive(false);
+        Fill(box.AddComponent<SystemBoxView>());
+        box.SetActive(true);
+        var view = OpenedBrowser();
+
+        Assert.Equal(new[] { "Transport", "Buildings" }, CategoriesHolder.Categories.Select(c => c.Name));
+        Assert.Equal("Buildings", CategoryItemsCache.CategoryIdToCategoryViews["buildings"].GetComponentInChildren<TextMeshProUGUI>().text);
+        var ship = CategoryItemsCache.CategoryItems["ship"];
+        Assert.Equal(new[] { "boat vessel sea", "Ship" }, ship.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
+        Assert.Equal(2, ship.transform.Find("_image").GetComponent<Image>().sprite.texture.width);
+        Assert.Equal(Vector2.one, (Vector2)view.contentRect.localScale);
+        // Two names and, under each, one row of two tiles.
+        Assert.Equal(260, view.contentRect.sizeDelta.y);
+
+        Do("type //filterInput JET");
+        Assert.Equal(new[] { "airplane" }, Shown());
+        Assert.False(CategoryItemsCache.CategoryIdToCategoryViews["buildings"].gameObject.activeSelf);
+        Do("type //filterInput mast");
+        Assert.Equal(new[] { "tower" }, Shown());
+        Do("type //filterInput \" hou \"");
+        Assert.Equal(new[] { "house" }, Shown());
+        Do("type //filterInput");
+        Assert.Equal(new[] { "airplane", "ship", "tower", "house" }, Shown());
+        Assert.True(CategoryItemsCache.CategoryIdToCategoryViews["buildings"].gameObject.activeSelf);
+
+        // A user who is no operator is told the section is under development, and goes on.
+        Dispatcher.Default.Pub(new Open3DBrowserMsg { NewObject = true });
+        Assert.False(view.GetComponent<Canvas>().enabled);
+        Assert.Contains("under development", box.GetComponentInChildren<TextMeshProUGUI>().text);
+        Do("click //SystemBoxView/continueButton");
+        Assert.True(view.GetComponent<Canvas>().enabled);
+
+        var tower = CategoryItemsCache.CategoryItems["tower"];
+        UIHost.Click(ship.gameObject);
+        Assert.NotEqual(Color.white, ship.GetComponent<Image>().color);
+        Assert.True(view._selectBtn.interactable);
+        UIHost.Click(tower.gameObject);
+        Assert.Equal(Color.white, ship.GetComponent<Image>().color);
+        Assert.NotEqual(Color.white, tower.GetComponent<Image>().color);
+        Do("click //ObjectBrowserView/_closeBtn");
+        Assert.Equal(Color.white, tower.GetComponent<Image>().color);
+        Assert.False(view._selectBtn.interactable);
+        Assert.False(view.GetComponent<Canvas>().enabled);
+    }
+
+    [Fact]
+    public void ApplyWithNoTileSelectedOnlySaysSo()
+    {
+        OpenedBrowser();
+        var console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            Dispatcher.Default.Pub(new ApplyObjectMsg());
+            Host.RunFrame();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("[error] Не выбран объект для добавления", log.ToString());
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+
+    [Fact]
+    public void AModelsBundleIsKeptInTheCacheFolderAndLoadsFromThere()
+    {
+        var client = HttpClientsHolder.Instance.ServerClient;
+        Assert.Null(Await(AssetBundleCache.LoadFromCache("tower")));
+        var bytes = Await(client.GetByteArrayAsync("api/bundle/tower_mac"));
+        AssetBundleCache.SaveToCache("tower", bytes);
+
+        Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(_dir, "AssetBundles", "tower")));
+        var bundle = Await(AssetBundleCache.LoadFromCache("tower"));
+        Assert.NotNull(bundle.LoadAssetAsync<GameObject>("Model").asset);
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, Await(client.GetAsync("api/bundle/nothing_mac")).StatusCode);
+    }
+
+    [Fact]
+    public void ANewObjectTakesTheProgramsDefaultsWhileTheServerKeepsNoneForItsPrefab()
+    {
+        var context = Await(new Object3DContextBuilder().Build("", "house", new GeoPoint(7, 46, 12), 3, 4));
+
+        Assert.Equal((ObjectType.Object3D, "house", 7.0, 46.0, 12.0, 3, 4), (context.Table.ObjectType, context.Table.PrefabId,
+            context.Table.Longitude, context.Table.Latitude, context.Table.Altitude, context.Table.EventTableId, context.Table.Order));
+        var properties = context.PropertyObjectTable;
+        Assert.Equal((0.1f, 1f, 1000f, 90f, 180f, true), (properties.ObjectSize, properties.Opacity, properties.Height,
+            properties.RotationXDeg, properties.RotationZDeg, properties.HMovementKeepAboveGround));
+        // The sections compare against the server's empty answer.
+        Assert.Equal(0f, ((MainData)Await(PropertiesDataStorage.GetDefaultData<MainData>("house"))).ObjectSize);
+    }
+
+    // The 3D-object panel's properties with the operator section, its controls named as the section finds them.
+    private static PropertiesView OperatorPanel()
+    {
+        var panel = new GameObject("PropertiesView", typeof(RectTransform));
+        panel.SetActive(false);
+        var section = Child(panel, "OperatorSection");
+        foreach (var name in new[] { "UploadBtn", "MakeFramesBtn", "DeletePreviewBtn", "IconBtn" })
+            Child(section, name, typeof(Button));
+        foreach (var name in new[] { "SizeInput", "FramesInput", "RotateInput", "GroupInput", "SortInput", "SearchInput", "AliasInput" })
+            Child(section, name, typeof(TMP_InputField));
+        Child(section, "ClockwiseToggle", typeof(Toggle));
+        Child(section, "UploadToggle", typeof(Toggle));
+        Child(section, "FramesCount", typeof(TextMeshProUGUI));
+        Child(section, "RotateDir");
+        Child(section, "IconImage", typeof(Image));
+        Child(section, "RotationModeBtn", typeof(Slider), typeof(CustomToggleButton));
+        Fill(Child(section, "SizeControl", typeof(FloatArrowControl)).GetComponent<FloatArrowControl>());
+        section.AddComponent<OperatorSectionView>();
+        var view = panel.AddComponent<PropertiesView>();
+        panel.SetActive(true);
+        return view;
+    }
+
+    [Fact]
+    public void AnOperatorPublishesTheCatalogueDataOfAModelAndTheServerServesItBack()
+    {
+        UserHolder.UserInfo.IsOperator = true;
+        OpenedBrowser();
+        var camera = new GameObject("Camera", typeof(Camera)) { tag = "MainCamera" };
+        camera.GetComponent<Camera>().targetTexture = new RenderTexture(64, 48, 24, RenderTextureFormat.ARGB32);
+        new GameObject("PreviewMaker", typeof(PreviewMaker));
+
+        // The tower on the map, as Object3DBuilder places a model, with edits made in the other sections.
+        var context = Await(new Object3DContextBuilder().Build("", "tower", new GeoPoint(7, 46, 0), 0, 0));
+        context.Table.Id = 5;
+        context.PropertyObjectTable.ObjectSize = 0.25f;
+        context.PropertyObjectTable.LevitationEnabled = true;
+        var tower = new GameObject("tower");
+        tower.AddComponent<ArcGISLocationComponent>().Position = new ArcGISPoint(7, 46, 0, ArcGISSpatialReference.WGS84());
+        tower.AddComponent<ArcGisObjectMovement>();
+        var entities = new GameObject("SceneEntitiesController").AddComponent<SceneEntitiesController>();
+        entities.SceneObjectsStorage.SceneEntities[0] = new Dictionary<(int, Type), EntityConnection>
+        {
+            [(5, typeof(ObjectContext))] = new EntityConnection { Context = context, SceneObject = tower.AddComponent<Object3D>() }
+        };
+        var panel = OperatorPanel();
+        Host.RunFrame();
+        new Objcet3DPropController(panel).SetEntityContext(context);
+
+        string icon = Path.Combine(_dir, "icon.png");
+        File.WriteAllBytes(icon, new Texture2D(3, 3).EncodeToPNG());
+        Do("type //GroupInput transport", "type //SearchInput \"tall mast\"", "type //SortInput 3", "type //SizeInput 2.5",
+            "type //AliasInput \"Big tower\"", $"files {icon}", "click //IconBtn",
+            "type //FramesInput 2", "type //RotateInput 90", "click //MakeFramesBtn");
+        int frames = 0;
+        Frames(() => frames++ == 10);
+        Do("set //UploadToggle on", "click //UploadBtn");
+        Frames(() => _server.ItemImages.ContainsKey("tower"));
+
+        Assert.Equal(new[] { "RIFF", "RIFF" }, _server.ItemImages["tower"].Select(f => Encoding.ASCII.GetString(f, 0, 4)));
+        PropertiesDataStorage.PropertiesData.Clear();
+        OpenedBrowser();
+        var item = CategoriesHolder.Categories.Single(c => c.Id == "transport").Items.Single(i => i.Id == "tower");
+        Assert.Equal(("tall mast", 3, 2.5, "Big tower", Convert.ToBase64String(File.ReadAllBytes(icon))),
+            (item.SearchPattern, item.Sort, item.OperatorSize, item.Name, item.Icon));
+        Assert.DoesNotContain(CategoriesHolder.Categories.Single(c => c.Id == "buildings").Items, i => i.Id == "tower");
+        var placed = Await(new Object3DContextBuilder().Build("", "tower", new GeoPoint(8, 47, 0), 0, 0)).PropertyObjectTable;
+        Assert.Equal((0.25f, true), (placed.ObjectSize, placed.LevitationEnabled));
+    }
+}
