@@ -17,7 +17,7 @@ public static class GPXRouteParser
         nsmgrTrack.AddNamespace("gpx", "http://www.topografix.com/GPX/1/1");
 
         var trkNodes = doc.SelectNodes("//gpx:trk", nsmgrTrack);
-        if (trkNodes == null || trkNodes.Count == 0)
+        if (doc.DocumentElement?.NamespaceURI == "http://www.topografix.com/GPX/1/0")
         {
             nsmgrTrack = new XmlNamespaceManager(doc.NameTable);
             nsmgrTrack.AddNamespace("gpx", "http://www.topografix.com/GPX/1/0");

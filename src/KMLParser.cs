@@ -37,12 +37,7 @@ public class KMLParser
 
         var routes = RouteParser.ParseRoutes(_doc, _nsmgr, _fileName);
 
-        var placemarks = new List<(ObjectTable, PropertyObjectTable)>();
-
-        if (routes.Count == 0)
-        {
-            placemarks = PlacemarkParser.ParsePlacemarks(_doc, _nsmgr, _fileName);
-        }
+        var placemarks = PlacemarkParser.ParsePlacemarks(_doc, _nsmgr, _fileName);
 
         var allCoords = new List<GeoPoint>();
         foreach (var route in routes)

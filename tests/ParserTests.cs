@@ -45,7 +45,7 @@ public class ParserTests
     }
 
     [Fact]
-    public void LineStringRouteTakesTheFileNameAndDropsThePlacemarks()
+    public void LineStringRouteTakesTheFileNameAndThePlacemarksStay()
     {
         string path = WriteFile("walk.kml", string.Format(Kml,
             "<Placemark><LineString><coordinates>\n 30.5,50.4\n 30.6,50.4,12 </coordinates></LineString></Placemark>"
@@ -58,7 +58,7 @@ public class ParserTests
         Assert.Equal("walk", route.Label);
         Assert.Equal(RouteType.Ground, route.Type);
         Assert.Equal(new double?[] { 0, 12 }, route.Coordinates.Select(c => c.Altitude));
-        Assert.Empty(data.PlacemarksData);
+        Assert.Equal("Spot", data.PlacemarksData.Single().objectTable.Name);
     }
 
     [Fact]
