@@ -108,6 +108,7 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
 
         recorderController.OnRecordingEnable += (enabled) =>
         {
+            if (_context == null) return;
             if (enabled)
             {
                 _flashLightState = _context.IsFlashlightMode;
@@ -122,6 +123,7 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
 
         timelineHoverDetector.OnHoverChanged += (isEntered) =>
         {
+            if (_context == null) return;
             if (isEntered)
             {
                 _flashLightState = _context.IsFlashlightMode;
@@ -136,6 +138,7 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
 
         videoPlayer.OnPlaybackEnabled += (isEnabled) =>
         {
+            if (_context == null) return;
             if (isEnabled)
             {
                 if (!timelineHoverDetector.IsHovered)

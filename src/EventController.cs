@@ -103,7 +103,7 @@ public class EventController : IEntityContextSource, IEntityContextConsumer, ISe
             height = (float)ArcGISHelper.GetHeightFromGeoPositions(positions);
         }
 
-        if (context != null || context.Entities.Count != 0)
+        if (context != null && context.Entities.Count != 0)
         {
             var targetHeight = height + height * 0.5f;
 

@@ -31,6 +31,16 @@ public class UiBootstrap : MonoBehaviour
     [SerializeField] private TimelineHoverDetector timelineHoverDetector;
     [SerializeField] private VideoPlayer videoPlayer;
     [SerializeField] private FocusCameraJumper focusCameraJumper;
+    [SerializeField] private FileManager fileManager;
+    [SerializeField] private TimelineCursorController timelineCursorController;
+    [SerializeField] private TrackAnimator trackAnimator;
+    [SerializeField] private GlobalLineScaler globalLineScaler;
+    [SerializeField] private AutoTrackRebaseController autoTrackRebaseController;
+    [SerializeField] private TrackFollowingProcessing trackFollowingProcessing;
+    [SerializeField] private CirclingAroundProcessing circlingAroundProcessing;
+    [SerializeField] private PoitToPointProcessing pointToPointProcessing;
+    [SerializeField] private ContextMenuController contextMenuController;
+    [SerializeField] private ContextMenuInputHandler contextMenuInputHandler;
     [SerializeField] private ProcessingSettingsContainer processingSettings;
 
     private readonly HashSet<EventContext> _loadedEvents = new();
@@ -60,10 +70,20 @@ public class UiBootstrap : MonoBehaviour
         new EntityLinker(workspaceController, _eventController, clipController, sceneEntitiesController, timelineHoverDetector,
             videoPlayer, new MapZoomController(), propPanelController, tracker, focusCameraJumper, new SelectionManager());
 
+        videoPlayer.Init(clipController, trackFollowingProcessing, circlingAroundProcessing, pointToPointProcessing);
+        timelineCursorController.Init(_eventController, clipController);
+        recorderController.Init(clipController);
+        trackAnimator.Init(sceneEntitiesController, clipController);
+        globalLineScaler.Init(_eventController, sceneEntitiesController);
+        autoTrackRebaseController.Init(_eventController, clipController, recorderController);
+        contextMenuInputHandler.Init(contextMenuController, new ExplorerControllers(workspaceController, _eventController, clipController));
+
         workspaceView.Init();
         eventView.Init();
         topBarView.Init(panelSwitcher);
         topBarView.OnAddEventButtonClick += workspaceController.HandleCreateEventClicked;
+        fileManager.Init(uploadProvider);
+        topBarView.OnImportButtonClick += () => fileManager.OpenFiles(KMLDataMode.None);
 
         workspaceController.OnEventUIClicked += OpenEvent;
         workspaceController.OnEventRemoved += context => _loadedEvents.Remove(context);

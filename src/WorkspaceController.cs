@@ -8,7 +8,7 @@ using UnityEngine;
 /// The workspace: the user's events. Creates, renames, reorders and deletes events through the
 /// view; every change is raised for saving.
 /// </summary>
-public class WorkspaceController : IHotkeyContext
+public class WorkspaceController : IHotkeyContext, ISelectionVisualConsumer
 {
     private const int UserId = 1;
 
@@ -23,6 +23,7 @@ public class WorkspaceController : IHotkeyContext
     private EventContext _highlighted;
 
     public WorkspaceContext GetContext => _context;
+    public SelectionManager SelectionManager { get; set; }
 
     public bool IsHotkeyEnabled => ExplorerPanelSwitcher.CurrentPanel == ExplorerPanelType.Workspace && !SystemBoxView.IsMassageBoxEnabled;
 
@@ -82,10 +83,11 @@ public class WorkspaceController : IHotkeyContext
     }
 
     /// <summary>
-    /// Removes the highlight.
+    /// Clears the selection of entities and the highlight of events (a click on empty map).
     /// </summary>
     public void Clear()
     {
+        SelectionManager?.Clear();
         _highlighted = null;
         _view.HighlightOnly(null);
     }
@@ -100,6 +102,13 @@ public class WorkspaceController : IHotkeyContext
         MessageBoxService.Instance.Show(new SystemMsgRequest($"Delete the event \"{context.EventTable.Name}\"?", MessageType.Warning)
             .Yes(() => DeleteEvent(context))
             .No(() => { }));
+    }
+
+    /// <summary>
+    /// The workspace lists events, not entities: there is no row to mark.
+    /// </summary>
+    public void UpdateSelectionVisual(IEntityContext context, bool isSelected)
+    {
     }
 
     public Dictionary<Hotkey, Action> GetHotkeys() => new()

@@ -18,6 +18,7 @@ namespace UnityBuildingBlocks
         [SerializeField] private Button deleteButton;
         [SerializeField] private TMPro.TMP_Text segmentText;
         [SerializeField] private GameObject highlight;
+        [SerializeField] private GameObject privateMark;
 
         public event Action<string> OnNameChangedExternally;
         public event Action<bool> OnVisibilityChanged;
@@ -25,12 +26,13 @@ namespace UnityBuildingBlocks
         public bool IsHighlighted { get; private set; }
         public IEntityContext Context { get; private set; }
 
-        private MonoBehaviour _parent;
         private Action _onClick;
         private Action _onDoubleClicked;
         private Action _onRightClick;
 
-        public void InjectParent(MonoBehaviour parent) => _parent = parent;
+        public void InjectParent(MonoBehaviour parent)
+        {
+        }
 
         public void Init(IEntityContext context, Action onClick, Action onDoubleClicked, Action onDeleted,
             Action<bool> onPlayButtonIsActive, Action onRightClick, bool editMode, bool isTracked, bool isActive,
@@ -52,6 +54,7 @@ namespace UnityBuildingBlocks
             RefreshFromContext(context);
             SetSegmentType(segmentType);
             SetHighlight(false);
+            SetPrivate(false);
 
             if (editMode)
             {
@@ -77,6 +80,8 @@ namespace UnityBuildingBlocks
 
         public void SetSegmentType(SegmentType segmentType) =>
             segmentText.text = segmentType == SegmentType.None ? "" : segmentType.ToString();
+
+        public void SetPrivate(bool isPrivate) => privateMark.SetActive(isPrivate);
 
         public void SetHighlight(bool isHighlighted)
         {

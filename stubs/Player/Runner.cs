@@ -143,18 +143,22 @@ namespace Player
                     WaitFor(Arg(1), Rest(2));
                     break;
                 case "click":
-                    Click(Require(Arg(1)), 0, 1);
+                    Held(args.Skip(2), () => Click(Require(Arg(1)), 0, 1));
                     break;
                 case "dclick":
                     GameObject target = Require(Arg(1));
-                    Click(target, 0, 1);
-                    Click(target, 0, 2);
+                    Held(args.Skip(2), () =>
+                    {
+                        Click(target, 0, 1);
+                        Click(target, 0, 2);
+                    });
                     break;
                 case "rclick":
-                    Click(Require(Arg(1)), 1, 1);
+                    Held(args.Skip(2), () => Click(Require(Arg(1)), 1, 1));
                     break;
                 case "mapclick":
-                    MapClick(Number(Arg(1)), Number(Arg(2)), args.Count > 3 && Arg(3) == "right" ? 1 : 0);
+                    bool right = args.Count > 3 && Arg(3) == "right";
+                    Held(args.Skip(right ? 4 : 3), () => MapClick(Number(Arg(1)), Number(Arg(2)), right ? 1 : 0));
                     break;
                 case "type":
                     if (!UIHost.Type(Require(Arg(1)), Rest(2) ?? ""))
@@ -232,7 +236,7 @@ namespace Player
             Vector3 screen = camera.WorldToScreenPoint(place);
             screen.z = 0;
             bool seen = screen.x >= 0 && screen.x < Screen.width && screen.y >= 0 && screen.y < Screen.height
-                && Physics.Raycast(camera.ScreenPointToRay(screen), out RaycastHit hit)
+                && Physics.Raycast(camera.ScreenPointToRay(screen), out RaycastHit hit, float.PositiveInfinity, LayerMask.GetMask("Default"))
                 && Vector3.Distance(hit.point, place) <= 0.01f * Vector3.Distance(camera.transform.position, place);
             if (!seen)
             {
@@ -263,6 +267,21 @@ namespace Player
                 throw new CommandException("no slider, toggle or dropdown at " + path);
             }
             Frame();
+        }
+
+        // Runs a pointer command with the modifier keys held down through it.
+        private static void Held(IEnumerable<(string text, int at)> modifiers, Action command)
+        {
+            var keys = modifiers.Select(m => KeyOf(m.text)).ToList();
+            keys.ForEach(Host.KeyDown);
+            try
+            {
+                command();
+            }
+            finally
+            {
+                keys.ForEach(Host.KeyUp);
+            }
         }
 
         private static void Key(string name, IEnumerable<string> modifiers)

@@ -25,6 +25,7 @@ namespace Player
         private static void DevelopScene()
         {
             GameObject bootstrap = Root("UiBootstrap", typeof(UiBootstrap), typeof(HotkeyRouter));
+            Root("FileManager", typeof(FileManager));
             EventSystem();
             GameObject map = Map();
             GameObject volume = Root("Sky and Fog Volume", typeof(Volume), typeof(HdrpSkyRuntimeSwitch));
@@ -32,6 +33,7 @@ namespace Player
             // The capture starts disabled: an enabled CameraCapture records every frame.
             GameObject warmupper = Root("FFmpegWarmupper", typeof(FFmpegWarmupper));
             Child(warmupper, "_warmupCapture", typeof(CameraCapture)).GetComponent<CameraCapture>().enabled = false;
+            Set(bootstrap.GetComponent<UiBootstrap>(), "mapCamera", map.GetComponentInChildren<Camera>().GetComponent<HPTransform>());
             Set(bootstrap.GetComponent<UiBootstrap>(), "processingSettings", new ProcessingSettingsContainer
             {
                 CirclingSettings = ScriptableObject.CreateInstance<CirclingAroundSettings>(),
@@ -56,6 +58,8 @@ namespace Player
             GameObject watermarks = Child(canvas, "Watermarks", typeof(WatermarkController));
             Child(watermarks, "Watermark", typeof(Image)).tag = "Watermark";
             Timeline(canvas);
+            ContextMenu(canvas);
+            map.AddComponent<MapCMB>();
             Recorder(canvas, map);
             MessageBox(canvas);
         }
@@ -76,6 +80,8 @@ namespace Player
             Set(camera.GetComponent<SkyColorController>(), "arGISLocation", location);
             Set(map.GetComponent<MapUpdater>(), "mapLocationComponent", location);
             Set(camera.GetComponent<FocusCameraJumper>(), "mapLocation", location);
+            Set(map.GetComponent<MapMover>(), "_mapCameraHpTransform", camera.GetComponent<HPTransform>());
+            Set(camera.GetComponent<FocusCameraJumper>(), "mapCameraHpTransform", camera.GetComponent<HPTransform>());
             camera.AddComponent<UnityEngine.EventSystems.PhysicsRaycaster>().eventMask = new LayerMask { value = 1 << SceneObjectLayer };
             return map;
         }
@@ -99,6 +105,7 @@ namespace Player
             Set(Child(entities, "Objects3D", typeof(Object3DBuilder)).GetComponent<Object3DBuilder>(), "prefab", Object3DPlaceholder());
             Child(entities, "Tracks", typeof(LineCreator));
             Set(entities.GetComponentInChildren<PlacemarkObjectBuilder>(), "_markerPrefab", PlacemarkPrefab());
+            Set(entities.GetComponentInChildren<PlacemarkObjectBuilder>(), "_uiCamera", map.GetComponentInChildren<Camera>());
         }
 
         private static GameObject PlacemarkPrefab()
@@ -114,6 +121,9 @@ namespace Player
             GameObject maskText = Child(panel, "MaskText", typeof(Image), typeof(Mask));
             GameObject label = Child(maskText, "Lable", typeof(TextMeshProUGUI));
             GameObject helper = Child(marker, "ColliderHelper", typeof(BoxCollider), typeof(CustomColliderHelper));
+            // The colliders span the marker's canvas (100 m across, as its rect): the builder widens them to the label.
+            marker.GetComponent<BoxCollider>().size = new Vector3(100, 100, 100);
+            helper.GetComponent<BoxCollider>().size = new Vector3(100, 100, 100);
             Set(marker.GetComponent<PlacemarkerObject>(), "Comonents", new PlacemarkComonents
             {
                 Canvas = marker.GetComponent<Canvas>(),
@@ -150,6 +160,7 @@ namespace Player
             HPTransform camera = map.GetComponentInChildren<Camera>().GetComponent<HPTransform>();
             Set(processing.GetComponent<TrackFollowingProcessing>(), "_mapCameraHpTransform", camera);
             Set(processing.GetComponent<ModeSwitcher>(), "_camera", camera.gameObject);
+            Set(processing.GetComponent<PoitToPointProcessing>(), "_mapCameraHpTransform", camera);
             Set(processing.GetComponent<RayController>(), "_target", camera.gameObject);
 
             // The recording cameras: the map UI one draws while previewing, the world UI one while recording. Their
@@ -170,6 +181,7 @@ namespace Player
                 Set(recorder, "_" + rig + "RateController", rigCamera.GetComponent<FrameRateController>());
                 Set(recorder, "_" + rig + "LoadController", rigCamera.GetComponent<CaptureTileLoadController>());
             }
+            Set(processing.GetComponent<ModeSwitcher>(), "_uiMapCamera", camera.transform.Find("mapUiCamera").GetComponent<Camera>());
         }
 
         // The explorer shows one panel at a time: the workspace's events, the open event's entities, the open clip.
@@ -187,6 +199,11 @@ namespace Player
             Child(clip, "circlingAroundView", typeof(CirclingAroundView));
             Child(clip, "pointToPointView", typeof(PointToPointView));
             Child(clip, "trackFollowingView", typeof(TrackFollowingView));
+            Set(clip.GetComponent<ClipView>(), "keysContainer", List(clip, "keys").transform);
+            Set(clip.GetComponent<ClipView>(), "entitiesContainer", List(clip, "entities").transform);
+            Set(clip.GetComponent<ClipView>(), "versionsContainer", Child(clip, "versions", typeof(VerticalLayoutGroup)).transform);
+            Set(clip.GetComponent<ClipView>(), "entityStringPrefab", EntityRow());
+            Set(clip.GetComponent<ClipView>(), "versionStringPrefab", VersionRow());
 
             var switcher = explorer.AddComponent<ExplorerPanelSwitcher>();
             Set(switcher, "workspacePanel", workspace);
@@ -207,6 +224,13 @@ namespace Player
         private static GameObject EntityRow()
         {
             GameObject row = Prefab("EntityRow", typeof(RectTransform), typeof(CanvasGroup), typeof(EntityStringInfo), typeof(UIDragReorderItem));
+            row.layer = UiLayer;
+            return row;
+        }
+
+        private static GameObject VersionRow()
+        {
+            GameObject row = Prefab("VersionRow", typeof(RectTransform), typeof(Image), typeof(Button), typeof(VersionStringInfo));
             row.layer = UiLayer;
             return row;
         }
@@ -237,6 +261,21 @@ namespace Player
                 Child(save, name, typeof(Image), typeof(Button));
             }
             Root("SceneObjectDrag", typeof(SceneObjectDragController));
+        }
+
+        // The right-click menu (hidden until shown) with its item prefab; the handler that opens it.
+        private static void ContextMenu(GameObject canvas)
+        {
+            GameObject menu = Child(canvas, "ContextMenu", typeof(ContextMenuController));
+            var controller = menu.GetComponent<ContextMenuController>();
+            controller.Container = Child(menu, "Container").GetComponent<RectTransform>();
+            controller.SubMenuContainer = Child(menu, "SubMenuContainer").GetComponent<RectTransform>();
+            GameObject item = Prefab("ContextMenuItem", typeof(RectTransform), typeof(Image), typeof(Button), typeof(ContextMenuItem));
+            item.layer = UiLayer;
+            Set(item.GetComponent<ContextMenuItem>(), "Button", item.GetComponent<Button>());
+            controller.ItemPrefab = item.GetComponent<ContextMenuItem>();
+            menu.SetActive(false);
+            Child(canvas, "ContextMenuInput", typeof(ContextMenuInputHandler));
         }
 
         // The timeline under the map: the slider, its hover detector, the play button.
