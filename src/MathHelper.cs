@@ -36,9 +36,9 @@ public static class MathHelper
     }
 
     /// <summary>
-    /// How long a ground point stays in view, in seconds: the ground distance covered between two
-    /// turns divided by the time between them, against the camera's distance from the start of
-    /// the route; the average over the turns.
+    /// How long a ground point stays in view, in seconds: the camera's distance from the start of
+    /// the route (the point it first looks at) over its mean speed through the turns. A turn's Time
+    /// is when the camera reaches the next turn, so the second last turn's Time is the whole flight.
     /// </summary>
     public static float CalculateScreenTime(List<double3> cameraPoints, List<ZigZagData> turns, double3 routeStart)
     {
@@ -47,20 +47,16 @@ public static class MathHelper
             return 0f;
         }
 
-        double viewDistance = math.distance(cameraPoints[0], routeStart);
-        double total = 0;
-        int count = 0;
+        double length = 0;
         for (int i = 1; i < turns.Count; i++)
         {
-            double dt = turns[i].Time - turns[i - 1].Time;
-            double dx = math.distance(turns[i].Position, turns[i - 1].Position);
-            if (dt <= 0 || dx <= 0)
-            {
-                continue;
-            }
-            total += viewDistance / (dx / dt);
-            count++;
+            length += math.distance(turns[i].Position, turns[i - 1].Position);
         }
-        return count == 0 ? 0f : (float)(total / count);
+        double time = turns[turns.Count - 2].Time;
+        if (length <= 0 || time <= 0)
+        {
+            return 0f;
+        }
+        return (float)(math.distance(cameraPoints[0], routeStart) * time / length);
     }
 }

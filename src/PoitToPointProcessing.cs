@@ -106,12 +106,15 @@ public class PoitToPointProcessing : ClipProcessing, IRecordable
                 yield return null;
            
             MapMover.CurrentTime += Time.deltaTime;
+            OnProgress?.Invoke(Mathf.Clamp01(MapMover.CurrentTime / ClipTime));
 
             Rewind(MapMover.CurrentTime);
 
             yield return null;
         }
 
+        if (!isRecording)
+            OnPlaybackComplete?.Invoke();
         Pause();
     }
 
@@ -202,20 +205,37 @@ public class PoitToPointProcessing : ClipProcessing, IRecordable
         _mapUpdater.SetScalingFactor(2f);
 
         isRecording = false;
+        RecordingFinished?.Invoke();
     }
 
     #region IRecordable
 
     public void Init(ClipController clipController, IVersionView versionView)
     {
+        base.Init(clipController);
+        SetVersionView((PointToPointView)versionView);
     }
 
+    /// <summary>
+    /// Rebuilds the flight from the markers and the present values and puts the camera where the
+    /// current time has it.
+    /// </summary>
     public void UpdateProcessing()
     {
+        Init();
+        Rewind(MapMover.CurrentTime);
     }
 
     public void Record(IVersionContext versionContext)
     {
+        if (versionContext is not PointToPointContext context) return;
+        PtpTable versionTable = (PtpTable)context.Table;
+        DefaultHeight = versionTable.Altitude;
+        DefaultFlyTime = versionTable.FlightDuration;
+        DefaulDelay = versionTable.PauseDuration;
+
+        Init();
+        Record();
     }
 
     #endregion

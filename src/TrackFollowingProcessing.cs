@@ -251,7 +251,7 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
                 pos.Item1, 
                 pos.Item2, 
                 first,
-                SectionWaitTime, _sideFlyOffset);
+                SectionWaitTime, _sideFlyOffset, addWaitTime: false);
             
             if (list.Count == 0)
             {
@@ -396,7 +396,7 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
         Altitude = versionTable.Altitude;
         FadeValue = versionTable.LabelsAppear;
         WithUvertureAndFinal = versionTable.OuvertureFinal;
-        _angleOffsetY = versionTable.TiltAngle;
+        _angleOffsetX = versionTable.TiltAngle;
         _sideFlyOffset = -versionTable.SideViewAngle;
 
         Recording();

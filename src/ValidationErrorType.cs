@@ -2,7 +2,6 @@ public enum ValidationErrorType
 {
     NoTrack,
     NoStartPoint,
-    NoFinishPoint,
     InvalidBreakingPointsStart,
     InvalidBreakingPointsEnd
 }

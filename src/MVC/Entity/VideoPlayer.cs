@@ -126,7 +126,8 @@ namespace MVC.Entity
         {
             ClipType.TrackFollowing => _trackFollowingProcessing,
             ClipType.CirclingAround => _circlingAroundProcessing,
-            ClipType.PointToPoint => _poitToPointProcessing
+            ClipType.PointToPoint => _poitToPointProcessing,
+            _ => null
         };
 
 
