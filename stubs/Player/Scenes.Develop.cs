@@ -24,6 +24,8 @@ namespace Player
         [Scene]
         private static void DevelopScene()
         {
+            // A dragged row makes its own placeholder and finds its own list.
+            LeaveEmpty(typeof(UIDragReorderItem), "placeholder", "currentParent");
             GameObject bootstrap = Root("UiBootstrap", typeof(UiBootstrap), typeof(HotkeyRouter));
             Root("FileManager", typeof(FileManager));
             EventSystem();
