@@ -16,111 +16,38 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The import of the event panel's load button, on the program's own objects: until the main window builds them,
-// the test joins them as the main window will (event view and controller, map updater, upload provider).
+// The import of the event panel's load button, in the main window: the files the dialog answers with come in as tracks
+// and placemarks, listed, on the map and saved.
 [Collection("Host")]
 public class FileManagerTests
 {
-    private sealed class OpenEvent
-    {
-        public string Dir;
-        public EventContext Context;
-        public EventController Controller;
-        public Button LoadButton;
-        public ArcGISLocationComponent Camera;
-    }
-
-    private static string Data(string name, [CallerFilePath] string here = null) => Path.Combine(Path.GetDirectoryName(here), "Data", name);
-
-    private static void Set(object owner, string field, object value) =>
-        owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
-
-    private static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
-    }
-
-    private static void Await(Task task) => Assert.True(Runner.Until(() => task.IsCompleted) && task.IsCompletedSuccessfully);
-
-    private static OpenEvent StartWithAnOpenEvent()
-    {
-        var open = new OpenEvent { Dir = Path.Combine(Path.GetTempPath(), "import-tests", Guid.NewGuid().ToString()) };
-        Runner.Start(open.Dir, "BootScene");
-        Runner.Execute("until //ArcGISMap/ArcGISCamera");
-        var saver = SqlDataBootstrap.Instance.ContextDataSaver;
-        open.Context = new EventContext(new EventTable { UserTableId = 1, Name = "Lake" });
-        Await(saver.SaveEventCreatedAsync(open.Context));
-
-        // Inactive: no life cycle, the objects only answer the import's calls.
-        var ui = new GameObject("ImportUi");
-        ui.SetActive(false);
-        var row = new GameObject("Row");
-        row.transform.SetParent(ui.transform, false);
-        var info = row.AddComponent<EntityStringInfo>();
-        var name = Child<EditableText>(row, "nameText");
-        Set(name, "displayText", Child<TextMeshProUGUI>(row, "displayText"));
-        Set(name, "inputField", Child<TMP_InputField>(row, "inputField"));
-        Set(info, "nameText", name);
-        Set(info, "activeToggle", Child<Toggle>(row, "activeToggle"));
-        Set(info, "visibilityToggle", Child<Toggle>(row, "visibilityToggle"));
-        Set(info, "deleteButton", Child<Button>(row, "deleteButton"));
-        Set(info, "segmentText", Child<TextMeshProUGUI>(row, "segmentText"));
-        Set(info, "highlight", new GameObject("highlight"));
-        var view = Child<EventView>(ui, "EventView");
-        Set(view, "entityStringPrefab", row);
-        Set(view, "container", new GameObject("container").transform);
-        Set(view, "eventNameText", Child<TextMeshProUGUI>(ui, "eventNameText"));
-        open.LoadButton = Child<Button>(ui, "loadEntityButton");
-        Set(view, "loadEntityButton", open.LoadButton);
-        Set(view, "quitButton", Child<Button>(ui, "quitButton"));
-        view.Init();
-
-        open.Camera = UnityEngine.Object.FindObjectOfType<ArcGISCameraComponent>().GetComponent<ArcGISLocationComponent>();
-        var mapUpdater = Child<MapUpdater>(ui, "MapUpdater");
-        Set(mapUpdater, "mapLocationComponent", open.Camera);
-        var elevation = Child<ElevationHelper>(ui, "ElevationHelper");
-        Set(elevation, "arcGISMapComponent", UnityEngine.Object.FindObjectOfType<ArcGISMapComponent>());
-
-        var provider = new EntityUploadProvider(saver, new TrackAltitudeUpdater(elevation), mapUpdater);
-        open.Controller = new EventController(view, null, null, saver, provider, null, null);
-        provider.Init(open.Controller, null);
-        open.Controller.Open(open.Context, isSilentRun: true);
-        new GameObject("FileManager").AddComponent<FileManager>().Init(provider);
-        return open;
-    }
-
-    // The dialog answers with the paths; the load button asks for files; the list of entities the import added.
-    private static List<IEntityClipContext> Import(OpenEvent open, params string[] paths)
-    {
-        List<IEntityClipContext> added = null;
-        open.Controller.OnEntitiesAdded += list => added = list;
-        StandaloneFileBrowser.Answers.Enqueue(paths);
-        open.LoadButton.onClick.Invoke();
-        Assert.True(Runner.Until(() => added != null, 30));
-        return added;
-    }
+    private static string Data(string name) => MainWindow.Data(name);
 
     private static string MessageShown() =>
         Tree.Find("//SystemBoxView/root")?.GetComponentInChildren<TextMeshProUGUI>()?.text;
 
+    private static string[] ListedNames() =>
+        Tree.Find("//EventPanel/entities").GetComponentsInChildren<EntityStringInfo>().Select(r => r.Context.Table.Name).ToArray();
+
     [Fact]
     public void EachFileGivesItsTracksThenItsPlacemarksWithAltitudesIconsAndScalesAndTheyAreSaved()
     {
-        var open = StartWithAnOpenEvent();
-        string kmz = Path.Combine(open.Dir, "flight.kmz");
+        string dir = MainWindow.NewDataDir();
+        MainWindow.Start(dir);
+        MainWindow.CreateEvent(0, "Lake");
+        MainWindow.OpenEvent(0);
+        string kmz = Path.Combine(dir, "flight.kmz");
         using (var zip = ZipFile.Open(kmz, ZipArchiveMode.Create))
         {
             zip.CreateEntryFromFile(Data("flight.kml"), "doc.kml");
             zip.CreateEntryFromFile(Data("pin.png"), "pin.png");
         }
 
-        var added = Import(open, Data("flight.kml"), kmz, Data("ridge.gpx"), Data("way.gpx"));
+        MainWindow.Import(9, Data("flight.kml"), kmz, Data("ridge.gpx"), Data("way.gpx"));
 
         string[] names = { "Flight", "Harbour", "Castle", "Flight", "Harbour", "Castle", "Ridge", "Hut", "Way" };
-        Assert.Equal(names, added.Select(e => e.Table.Name));
-        Assert.Equal(names, open.Context.Entities.Select(e => e.Table.Name));
+        Assert.Equal(names, ListedNames());
+        var added = Tree.Find("//EventPanel/entities").GetComponentsInChildren<EntityStringInfo>().Select(r => (IEntityClipContext)r.Context).ToList();
         Assert.Equal(Enumerable.Range(0, names.Length), added.Select(e => e.Table.Order));
 
         // An air track keeps its altitudes; a ground track's points take the ground's (flat 0 on the stand-in map).
@@ -149,12 +76,13 @@ public class FileManagerTests
         var hut = (PlacemarkContext)added[7];
         Assert.Equal((7.02, 46.02, 2100.0, ObjectType.Placemark), (hut.Table.Longitude, hut.Table.Latitude, hut.Table.Altitude, hut.Table.ObjectType));
 
-        // The camera left its start (0°, 30°) for the middle of what came in.
-        Assert.InRange(open.Camera.Position.X, 6.6, 7.11);
-        Assert.InRange(open.Camera.Position.Y, 46.0, 46.51);
+        // The camera left its start for the middle of what came in.
+        var camera = Tree.Find("ArcGISMap/ArcGISCamera").GetComponent<ArcGISLocationComponent>();
+        Assert.InRange(camera.Position.X, 6.6, 7.11);
+        Assert.InRange(camera.Position.Y, 46.0, 46.51);
 
         Runner.Execute("quit");
-        using var connection = new SQLiteConnection(Path.Combine(open.Dir, "help_users_desk.db"), true);
+        using var connection = MainWindow.OpenDatabase(dir);
         Assert.Equal(new[] { "Flight", "Flight", "Ridge", "Way" }, connection.Table<TrackTable>().OrderBy(t => t.Order).Select(t => t.Name));
         Assert.Equal(11, connection.Table<PointTable>().Count());
         Assert.Equal(2, connection.Table<ObjectTable>().ToList().Count(o => pin.SequenceEqual(o.ImageData ?? new byte[0])));
@@ -163,16 +91,19 @@ public class FileManagerTests
     [Fact]
     public void ACancelledDialogImportsNothingAndBadFilesAreNamedInOneWarningWhileTheOthersComeIn()
     {
-        var open = StartWithAnOpenEvent();
+        MainWindow.Start(MainWindow.NewDataDir());
+        MainWindow.CreateEvent(0, "Lake");
+        MainWindow.OpenEvent(0);
 
-        open.LoadButton.onClick.Invoke();
+        Runner.Execute("click //EventPanel/loadEntityButton");
         Runner.Execute("wait 0.1");
-        Assert.Empty(open.Context.Entities);
+        Assert.Empty(ListedNames());
         Assert.Null(MessageShown());
 
-        var added = Import(open, Data("damaged.gpx"), Data("notes.txt"), Data("broken.kmz"), Data("way.gpx"));
+        MainWindow.Import(1, Data("damaged.gpx"), Data("notes.txt"), Data("broken.kmz"), Data("way.gpx"));
 
-        Assert.Equal("Way", added.Single().Table.Name);
+        Assert.Equal(new[] { "Way" }, ListedNames());
         Assert.Contains("damaged.gpx, notes.txt, broken.kmz", MessageShown());
+        Runner.Execute("quit");
     }
 }

@@ -7,8 +7,8 @@ namespace UnityBuildingBlocks
 {
     /// <summary>
     /// The row of an entity in the event or clip panel: a click selects it, a double click opens
-    /// it, a double click on the name renames it; the toggles switch a track's activity and an
-    /// entity's visibility.
+    /// it, a second click after a pause (the name's slow double click) renames it; the toggles
+    /// switch a track's activity and an entity's visibility.
     /// </summary>
     public class EntityStringInfo : MonoBehaviour, IPointerClickHandler
     {
@@ -102,6 +102,7 @@ namespace UnityBuildingBlocks
                 return;
             }
             _onClick?.Invoke();
+            nameText.OnPointerClick(eventData);
         }
 
         // An empty name keeps the old one.

@@ -58,9 +58,11 @@ namespace Player
             return sb.ToString();
         }
 
-        // Whether an active text or input field in the object or below it contains text.
+        // Whether an active text or input field in the object or below it, or what tree prints of the object itself (a
+        // button's state, a toggle's value, its place), contains text.
         public static bool Shows(GameObject go, string text) =>
-            go.GetComponentsInChildren<TMP_InputField>().Any(f => (f.text ?? "").Contains(text))
+            string.Join(", ", Details(go)).Contains(text)
+            || go.GetComponentsInChildren<TMP_InputField>().Any(f => (f.text ?? "").Contains(text))
             || go.GetComponentsInChildren<TMP_Text>().Any(t => t.enabled && (t.text ?? "").Contains(text));
 
         private static void Print(StringBuilder sb, GameObject go, int depth)
