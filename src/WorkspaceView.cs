@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityBuildingBlocks;
 using UnityEngine;
@@ -41,7 +42,7 @@ public class WorkspaceView : MonoBehaviour
         };
 
         _navigation = new ListNavigationController<EventStringInfo>(
-            getAllItems: () => _eventUIMap.Values,
+            getAllItems: () => _eventUIMap.Values.OrderBy(e => e.transform.GetSiblingIndex()),
             getCurrentHighlighted: () => FindCurrentHighlighted(),
             onSelect: (ui) => InvokeSelectionCallback(ui)
         );

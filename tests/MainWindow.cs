@@ -17,7 +17,7 @@ internal static class MainWindow
 
     public static string Database(string dir) => Path.Combine(dir, "help_users_desk.db");
 
-    public static string Row(string list, int index) => list + (list == Workspace ? "EventRow(Clone)" : "EntityRow(Clone)") + (index == 0 ? "" : $"[{index}]");
+    public static string Row(string list, int index) => list + (list == Workspace ? "EventRow(Clone)" : "EntityRow(Clone)") + $"[{index}]";
 
     // Starts the main window on the folder (past the login) and waits until it has started: the workspace's top bar
     // then offers no import.
@@ -64,4 +64,11 @@ internal static class MainWindow
     }
 
     public static SQLiteConnection OpenDatabase(string dir) => new SQLiteConnection(Database(dir), true);
+
+    // Runs frames until the saved data in the folder's database is as the check says (saves run in the background).
+    public static bool Saved(string dir, Func<SQLiteConnection, bool> check) => Runner.Until(() =>
+    {
+        using var db = OpenDatabase(dir);
+        return check(db);
+    }, 10);
 }
