@@ -281,6 +281,10 @@ namespace Player
             finally
             {
                 keys.ForEach(Host.KeyUp);
+                if (keys.Count > 0)
+                {
+                    Frame();
+                }
             }
         }
 
