@@ -23,6 +23,9 @@ internal static class MainWindow
     // then offers no import.
     public static void Start(string dir)
     {
+        // A quit closes the database in the background (a real quit ends the process): let that close end before the
+        // next start opens the same file.
+        System.Threading.Thread.Sleep(300);
         Runner.Start(dir, "BootScene");
         Runner.Execute("until Canvas/TopBar/ExplorerButtonsSection/ImportButton \"not interactable\"");
     }
