@@ -111,9 +111,9 @@ public class ContextMenuInputHandler : MonoBehaviour
         }
         
         MapEnviroment mapEnviroment = GetMapEnvironment();
-        List<ContextMenuEntry> items = builder.GetMenu(_explorerControllers, mapEnviroment);
+        List<ContextMenuEntry> items = builder?.GetMenu(_explorerControllers, mapEnviroment);
 
-        if (items.Count > 0)
+        if (items?.Count > 0)
         {
             _menuController.Show(items, Input.mousePosition);
             Dispatcher.Default.Pub(new ClickedOnMapMsg(mapEnviroment.ArcGISPoint));

@@ -331,6 +331,7 @@ public class EventController : IEntityContextSource, IEntityContextConsumer, ISe
     internal void DeleteSelectedEntities()
     {
         int entitiesCount = SelectionManager.Selected.Count;
+        if (entitiesCount == 0) return;
 
         var msgText = entitiesCount == 1
             ? "Delete the selected item from the Event?"

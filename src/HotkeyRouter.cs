@@ -41,6 +41,9 @@ public class HotkeyRouter : MonoBehaviour
         }
     }
 
+    // The contexts belong to the scene the router is in.
+    private void OnDestroy() => Contexts.Clear();
+
     private static bool IsTyping()
     {
         var selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;

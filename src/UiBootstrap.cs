@@ -77,6 +77,7 @@ public class UiBootstrap : MonoBehaviour
         globalLineScaler.Init(_eventController, sceneEntitiesController);
         autoTrackRebaseController.Init(_eventController, clipController, recorderController);
         contextMenuInputHandler.Init(contextMenuController, new ExplorerControllers(workspaceController, _eventController, clipController));
+        JoinEntityHotkeys(clipController);
 
         workspaceView.Init();
         eventView.Init();
@@ -94,6 +95,12 @@ public class UiBootstrap : MonoBehaviour
         };
 
         workspaceController.Open(workspace, user?.LastEventId);
+    }
+
+    // The hotkeys of the event and clip panels.
+    private void JoinEntityHotkeys(ClipController clipController)
+    {
+        HotkeyRouter.RegisterContext(new EntityPanelHotkeys(_eventController, clipController));
     }
 
     // The event's content is loaded the first time it opens.
