@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Generic;
+using Esri.ArcGISMapsSDK.Components;
 using Esri.HPFramework;
 using MVC.Entity;
 using MVC.EntityProperty;
 using MVC.EntityProperty.Object3D.Properties;
+using ObjectsBrowser.Scripts.Controller;
+using ObjectsBrowser.Scripts.View;
 using PeldarenGIS.Geointerface;
 using UnityEngine;
 
@@ -42,6 +46,7 @@ public class UiBootstrap : MonoBehaviour
     [SerializeField] private ContextMenuController contextMenuController;
     [SerializeField] private ContextMenuInputHandler contextMenuInputHandler;
     [SerializeField] private ProcessingSettingsContainer processingSettings;
+    [SerializeField] private ObjectBrowserView objectBrowserView;
 
     private readonly HashSet<EventContext> _loadedEvents = new();
     private ContextDataLoader _loader;
@@ -78,6 +83,7 @@ public class UiBootstrap : MonoBehaviour
         autoTrackRebaseController.Init(_eventController, clipController, recorderController);
         contextMenuInputHandler.Init(contextMenuController, new ExplorerControllers(workspaceController, _eventController, clipController));
         JoinEntityHotkeys(clipController);
+        JoinObjectsBrowser(uploadProvider);
 
         workspaceView.Init();
         eventView.Init();
@@ -101,6 +107,19 @@ public class UiBootstrap : MonoBehaviour
     private void JoinEntityHotkeys(ClipController clipController)
     {
         HotkeyRouter.RegisterContext(new EntityPanelHotkeys(_eventController, clipController));
+    }
+
+    // The 3D browser places the model picked from the server's catalogue; without the server its catalogue stays empty.
+    private async void JoinObjectsBrowser(EntityUploadProvider uploadProvider)
+    {
+        try
+        {
+            await new ObjectsBrowserController().InitAsync(objectBrowserView, uploadProvider, mapCamera.GetComponent<ArcGISLocationComponent>());
+        }
+        catch (Exception e)
+        {
+            Debug.LogWarning($"[ObjectsBrowser] Catalogue not loaded: {e.Message}");
+        }
     }
 
     // The event's content is loaded the first time it opens.

@@ -29,6 +29,7 @@ using SceneObjects.SceneSpawners;
 using Server;
 using Shared;
 using TMPro;
+using UnityBuildingBlocks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -198,6 +199,49 @@ public class BrowserTests : IDisposable
         Assert.False(view.GetComponent<Canvas>().enabled);
     }
 
+    // The tile of an item, by its name, among the tiles the search field leaves.
+    private static string Tile(string name)
+    {
+        var shown = Tree.Find("//ObjectBrowserView/Scroll/Content").GetComponentsInChildren<ItemView>().ToList();
+        return $"//Content/ItemView(Clone)[{shown.FindIndex(t => t.ItemName == name)}]";
+    }
+
+    private static ArcGisObjectMovement[] Models() => Tree.Find("ArcGISMap/SceneEntities/Objects3D")
+        .GetComponentsInChildren<ArcGisObjectMovement>().Where(m => m.name == "Model(Clone)").ToArray();
+
+    private static string ModelOf(ArcGisObjectMovement model) => ((ObjectTable)model.GetComponent<Object3D>().Context.Table).PrefabId;
+
+    [Fact]
+    public void TheMapMenuOpensTheBrowserForANewModelAtTheClickedSpotAndItsPanelSwapsTheModelInPlace()
+    {
+        MenuTests.StartWithANewEvent(_dir);
+        var browser = Tree.Find("//ObjectBrowserView").GetComponent<Canvas>();
+        Assert.True(Runner.Until(() => Tree.Find("//Content/ItemView(Clone)[3]") != null));
+        MenuTests.Choose("mapclick 6.62 46.5 right", "New 3D-object");
+        MenuTests.Answer("continueButton");
+        Assert.True(browser.enabled);
+        Do("type //ObjectBrowserView/filterInput mast");
+        Assert.Equal(new[] { "Tower" }, Tree.Find("//Content").GetComponentsInChildren<ItemView>().Select(t => t.ItemName));
+        Do("type //ObjectBrowserView/filterInput");
+        Do($"click {Tile("Tower")}", "click //ObjectBrowserView/_selectBtn");
+        Assert.True(Runner.Until(() => Models().Length == 1));
+        Assert.False(browser.enabled);
+        var position = Models()[0].GetComponent<ArcGISLocationComponent>().Position;
+        Assert.Equal(("tower", 6.62, 46.5), (ModelOf(Models()[0]), Math.Round(position.X, 4), Math.Round(position.Y, 4)));
+        Assert.Single(Tree.Find("//EventPanel/entities").GetComponentsInChildren<EntityStringInfo>());
+
+        Do("dclick //EventPanel/entities/EntityRow(Clone)", "click //MainSection/_targetButton");
+        MenuTests.Answer("continueButton");
+        Do($"dclick {Tile("House")}");
+        Assert.True(Runner.Until(() => Models().Length == 1 && ModelOf(Models()[0]) == "house"));
+        Assert.Equal(position.X, Models()[0].GetComponent<ArcGISLocationComponent>().Position.X, 9);
+        Assert.Single(Tree.Find("//EventPanel/entities").GetComponentsInChildren<EntityStringInfo>());
+        Assert.True(Runner.Until(() => MenuTests.SavedObjects(_dir).Select(o => o.PrefabId).SequenceEqual(new[] { "house" })));
+        var saved = MenuTests.SavedObjects(_dir).Single();
+        Assert.Equal((ObjectType.Object3D, 6.62, 46.5), (saved.ObjectType, Math.Round(saved.Longitude, 4), Math.Round(saved.Latitude, 4)));
+        Runner.Quit();
+    }
+
     [Fact]
     public void ApplyWithNoTileSelectedOnlySaysSo()
     {
@@ -297,7 +341,7 @@ public class BrowserTests : IDisposable
 
         string icon = Path.Combine(_dir, "icon.png");
         File.WriteAllBytes(icon, new Texture2D(3, 3).EncodeToPNG());
-        Do("type //GroupInput transport", "type //SearchInput \"tall mast\"", "type //SortInput 3", "type //SizeInput 2.5",
+        Do("type //GroupInput transport", "type //SearchInput \"tall mast\"", "type //SortInput 3", "type //SizeInput 2,5",
             "type //AliasInput \"Big tower\"", $"files {icon}", "click //IconBtn",
             "type //FramesInput 2", "type //RotateInput 90", "click //MakeFramesBtn");
         int frames = 0;

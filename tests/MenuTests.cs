@@ -24,16 +24,19 @@ public class MenuTests : IDisposable
 
     private static string Data(string name, [CallerFilePath] string here = null) => Path.Combine(Path.GetDirectoryName(here), "Data", name);
 
-    private static void Do(params string[] commands)
+    internal static void Do(params string[] commands)
     {
         foreach (string command in commands)
             Runner.Execute(command);
     }
 
-    private void OpenNewEvent()
+    private void OpenNewEvent() => StartWithANewEvent(_dir);
+
+    // The main window on a fresh data folder, with a new event open.
+    internal static void StartWithANewEvent(string dir)
     {
         Dispatcher.Default.UnsubAll();
-        Runner.Start(_dir, "BootScene");
+        Runner.Start(dir, "BootScene");
         // The start is over once the top bar shows the workspace's buttons.
         Assert.True(Runner.Until(() => Tree.Find("//ImportButton")?.GetComponent<Button>().interactable == false));
         Do("click //WorkspacePanel/createEventButton", "until //WorkspacePanel/events/EventRow(Clone)", "click //WorkspacePanel/events/EventRow(Clone)");
@@ -57,7 +60,7 @@ public class MenuTests : IDisposable
         return Tree.Find(Menu).GetComponentsInChildren<ContextMenuItem>();
     }
 
-    private static void Choose(string rightClick, string label)
+    internal static void Choose(string rightClick, string label)
     {
         int index = Array.FindIndex(OpenMenu(rightClick), item => item.Label.text == label);
         Assert.True(index >= 0, label);
@@ -74,13 +77,15 @@ public class MenuTests : IDisposable
     private static List<PlacemarkerObject> MapPlacemarks(string name) =>
         Tree.Find("ArcGISMap/SceneEntities/Placemarks").GetComponentsInChildren<PlacemarkerObject>().Where(p => p.Context.Table.Name == name).ToList();
 
-    private List<ObjectTable> SavedObjects()
+    private List<ObjectTable> SavedObjects() => SavedObjects(_dir);
+
+    internal static List<ObjectTable> SavedObjects(string dir)
     {
-        using var connection = new SQLiteConnection(Path.Combine(_dir, "help_users_desk.db"));
+        using var connection = new SQLiteConnection(Path.Combine(dir, "help_users_desk.db"));
         return connection.Table<ObjectTable>().ToList();
     }
 
-    private static void Answer(string button)
+    internal static void Answer(string button)
     {
         Assert.True(Runner.Until(() => Tree.Find("//SystemBoxView/root") != null));
         Do($"click //SystemBoxView/root/{button}");

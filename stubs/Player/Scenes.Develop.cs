@@ -9,7 +9,10 @@ using MVC.Entity;
 using MVC.EntityProperty;
 using MVC.EntityProperty.Object3D.Movement;
 using MVC.EntityProperty.Object3D.Properties;
+using MVC.EntityProperty.Object3D.Properties.Levitation;
+using ObjectsBrowser.Scripts.View;
 using PeldarenGIS.Geointerface;
+using Preview;
 using TMPro;
 using UnityBuildingBlocks;
 using UnityEngine;
@@ -62,6 +65,7 @@ namespace Player
             Timeline(canvas);
             ContextMenu(canvas);
             map.AddComponent<MapCMB>();
+            ObjectsBrowser(canvas);
             Recorder(canvas, map);
             MessageBox(canvas);
         }
@@ -278,6 +282,41 @@ namespace Player
             controller.ItemPrefab = item.GetComponent<ContextMenuItem>();
             menu.SetActive(false);
             Child(canvas, "ContextMenuInput", typeof(ContextMenuInputHandler));
+        }
+
+        // The 3D browser, closed (its canvas disabled): a scroll view whose content (250 wide) takes the category names
+        // (30 high) and the item tiles (100 by 100, a white border); the preview maker of the operator's frames.
+        private static void ObjectsBrowser(GameObject canvas)
+        {
+            GameObject browser = Child(canvas, "ObjectBrowserView", typeof(Canvas), typeof(ObjectBrowserView));
+            browser.GetComponent<Canvas>().enabled = false;
+            var view = browser.GetComponent<ObjectBrowserView>();
+            view.contentRect = Child(Child(browser, "Scroll", typeof(ScrollRect)), "Content").GetComponent<RectTransform>();
+            view.contentRect.sizeDelta = new Vector2(250, 0);
+            GameObject tile = Prefab("ItemView", typeof(RectTransform), typeof(Image), typeof(ItemView));
+            tile.layer = UiLayer;
+            tile.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 100);
+            tile.GetComponent<Image>().color = Color.white;
+            Child(tile, "TagsTMP", typeof(TextMeshProUGUI));
+            Child(tile, "AliasTMP", typeof(TextMeshProUGUI));
+            view.itemPrefab = tile.GetComponent<ItemView>();
+            GameObject name = Prefab("CategoryNameView", typeof(RectTransform), typeof(CategoryNameView));
+            name.layer = UiLayer;
+            name.GetComponent<RectTransform>().sizeDelta = new Vector2(250, 30);
+            view.categoryNameViewPrefab = name.GetComponent<CategoryNameView>();
+            Root("PreviewMaker", typeof(PreviewMaker));
+
+            // A model is swapped from the 3D-object panel's main section: its target button; the panel's visibility
+            // button shows an image. Made here while the panel's own part of the table has them not.
+            Transform panel = canvas.transform.Find("PropPanel");
+            if (panel.Find("visibleButton") == null)
+            {
+                Child(panel.gameObject, "visibleButton", typeof(Image), typeof(Button));
+            }
+            if (panel.GetComponentInChildren<MainSectionView>(true) == null)
+            {
+                Child(panel.Find("Object3DProperties").gameObject, "MainSection", typeof(MainSectionView));
+            }
         }
 
         // The timeline under the map: the slider, its hover detector, the play button.

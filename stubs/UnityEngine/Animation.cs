@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine): Animator, ParticleSystem, AnimationCurve and AssetBundle (inert or placeholder).
+// Stand-in for UnityEngine (Unity engine): Animator and ParticleSystem (inert), AnimationCurve.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -89,40 +89,6 @@ namespace UnityEngine
                 }
             }
             return keys[keys.Length - 1].value;
-        }
-    }
-
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
-        public AssetBundle assetBundle { get; internal set; }
-    }
-
-    public class AssetBundleRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
-
-    public class AssetBundle : Object
-    {
-        private readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
-
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
-        {
-            var request = new AssetBundleCreateRequest { assetBundle = binary == null || binary.Length == 0 ? null : new AssetBundle { name = "bundle" } };
-            request.Finish();
-            return request;
-        }
-
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
-        {
-            if (!assets.TryGetValue(name, out Object asset))
-            {
-                asset = Placeholder.Asset(typeof(T), name);
-                assets[name] = asset;
-            }
-            var request = new AssetBundleRequest { asset = asset };
-            request.Finish();
-            return request;
         }
     }
 }

@@ -83,11 +83,12 @@ namespace MVC.EntityProperty.Object3D.Properties.Operator
         
         private void OnSizeMulChanged(string value)
         {
-            // Parsed with the current culture. The arrow control is updated without notify so
-            // OnSizeArrow doesn't echo back.
-            if(float.TryParse(value, out var result))
+            // The field shows the size with a decimal comma, so a comma or a point is read as one. The arrow control
+            // is updated without notify so OnSizeArrow doesn't echo back.
+            value = value.Replace(",", ".");
+            if(float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
             {
-                CategoriesHolder.GetItem(ObjectTable.PrefabId).OperatorSize = double.Parse(value);
+                CategoriesHolder.GetItem(ObjectTable.PrefabId).OperatorSize = double.Parse(value, CultureInfo.InvariantCulture);
                 _sizeControl.SetValueWithoutNotify(result);
                 Changed?.Invoke();
             }
@@ -110,7 +111,7 @@ namespace MVC.EntityProperty.Object3D.Properties.Operator
                     CategoryId = _groupInput.text,
                     SortOrder = int.Parse(_sortInput.text),
                     SearchPattern = _searchInput.text,
-                    OperatorSize = float.Parse(_sizeInput.text),
+                    OperatorSize = float.Parse(_sizeInput.text.Replace(",", "."), CultureInfo.InvariantCulture),
                     UploadPreview = _uploadToggle.isOn,
                     Alias = _aliasInput.text,
                     Icon = _icon
