@@ -204,10 +204,14 @@ public class ClipView : MonoBehaviour
         _versionRows[version] = row;
     }
 
+    /// <summary>
+    /// Also shows each row's order, which saving numbers after the row is made.
+    /// </summary>
     public void HighlightVersion(IVersionContext version)
     {
         foreach (var (each, row) in _versionRows)
         {
+            row.UpdateOrder();
             row.SetHighlight(each == version);
         }
     }

@@ -118,14 +118,16 @@ public class TrackFollowingView : MonoBehaviour, IVersionView
         {
             OnChanged?.Invoke();
             OnSideViewAngleChanged?.Invoke(angle);
-            OnEdited?.Invoke();
+            if (!_isInitializing)
+                OnEdited?.Invoke();
         };
 
         _tiltAngleControl.OnAngleChanged += (angle) =>
         {
             OnChanged?.Invoke();
             OnTiltAngleChanged?.Invoke(angle);
-            OnEdited?.Invoke();
+            if (!_isInitializing)
+                OnEdited?.Invoke();
         };
     }
 

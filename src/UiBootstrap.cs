@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Esri.HPFramework;
 using MVC.Entity;
 using MVC.EntityProperty;
@@ -93,7 +94,46 @@ public class UiBootstrap : MonoBehaviour
             sceneEntitiesController.InitWorkspaceObjects();
         };
 
+        JoinClips(clipController);
+
         workspaceController.Open(workspace, user?.LastEventId);
+    }
+
+    // A clip opens when it is created or double-clicked in the event; its quit returns to the event.
+    private void JoinClips(ClipController clipController)
+    {
+        clipController.SetProcessingResolver(type => type switch
+        {
+            ClipType.TrackFollowing => trackFollowingProcessing,
+            ClipType.CirclingAround => circlingAroundProcessing,
+            ClipType.PointToPoint => pointToPointProcessing,
+            _ => null
+        });
+        trackFollowingProcessing.Init(clipController);
+        trackFollowingProcessing.SetVersionView(clipView.TrackFollowingView);
+        circlingAroundProcessing.Init(clipController);
+        pointToPointProcessing.Init(clipController, clipView.PointToPointView);
+        _eventController.OnClipCreated += clip => OpenClip(clipController, clip, true);
+        _eventController.OnEntityUIClicked += entity =>
+        {
+            if (entity is ClipContext clip) OpenClip(clipController, clip, false);
+        };
+        clipController.OnQuitButtonClicked += () =>
+        {
+            panelSwitcher.Switch(ExplorerPanelType.Event);
+            _eventController.Open(_eventController.GetContext);
+        };
+    }
+
+    // A saved clip's content is loaded from the database once its last save is done; a new one shows the
+    // event's entities.
+    private async void OpenClip(ClipController clipController, ClipContext clip, bool isNew)
+    {
+        await ContextDataSaver.CurrentSaveTask;
+        var pool = _eventController.GetContext.Entities.OfType<IEntityClipContext>().ToList();
+        var context = isNew ? clip : await _loader.LoadClipContentAsync(clip, pool);
+        panelSwitcher.Switch(ExplorerPanelType.Clip);
+        await clipController.Open(context, isNew);
     }
 
     // The event's content is loaded the first time it opens.

@@ -52,6 +52,7 @@ namespace Player
             Set(canvas.AddComponent<UIController>(), "explorerPanel", explorer.GetComponent<CanvasGroup>());
             Set(explorer.AddComponent<HorizontalPanelController>(), "panel", explorer.GetComponent<RectTransform>());
             ExplorerPanels(explorer);
+            VersionViewControls(explorer.transform.Find("ClipPanel").gameObject);
             TopBar(canvas);
             PropPanel(canvas);
             Child(canvas, "UIScale", typeof(UIScaleManager), typeof(UIScaleController));
@@ -211,6 +212,26 @@ namespace Player
             Set(switcher, "workspacePanel", workspace);
             Set(switcher, "eventPanel", eventPanel);
             Set(switcher, "clipPanel", clip);
+        }
+
+        // The version views' dials and arrow controls: each field its own control (filling would give one to all).
+        private static void VersionViewControls(GameObject clip)
+        {
+            foreach (string view in new[] { "trackFollowingView", "circlingAroundView" })
+            {
+                Component owner = clip.transform.Find(view).GetComponent<MonoBehaviour>();
+                Set(owner, "_altitudeControl", Child(owner.gameObject, "_altitudeControl", typeof(AltitudeArrowControl)).GetComponent<AltitudeArrowControl>());
+                string[] dials = view == "trackFollowingView" ? new[] { "_sideViewAngleControl", "_tiltAngleControl" } : new[] { "_startAngleControl", "_sideTiltControl" };
+                foreach (string dial in dials)
+                {
+                    Set(owner, dial, Child(owner.gameObject, dial, typeof(RotateAroundPointUI)).GetComponent<RotateAroundPointUI>());
+                }
+            }
+            // The radius slider is logarithmic over 100 m to 1000 km.
+            GameObject radius = Child(clip.transform.Find("circlingAroundView").gameObject, "_radiusLogSlider", typeof(Slider), typeof(LogSlider));
+            radius.GetComponent<Slider>().minValue = 100;
+            radius.GetComponent<Slider>().maxValue = 1_000_000;
+            Set(radius.GetComponent<LogSlider>(), "_slider", radius.GetComponent<Slider>());
         }
 
         // A list that rows are dragged in: stacked top to bottom.

@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Player;
+using SQLite;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+// Clips as the main window makes them: an event with flight.kml's track and two placemarks, a clip from the
+// explorer's menu, its key and entity lists, its versions, what quitting and reopening keep.
+[Collection("Host")]
+public class ClipTests : IDisposable
+{
+    internal const int CirclingAround = 0, TrackFollowing = 1, PointToPoint = 2;
+
+    private static string Data(string name, [CallerFilePath] string here = null) => Path.Combine(Path.GetDirectoryName(here), "Data", name);
+
+    internal static string Db(string dir) => Path.Combine(dir, "help_users_desk.db");
+
+    // A new data folder with one event holding Flight, Harbour and Castle, open in the event panel.
+    internal static string StartWithTheFlightEvent()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "clip-tests", Guid.NewGuid().ToString());
+        Runner.Start(dir, "BootScene");
+        // The start has joined the top bar once the import button waits for an open event.
+        Assert.True(Runner.Until(() => Tree.Find("Canvas/TopBar/ExplorerButtonsSection/ImportButton") is { } button
+            && !button.GetComponent<UnityEngine.UI.Button>().interactable));
+        Runner.Execute("click Canvas/TopBar/ExplorerButtonsSection/AddEventButton");
+        Runner.Execute("until //WorkspacePanel/events/EventRow(Clone)");
+        Runner.Execute("click //WorkspacePanel/events/EventRow(Clone)");
+        Runner.Execute("until //EventPanel/loadEntityButton");
+        Runner.Execute("files " + Data("flight.kml"));
+        Runner.Execute("click //EventPanel/loadEntityButton");
+        Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[2]");
+        return dir;
+    }
+
+    // The explorer menu's "New Clip …" item: 0 Circling Around, 1 Track Following, 2 Point-to-Point.
+    internal static void NewClip(int item)
+    {
+        Runner.Execute("rclick //EventPanel/entities");
+        Runner.Execute($"until Canvas/ContextMenu/Container/ContextMenuItem(Clone)[{item}]");
+        Runner.Execute($"click Canvas/ContextMenu/Container/ContextMenuItem(Clone)[{item}]");
+    }
+
+    // Flight, then Harbour, then Castle: Harbour becomes the start, Castle is dropped before it and takes the start.
+    internal static void NewTrackFollowingClipFromCastleToHarbour()
+    {
+        NewClip(TrackFollowing);
+        Runner.Execute("until //ClipPanel/entities/EntityRow(Clone)[2]");
+        Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[1] //ClipPanel/keys");
+        Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[1] //ClipPanel/keys");
+    }
+
+    // "name segment" of each row of a list of the clip panel.
+    internal static List<string> Rows(string list) =>
+        Tree.Find("//ClipPanel/" + list).transform.Cast<Transform>()
+            .Select(row => (Text(row, "nameText/displayText") + " " + Text(row, "segmentText")).Trim()).ToList();
+
+    private static string Text(Transform row, string path) => row.Find(path).GetComponent<TMP_Text>().text;
+
+    // The clip's save on quitting is done.
+    internal static void Saved()
+    {
+        Runner.Execute("wait 0.2");
+        Assert.True(Runner.Until(() => ContextDataSaver.CurrentSaveTask.IsCompleted));
+    }
+
+    internal static string Input(string path) => Tree.Find(path).GetComponent<TMP_InputField>().text;
+
+    // Returns what the event panel shows between.
+    private static string QuitAndReopenTheClip()
+    {
+        Runner.Execute("click //ClipPanel/quitButton");
+        Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[3]");
+        Runner.Execute("wait 0.3");
+        string eventPanel = Tree.Print("//EventPanel");
+        Runner.Execute("dclick //EventPanel/entities/EntityRow(Clone)[3]");
+        Runner.Execute("until //ClipPanel");
+        Runner.Execute("wait 0.3");
+        return eventPanel;
+    }
+
+    public void Dispose()
+    {
+        Shared.UserHolder.UserInfo.IsOperator = false;
+        Runner.Quit();
+    }
+
+    [Fact]
+    public void ATrackFollowingClipKeepsItsKeysAndNameOnReopeningAndAfterARestart()
+    {
+        string dir = StartWithTheFlightEvent();
+        NewTrackFollowingClipFromCastleToHarbour();
+        Runner.Execute("click //ClipPanel/clipNameText");
+        Runner.Execute("wait 0.3");
+        Runner.Execute("click //ClipPanel/clipNameText");
+        Runner.Execute("type //ClipPanel/clipNameText/inputField \"Lake tour\"");
+
+        Assert.Equal(new[] { "Castle StartPoint", "Harbour FinishPoint" }, Rows("keys"));
+        Assert.Equal(new[] { "Flight" }, Rows("entities"));
+        Assert.Contains("Clip \"Lake tour\"", QuitAndReopenTheClip());
+        Assert.Equal(new[] { "Castle StartPoint", "Harbour FinishPoint" }, Rows("keys"));
+
+        Saved();
+        Runner.Execute("quit");
+        Runner.Start(dir, "BootScene");
+        Runner.Execute("until //WorkspacePanel/events/EventRow(Clone)");
+        Runner.Execute("click //WorkspacePanel/events/EventRow(Clone)");
+        Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[3]");
+        Runner.Execute("dclick //EventPanel/entities/EntityRow(Clone)[3]");
+        Runner.Execute("until //ClipPanel/keys/EntityRow(Clone)[1]");
+        Assert.Equal(new[] { "Castle StartPoint", "Harbour FinishPoint" }, Rows("keys"));
+        Assert.Equal("Clip \"Lake tour\"", Tree.Find("//ClipPanel/clipNameText/displayText").GetComponent<TMP_Text>().text);
+    }
+
+    [Fact]
+    public void VersionsComeBackWhenClickedAnEqualSetAddsNoneAndTheOneUsedLastReopens()
+    {
+        string dir = StartWithTheFlightEvent();
+        NewClip(CirclingAround);
+        Runner.Execute("until //ClipPanel/circlingAroundView");
+        Runner.Execute("type //ClipPanel/circlingAroundView/_altitudeInput 20000");
+        Runner.Execute("click //ClipPanel/saveVersionButton");
+        Runner.Execute("until //ClipPanel/versions/VersionRow(Clone)");
+        Runner.Execute("wait 0.5");
+        Runner.Execute("type //ClipPanel/circlingAroundView/_sideTiltInput 15");
+        Runner.Execute("set //ClipPanel/circlingAroundView/_reverseToggle on");
+        Runner.Execute("click //ClipPanel/saveVersionButton");
+        Runner.Execute("until //ClipPanel/versions/VersionRow(Clone)[1]");
+        Runner.Execute("wait 0.5");
+
+        Runner.Execute("click //ClipPanel/versions/VersionRow(Clone)");
+        Runner.Execute("wait 0.5");
+        Assert.Equal("20000", Input("//ClipPanel/circlingAroundView/_altitudeInput"));
+        Assert.Equal("0", Input("//ClipPanel/circlingAroundView/_sideTiltInput"));
+        Assert.Contains("toggle off", Tree.Print("//ClipPanel/circlingAroundView/_reverseToggle"));
+        // The second version's values again: saving selects it instead of adding a third.
+        Runner.Execute("type //ClipPanel/circlingAroundView/_sideTiltInput 15");
+        Runner.Execute("set //ClipPanel/circlingAroundView/_reverseToggle on");
+        Runner.Execute("click //ClipPanel/saveVersionButton");
+        Runner.Execute("wait 0.5");
+        Assert.Null(Tree.Find("//ClipPanel/versions/VersionRow(Clone)[2]"));
+
+        Runner.Execute("click //ClipPanel/versions/VersionRow(Clone)/deleteButton");
+        QuitAndReopenTheClip();
+        Assert.Null(Tree.Find("//ClipPanel/versions/VersionRow(Clone)[1]"));
+        Assert.Contains("v.1", Tree.Print("//ClipPanel/versions"));
+        Assert.Equal("15", Input("//ClipPanel/circlingAroundView/_sideTiltInput"));
+        Saved();
+        Runner.Execute("quit");
+        using var db = new SQLiteConnection(Db(dir), true);
+        var version = db.Table<CirclingAroundTable>().Single();
+        Assert.Equal((15, true, 1), (version.SideTilt, version.Reverse, version.Order));
+        Assert.Equal(version.Id, db.Table<ClipTable>().Single().LastVersionId);
+    }
+
+    [Fact]
+    public void QuittingAfterAComputeSavesTheEditedParametersAsAVersionAndWithoutOneDropsThem()
+    {
+        string dir = StartWithTheFlightEvent();
+        NewClip(CirclingAround);
+        Runner.Execute("until //ClipPanel/circlingAroundView");
+        Runner.Execute("type //ClipPanel/circlingAroundView/_altitudeInput 25000");
+        Runner.Execute("click //ClipPanel/quitButton");
+        Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[3]");
+        NewClip(CirclingAround);
+        Runner.Execute("until //ClipPanel/circlingAroundView");
+        Runner.Execute("click //ClipPanel/computeButton");
+        Runner.Execute("wait 0.2");
+        Runner.Execute("type //ClipPanel/circlingAroundView/_altitudeInput 26000");
+        Runner.Execute("click //ClipPanel/quitButton");
+        Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[4]");
+        Saved();
+        Runner.Execute("quit");
+
+        using var db = new SQLiteConnection(Db(dir), true);
+        var clips = db.Table<ClipTable>().OrderBy(c => c.Id).ToList();
+        var version = db.Table<CirclingAroundTable>().Single();
+        Assert.Equal((clips[1].Id, 26000), (version.ClipTableId, version.Altitude));
+        Assert.Equal(version.Id, clips[1].LastVersionId);
+        Assert.Null(clips[0].LastVersionId);
+    }
+
+    [Fact]
+    public void KeysTakeTheirRouteRolesByPlaceAndAKeyDraggedBackLosesItsRole()
+    {
+        string dir = StartWithTheFlightEvent();
+        NewTrackFollowingClipFromCastleToHarbour();
+        Runner.Execute("drag //ClipPanel/keys/EntityRow(Clone) //ClipPanel/entities");
+
+        Assert.Equal(new[] { "Harbour FinishPoint" }, Rows("keys"));
+        Assert.Contains("Castle", Rows("entities"));
+        Runner.Execute($"drag //ClipPanel/entities/EntityRow(Clone)[{Rows("entities").IndexOf("Castle")}] //ClipPanel/keys");
+        Assert.Equal(new[] { "Castle StartPoint", "Harbour FinishPoint" }, Rows("keys"));
+        Runner.Execute("click //ClipPanel/quitButton");
+        Saved();
+        Runner.Execute("quit");
+
+        using var db = new SQLiteConnection(Db(dir), true);
+        var keys = db.Table<ClipEntityTable>().Where(e => e.IsKey).OrderBy(e => e.Order).ToList();
+        var segments = keys.Select(k => db.Table<ClipEntityKeyTable>().Single(d => d.ClipEntityId == k.Id).Segment).ToList();
+        Assert.Equal(new int?[] { (int)SegmentType.StartPoint, (int)SegmentType.FinishPoint }, segments);
+    }
+
+    [Fact]
+    public void APointToPointClipIsRefusedToANonOperatorAndOpensForAnOperator()
+    {
+        StartWithTheFlightEvent();
+        NewClip(PointToPoint);
+        Runner.Execute("until //SystemBoxView/root/messageText \"not ready yet\"");
+        Runner.Execute("click //SystemBoxView/root/closeButton");
+        Assert.Null(Tree.Find("//ClipPanel"));
+
+        Shared.UserHolder.UserInfo.IsOperator = true;
+        NewClip(PointToPoint);
+        Runner.Execute("until //ClipPanel/pointToPointView");
+        Assert.Null(Tree.Find("//ClipPanel/trackFollowingView"));
+        Assert.Contains("Clip \"New\"", Tree.Print("//ClipPanel/clipNameText"));
+    }
+}
