@@ -43,6 +43,7 @@ public class UiBootstrap : MonoBehaviour
     [SerializeField] private ContextMenuController contextMenuController;
     [SerializeField] private ContextMenuInputHandler contextMenuInputHandler;
     [SerializeField] private ProcessingSettingsContainer processingSettings;
+    [SerializeField] private PointToPointBuilder pointToPointBuilder;
 
     private readonly HashSet<EventContext> _loadedEvents = new();
     private ContextDataLoader _loader;
@@ -95,6 +96,7 @@ public class UiBootstrap : MonoBehaviour
         };
 
         JoinClips(clipController);
+        JoinPlayback(clipController);
 
         workspaceController.Open(workspace, user?.LastEventId);
     }
@@ -134,6 +136,56 @@ public class UiBootstrap : MonoBehaviour
         var context = isNew ? clip : await _loader.LoadClipContentAsync(clip, pool);
         panelSwitcher.Switch(ExplorerPanelType.Clip);
         await clipController.Open(context, isNew);
+    }
+
+    // A point-to-point clip flies between the map objects of its keys; an event's play button plays its last
+    // used clip (else its first) without opening the panels, and shows the playing state until the playback ends.
+    private void JoinPlayback(ClipController clipController)
+    {
+        clipController.OnClipOpened += LoadPointToPointMarkers;
+        clipController.OnKeyPanelChanged += () => LoadPointToPointMarkers(clipController.GetContext);
+        clipController.OnEntityDeleted += _ => LoadPointToPointMarkers(clipController.GetContext);
+        EventContext playing = null;
+        workspaceView.OnEventPlayButtonClicked += async (context, isPlaying) =>
+        {
+            if (playing != null)
+            {
+                workspaceView.SetEventPlayingState(playing, false);
+                playing = null;
+                if (VideoPlayer.IsPlaying) videoPlayer.StopPlaybackAtEnd();
+            }
+            if (!isPlaying) return;
+            if (_loadedEvents.Add(context))
+                context.Entities.AddRange((await _loader.LoadEventContentAsync(context.EventTable)).Entities);
+            var clips = context.Entities.OfType<ClipContext>().ToList();
+            var clip = clips.FirstOrDefault(c => c.Table.Id == context.EventTable.LastEntityId
+                && ExplorerConverter.GetEntityType(c.Table) == context.EventTable.LastEntityType) ?? clips.FirstOrDefault();
+            if (clip == null)
+            {
+                workspaceView.SetEventPlayingState(context, false);
+                return;
+            }
+            playing = context;
+            _eventController.Open(context, false, true);
+            await ContextDataSaver.CurrentSaveTask;
+            var pool = context.Entities.OfType<IEntityClipContext>().ToList();
+            await clipController.Open(await _loader.LoadClipContentAsync(clip, pool), false, true);
+        };
+        videoPlayer.OnPlaybackComplete += () =>
+        {
+            if (playing == null) return;
+            workspaceView.SetEventPlayingState(playing, false);
+            playing = null;
+        };
+    }
+
+    private void LoadPointToPointMarkers(ClipContext context)
+    {
+        if (context.Type != ClipType.PointToPoint) return;
+        pointToPointBuilder.Markers.Clear();
+        var storage = sceneEntitiesController.SceneObjectsStorage;
+        pointToPointBuilder.Init(context.Keys.Select(k => storage.TryGetEntity(k, out var c) ? c.SceneObject.gameObject : null)
+            .Where(m => m != null).ToList(), new List<RouteData>(), new List<Unity.Mathematics.double3>());
     }
 
     // The event's content is loaded the first time it opens.

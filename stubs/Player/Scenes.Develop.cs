@@ -305,7 +305,29 @@ namespace Player
         private static void Timeline(GameObject canvas)
         {
             GameObject timeline = Child(canvas, "Timeline", typeof(TimelineCursorController), typeof(VideoPlayer));
-            Child(timeline, "timeLine", typeof(TimelineHoverDetector));
+            GameObject line = Child(timeline, "timeLine", typeof(TimelineHoverDetector));
+            // A strip along the bottom of the screen (the player's UI clicks leave the mouse at 0,0, off it); the
+            // slider and its areas fill it, and show with the label and the play button while it does.
+            ((RectTransform)timeline.transform).anchoredPosition = new Vector2(960, 60);
+            ((RectTransform)timeline.transform).sizeDelta = new Vector2(1600, 80);
+            GameObject slider = Stretch(Child(line, "slider", typeof(Slider), typeof(SliderHoverDetector)));
+            Stretch(line);
+            var controller = timeline.GetComponent<TimelineCursorController>();
+            Set(controller, "_timeLine", slider.GetComponent<Slider>());
+            Set(controller, "_sliderHoverDetector", slider.GetComponent<SliderHoverDetector>());
+            Set(controller, "_slideArea", slider.transform);
+            Set(controller, "_tickArea", Stretch(Child(line, "ticks")).transform);
+            Set(controller, "_timeText", Child(line, "timeText", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            Set(timeline.GetComponent<VideoPlayer>(), "_togglePlayPauseButton", Child(line, "playButton", typeof(Image), typeof(Button)).GetComponent<Button>());
+        }
+
+        private static GameObject Stretch(GameObject child)
+        {
+            var rect = (RectTransform)child.transform;
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
+            return child;
         }
 
         // The record button and what a recording switches: the aspect ratio view, the progress circle.
