@@ -254,13 +254,15 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
 
         if (equalVersion != null)
         {
-            SelectVersion(equalVersion, withCompute);
+            SelectVersion(equalVersion, false);
+            if (withCompute) await Compute();
             return;
         }
 
         await ApplyVersionSave(version);
 
-        SelectVersion(version, withCompute);
+        SelectVersion(version, false);
+        if (withCompute) await Compute();
     }
 
     private async Task ApplyVersionSave(IVersionContext version)

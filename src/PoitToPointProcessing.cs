@@ -192,6 +192,7 @@ public class PoitToPointProcessing : ClipProcessing, IRecordable
             StopCoroutine(_animCoroutine);
         }
 
+        _videoRecorder.SwitchRecorder(true);
         _animCoroutine = StartCoroutine(Processing());
 
         StartCoroutine(Waiter(_animCoroutine));
@@ -205,6 +206,7 @@ public class PoitToPointProcessing : ClipProcessing, IRecordable
         _mapUpdater.SetScalingFactor(2f);
 
         isRecording = false;
+        _videoRecorder.SwitchRecorder(false);
         RecordingFinished?.Invoke();
     }
 

@@ -97,6 +97,7 @@ public class UiBootstrap : MonoBehaviour
 
         JoinClips(clipController);
         JoinPlayback(clipController);
+        JoinRecording(clipController);
 
         workspaceController.Open(workspace, user?.LastEventId);
     }
@@ -176,6 +177,15 @@ public class UiBootstrap : MonoBehaviour
             if (playing == null) return;
             workspaceView.SetEventPlayingState(playing, false);
             playing = null;
+        };
+    }
+
+    // The record button records with the open clip's processing.
+    private void JoinRecording(ClipController clipController)
+    {
+        clipController.OnClipProcessingChanged += processing =>
+        {
+            if (processing is IRecordable recordable) recorderController.UpdateProcessing(recordable);
         };
     }
 

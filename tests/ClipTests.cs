@@ -55,6 +55,22 @@ public class ClipTests : IDisposable
         Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[1] //ClipPanel/keys");
     }
 
+    // Mill, imported too, lies mid-track. Dropped on the list each key goes first: Mill starts, Harbour (the track's first
+    // point) breaks before it, Castle finishes.
+    internal static void NewTrackFollowingClipWithABreakingPointBeforeTheStart()
+    {
+        string mill = Path.Combine(Path.GetTempPath(), "clip-tests", Guid.NewGuid() + "-mill.kml");
+        File.WriteAllText(mill, "<kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><Placemark><name>Mill</name>"
+            + "<Point><coordinates>6.62,46.51</coordinates></Point></Placemark></Document></kml>");
+        Runner.Execute("files " + mill);
+        Runner.Execute("click //EventPanel/loadEntityButton");
+        Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[3]");
+        NewClip(TrackFollowing);
+        Runner.Execute("until //ClipPanel/entities/EntityRow(Clone)[3]");
+        foreach (int row in new[] { 2, 1, 1 })
+            Runner.Execute($"drag //ClipPanel/entities/EntityRow(Clone)[{row}] //ClipPanel/keys");
+    }
+
     // "name segment" of each row of a list of the clip panel.
     internal static List<string> Rows(string list) =>
         Tree.Find("//ClipPanel/" + list).transform.Cast<Transform>()
@@ -105,8 +121,11 @@ public class ClipTests : IDisposable
         Assert.Contains("Clip \"Lake tour\"", QuitAndReopenTheClip());
         Assert.Equal(new[] { "Castle StartPoint", "Harbour FinishPoint" }, Rows("keys"));
 
-        Saved();
+        // The saves that opening starts are done before the program quits, and its connection closes (in the
+        // background) before it starts again.
+        Runner.Execute("wait 1");
         Runner.Execute("quit");
+        System.Threading.Thread.Sleep(500);
         Runner.Start(dir, "BootScene");
         Runner.Execute("until //WorkspacePanel/events/EventRow(Clone)");
         Runner.Execute("click //WorkspacePanel/events/EventRow(Clone)");

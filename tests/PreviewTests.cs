@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
 using Player;
@@ -103,17 +102,7 @@ public class PreviewTests : IDisposable
     public void ABreakingPointBeforeTheStartIsClearedByTheWarningsYes()
     {
         ClipTests.StartWithTheFlightEvent();
-        string mill = Path.Combine(Path.GetTempPath(), "clip-tests", Guid.NewGuid() + "-mill.kml");
-        File.WriteAllText(mill, "<kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><Placemark><name>Mill</name>"
-            + "<Point><coordinates>6.62,46.51</coordinates></Point></Placemark></Document></kml>");
-        Runner.Execute("files " + mill);
-        Runner.Execute("click //EventPanel/loadEntityButton");
-        Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[3]");
-        ClipTests.NewClip(ClipTests.TrackFollowing);
-        Runner.Execute("until //ClipPanel/entities/EntityRow(Clone)[3]");
-        // Dropped on the list each goes first: Mill (mid-track) starts, Harbour (the track's first point) breaks.
-        foreach (int row in new[] { 2, 1, 1 })
-            Runner.Execute($"drag //ClipPanel/entities/EntityRow(Clone)[{row}] //ClipPanel/keys");
+        ClipTests.NewTrackFollowingClipWithABreakingPointBeforeTheStart();
         Assert.Equal(new[] { "Mill StartPoint", "Harbour BreakingPoint", "Castle FinishPoint" }, ClipTests.Rows("keys"));
 
         Runner.Execute("click //ClipPanel/computeButton");

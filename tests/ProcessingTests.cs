@@ -254,7 +254,7 @@ public class ProcessingTests
     }
 
     [Fact]
-    public void PointToPointRecordingReportsProgressAndFinishesWhenTheFlightEnds()
+    public void PointToPointRecordingCapturesReportsProgressAndFinishesWhenTheFlightEnds()
     {
         var map = NewMap();
         Time.captureFramerate = 20;
@@ -271,7 +271,12 @@ public class ProcessingTests
             Set(marker.GetComponent<PlacemarkerObject>(), "Comonents", components);
             ((List<GameObject>)Get(builder, "Markers")).Add(marker);
         }
-        var processing = Awake(Inactive<PoitToPointProcessing>(("_pointToPointBuilder", builder), ("_mapUpdater", updater),
+        // The capture of the recorder's world camera, on an inactive object: it writes no file here.
+        var capture = Inactive<FFmpegOut.CameraCapture>();
+        var recorder = Inactive<VideoRecorder>(("_worldCamera", Inactive<Camera>()), ("_mapUiCamera", Inactive<Camera>()),
+            ("_worldUiCamera", Inactive<Camera>()), ("_worldUiRecorder", capture), ("_worldUiRateController", Inactive<FFmpegOut.FrameRateController>()),
+            ("_worldUiLoadController", Inactive<FFmpegOut.CaptureTileLoadController>()));
+        var processing = Awake(Inactive<PoitToPointProcessing>(("_pointToPointBuilder", builder), ("_mapUpdater", updater), ("_videoRecorder", recorder),
             ("_timelineDataFiller", Inactive<TimelineDataFiller>(("_mapComponent", map))),
             ("_mapCameraHpTransform", new GameObject("Camera", typeof(HPTransform)).GetComponent<HPTransform>()),
             ("_recordingInfo", Awake(Inactive<RecordingInfo>())), ("_pauseValue", Inactive<TMP_InputField>()), ("_flightTimeValue", Inactive<TMP_InputField>())));
@@ -281,10 +286,12 @@ public class ProcessingTests
         processing.RecordingFinished += () => finished = true;
 
         processing.Record(new PointToPointContext(new PtpTable { Altitude = 20000, FlightDuration = 1, PauseDuration = 0 }));
+        Assert.True(capture.enabled);
         for (int frame = 0; frame < 40 && !finished; frame++)
             Host.RunFrame();
 
         Assert.True(finished);
+        Assert.False(capture.enabled);
         Assert.Equal(1f, progress);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for FFmpegOut (FFmpeg video capture for Unity): CameraCapture pipes its camera's (blank) frames to ffmpeg and writes an .mp4.
+// Stand-in for FFmpegOut (FFmpeg video capture for Unity): CameraCapture pipes blank frames of its size to ffmpeg and writes an .mp4.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -71,10 +71,9 @@ namespace FFmpegOut
 
         private void Open(string name)
         {
-            var camera = GetComponent<Camera>();
-            var texture = camera != null ? camera.targetTexture : null;
-            var w = Math.Max(2, (texture != null ? texture.width : _width) & ~1);
-            var h = Math.Max(2, (texture != null ? texture.height : _height) & ~1);
+            // The video has the capture's size (the aspect ratio's), whatever its camera draws into.
+            var w = Math.Max(2, _width & ~1);
+            var h = Math.Max(2, _height & ~1);
             var rate = Time.captureFramerate > 0 ? Time.captureFramerate : _frameRate;
             var folder = ClipsFolder();
             Directory.CreateDirectory(folder);

@@ -32,9 +32,6 @@ namespace Player
             GameObject map = Map();
             GameObject volume = Root("Sky and Fog Volume", typeof(Volume), typeof(HdrpSkyRuntimeSwitch));
             Set(volume.GetComponent<HdrpSkyRuntimeSwitch>(), "volume", volume.GetComponent<Volume>());
-            // The capture starts disabled: an enabled CameraCapture records every frame.
-            GameObject warmupper = Root("FFmpegWarmupper", typeof(FFmpegWarmupper));
-            Child(warmupper, "_warmupCapture", typeof(CameraCapture)).GetComponent<CameraCapture>().enabled = false;
             Set(bootstrap.GetComponent<UiBootstrap>(), "mapCamera", map.GetComponentInChildren<Camera>().GetComponent<HPTransform>());
             Set(bootstrap.GetComponent<UiBootstrap>(), "processingSettings", new ProcessingSettingsContainer
             {
@@ -162,6 +159,8 @@ namespace Player
                 typeof(GlobalLineScaler), typeof(DataBridge));
             HPTransform camera = map.GetComponentInChildren<Camera>().GetComponent<HPTransform>();
             Set(processing.GetComponent<TrackFollowingProcessing>(), "_mapCameraHpTransform", camera);
+            // A track-following recording flies the camera by its Unity transform.
+            Set(processing.GetComponent<TrackFollowingProcessing>(), "_cameraMoverTransform", camera.transform);
             Set(processing.GetComponent<ModeSwitcher>(), "_camera", camera.gameObject);
             Set(processing.GetComponent<PoitToPointProcessing>(), "_mapCameraHpTransform", camera);
             Set(processing.GetComponent<RayController>(), "_target", camera.gameObject);
@@ -330,17 +329,45 @@ namespace Player
             return child;
         }
 
-        // The record button and what a recording switches: the aspect ratio view, the progress circle.
+        // The record button and what a recording switches: the aspect ratio view with its frame, the progress circle,
+        // the generation panel, the input blocker; the encoder's warm-up on the recorder.
         private static void Recorder(GameObject canvas, GameObject map)
         {
-            GameObject recorder = Child(canvas, "Recorder", typeof(RecorderController));
-            GameObject ratio = Child(recorder, "AspectRatio", typeof(AspectRatio.AspectRatioView));
-            Set(recorder.GetComponent<RecorderController>(), "recordingCanvas", canvas.GetComponent<Canvas>());
-            Set(recorder.GetComponent<RecorderController>(), "mainCamera", map.GetComponentInChildren<Camera>());
+            GameObject recorder = Child(canvas, "Recorder", typeof(RecorderController), typeof(FFmpegWarmupper), typeof(UIBlocker));
+            var controller = recorder.GetComponent<RecorderController>();
+            // Shown while a clip is open.
+            GameObject top = Child(recorder, "RecordingTopPanel");
+            Set(controller, "RecordingTopPanel", top);
+            Set(controller, "recordButton", Child(top, "recordButton", typeof(Image), typeof(Button)).GetComponent<Button>());
+            GameObject ratio = Child(top, "AspectRatio", typeof(AspectRatio.AspectRatioView));
+            Set(controller, "aspectRatioView", ratio.GetComponent<AspectRatio.AspectRatioView>());
+            GameObject frame = Child(ratio, "_panelsParent");
+            foreach (string side in new[] { "Top", "Bottom", "Left", "Right" })
+            {
+                Child(frame, side, typeof(Image));
+            }
+            top.SetActive(false);
+            GameObject progress = Child(recorder, "progressContainer");
+            Set(controller, "progressCircle", Child(progress, "progressCircle", typeof(Image)).GetComponent<Image>());
+            progress.SetActive(false);
+            GameObject generation = Child(canvas, "RecordingGeneration", typeof(RecordingGeneration));
+            GameObject panel = Child(generation, "recordingPanel", typeof(TextMeshProUGUI));
+            panel.GetComponent<TextMeshProUGUI>().text = "Generating video";
+            panel.SetActive(false);
+            Set(controller, "recordingController", generation.GetComponent<RecordingGeneration>());
+            Set(recorder.GetComponent<UIBlocker>(), "blockedGroup", canvas.AddComponent<CanvasGroup>());
+            // The warm-up's capture starts disabled: an enabled CameraCapture records every frame.
+            GameObject warmup = Child(recorder, "warmupCamera", typeof(Camera), typeof(CameraCapture));
+            warmup.GetComponent<Camera>().enabled = false;
+            warmup.GetComponent<CameraCapture>().enabled = false;
+            Set(recorder.GetComponent<FFmpegWarmupper>(), "_warmupCamera", warmup.GetComponent<Camera>());
+            Set(recorder.GetComponent<FFmpegWarmupper>(), "_warmupCapture", warmup.GetComponent<CameraCapture>());
+            Set(controller, "recordingCanvas", canvas.GetComponent<Canvas>());
+            Set(controller, "mainCamera", map.GetComponentInChildren<Camera>());
             CameraCapture world = map.transform.Find("ArcGISCamera/worldUiCamera").GetComponent<CameraCapture>();
             CameraCapture mapUi = map.transform.Find("ArcGISCamera/mapUiCamera").GetComponent<CameraCapture>();
-            Set(recorder.GetComponent<RecorderController>(), "_mainCameraCapture", world);
-            Set(recorder.GetComponent<RecorderController>(), "cameraCaptures", new[] { world, mapUi });
+            Set(controller, "_mainCameraCapture", world);
+            Set(controller, "cameraCaptures", new[] { world, mapUi });
         }
     }
 }
