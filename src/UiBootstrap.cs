@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.HPFramework;
 using MVC.Entity;
@@ -47,6 +48,7 @@ public class UiBootstrap : MonoBehaviour
     [SerializeField] private ContextMenuInputHandler contextMenuInputHandler;
     [SerializeField] private ProcessingSettingsContainer processingSettings;
     [SerializeField] private ObjectBrowserView objectBrowserView;
+    [SerializeField] private PointToPointBuilder pointToPointBuilder;
 
     private readonly HashSet<EventContext> _loadedEvents = new();
     private ContextDataLoader _loader;
@@ -100,6 +102,10 @@ public class UiBootstrap : MonoBehaviour
             sceneEntitiesController.InitWorkspaceObjects();
         };
 
+        JoinClips(clipController);
+        JoinPlayback(clipController);
+        JoinRecording(clipController);
+
         workspaceController.Open(workspace, user?.LastEventId);
     }
 
@@ -120,6 +126,102 @@ public class UiBootstrap : MonoBehaviour
         {
             Debug.LogWarning($"[ObjectsBrowser] Catalogue not loaded: {e.Message}");
         }
+    }
+
+    // A clip opens when it is created or double-clicked in the event; its quit returns to the event.
+    private void JoinClips(ClipController clipController)
+    {
+        clipController.SetProcessingResolver(type => type switch
+        {
+            ClipType.TrackFollowing => trackFollowingProcessing,
+            ClipType.CirclingAround => circlingAroundProcessing,
+            ClipType.PointToPoint => pointToPointProcessing,
+            _ => null
+        });
+        trackFollowingProcessing.Init(clipController);
+        trackFollowingProcessing.SetVersionView(clipView.TrackFollowingView);
+        circlingAroundProcessing.Init(clipController);
+        pointToPointProcessing.Init(clipController, clipView.PointToPointView);
+        _eventController.OnClipCreated += clip => OpenClip(clipController, clip, true);
+        _eventController.OnEntityUIClicked += entity =>
+        {
+            if (entity is ClipContext clip) OpenClip(clipController, clip, false);
+        };
+        clipController.OnQuitButtonClicked += () =>
+        {
+            panelSwitcher.Switch(ExplorerPanelType.Event);
+            _eventController.Open(_eventController.GetContext);
+        };
+    }
+
+    // A saved clip's content is loaded from the database once its last save is done; a new one shows the
+    // event's entities.
+    private async void OpenClip(ClipController clipController, ClipContext clip, bool isNew)
+    {
+        await ContextDataSaver.CurrentSaveTask;
+        var pool = _eventController.GetContext.Entities.OfType<IEntityClipContext>().ToList();
+        var context = isNew ? clip : await _loader.LoadClipContentAsync(clip, pool);
+        panelSwitcher.Switch(ExplorerPanelType.Clip);
+        await clipController.Open(context, isNew);
+    }
+
+    // A point-to-point clip flies between the map objects of its keys; an event's play button plays its last
+    // used clip (else its first) without opening the panels, and shows the playing state until the playback ends.
+    private void JoinPlayback(ClipController clipController)
+    {
+        clipController.OnClipOpened += LoadPointToPointMarkers;
+        clipController.OnKeyPanelChanged += () => LoadPointToPointMarkers(clipController.GetContext);
+        clipController.OnEntityDeleted += _ => LoadPointToPointMarkers(clipController.GetContext);
+        EventContext playing = null;
+        workspaceView.OnEventPlayButtonClicked += async (context, isPlaying) =>
+        {
+            if (playing != null)
+            {
+                workspaceView.SetEventPlayingState(playing, false);
+                playing = null;
+                if (VideoPlayer.IsPlaying) videoPlayer.StopPlaybackAtEnd();
+            }
+            if (!isPlaying) return;
+            if (_loadedEvents.Add(context))
+                context.Entities.AddRange((await _loader.LoadEventContentAsync(context.EventTable)).Entities);
+            var clips = context.Entities.OfType<ClipContext>().ToList();
+            var clip = clips.FirstOrDefault(c => c.Table.Id == context.EventTable.LastEntityId
+                && ExplorerConverter.GetEntityType(c.Table) == context.EventTable.LastEntityType) ?? clips.FirstOrDefault();
+            if (clip == null)
+            {
+                workspaceView.SetEventPlayingState(context, false);
+                return;
+            }
+            playing = context;
+            _eventController.Open(context, false, true);
+            await ContextDataSaver.CurrentSaveTask;
+            var pool = context.Entities.OfType<IEntityClipContext>().ToList();
+            await clipController.Open(await _loader.LoadClipContentAsync(clip, pool), false, true);
+        };
+        videoPlayer.OnPlaybackComplete += () =>
+        {
+            if (playing == null) return;
+            workspaceView.SetEventPlayingState(playing, false);
+            playing = null;
+        };
+    }
+
+    // The record button records with the open clip's processing.
+    private void JoinRecording(ClipController clipController)
+    {
+        clipController.OnClipProcessingChanged += processing =>
+        {
+            if (processing is IRecordable recordable) recorderController.UpdateProcessing(recordable);
+        };
+    }
+
+    private void LoadPointToPointMarkers(ClipContext context)
+    {
+        if (context.Type != ClipType.PointToPoint) return;
+        pointToPointBuilder.Markers.Clear();
+        var storage = sceneEntitiesController.SceneObjectsStorage;
+        pointToPointBuilder.Init(context.Keys.Select(k => storage.TryGetEntity(k, out var c) ? c.SceneObject.gameObject : null)
+            .Where(m => m != null).ToList(), new List<RouteData>(), new List<Unity.Mathematics.double3>());
     }
 
     // The event's content is loaded the first time it opens.

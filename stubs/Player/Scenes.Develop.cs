@@ -35,9 +35,6 @@ namespace Player
             GameObject map = Map();
             GameObject volume = Root("Sky and Fog Volume", typeof(Volume), typeof(HdrpSkyRuntimeSwitch));
             Set(volume.GetComponent<HdrpSkyRuntimeSwitch>(), "volume", volume.GetComponent<Volume>());
-            // The capture starts disabled: an enabled CameraCapture records every frame.
-            GameObject warmupper = Root("FFmpegWarmupper", typeof(FFmpegWarmupper));
-            Child(warmupper, "_warmupCapture", typeof(CameraCapture)).GetComponent<CameraCapture>().enabled = false;
             Set(bootstrap.GetComponent<UiBootstrap>(), "mapCamera", map.GetComponentInChildren<Camera>().GetComponent<HPTransform>());
             Set(bootstrap.GetComponent<UiBootstrap>(), "processingSettings", new ProcessingSettingsContainer
             {
@@ -55,6 +52,7 @@ namespace Player
             Set(canvas.AddComponent<UIController>(), "explorerPanel", explorer.GetComponent<CanvasGroup>());
             Set(explorer.AddComponent<HorizontalPanelController>(), "panel", explorer.GetComponent<RectTransform>());
             ExplorerPanels(explorer);
+            VersionViewControls(explorer.transform.Find("ClipPanel").gameObject);
             TopBar(canvas);
             PropPanel(canvas);
             Child(canvas, "UIScale", typeof(UIScaleManager), typeof(UIScaleController));
@@ -165,6 +163,8 @@ namespace Player
                 typeof(GlobalLineScaler), typeof(DataBridge));
             HPTransform camera = map.GetComponentInChildren<Camera>().GetComponent<HPTransform>();
             Set(processing.GetComponent<TrackFollowingProcessing>(), "_mapCameraHpTransform", camera);
+            // A track-following recording flies the camera by its Unity transform.
+            Set(processing.GetComponent<TrackFollowingProcessing>(), "_cameraMoverTransform", camera.transform);
             Set(processing.GetComponent<ModeSwitcher>(), "_camera", camera.gameObject);
             Set(processing.GetComponent<PoitToPointProcessing>(), "_mapCameraHpTransform", camera);
             Set(processing.GetComponent<RayController>(), "_target", camera.gameObject);
@@ -215,6 +215,26 @@ namespace Player
             Set(switcher, "workspacePanel", workspace);
             Set(switcher, "eventPanel", eventPanel);
             Set(switcher, "clipPanel", clip);
+        }
+
+        // The version views' dials and arrow controls: each field its own control (filling would give one to all).
+        private static void VersionViewControls(GameObject clip)
+        {
+            foreach (string view in new[] { "trackFollowingView", "circlingAroundView" })
+            {
+                Component owner = clip.transform.Find(view).GetComponent<MonoBehaviour>();
+                Set(owner, "_altitudeControl", Child(owner.gameObject, "_altitudeControl", typeof(AltitudeArrowControl)).GetComponent<AltitudeArrowControl>());
+                string[] dials = view == "trackFollowingView" ? new[] { "_sideViewAngleControl", "_tiltAngleControl" } : new[] { "_startAngleControl", "_sideTiltControl" };
+                foreach (string dial in dials)
+                {
+                    Set(owner, dial, Child(owner.gameObject, dial, typeof(RotateAroundPointUI)).GetComponent<RotateAroundPointUI>());
+                }
+            }
+            // The radius slider is logarithmic over 100 m to 1000 km.
+            GameObject radius = Child(clip.transform.Find("circlingAroundView").gameObject, "_radiusLogSlider", typeof(Slider), typeof(LogSlider));
+            radius.GetComponent<Slider>().minValue = 100;
+            radius.GetComponent<Slider>().maxValue = 1_000_000;
+            Set(radius.GetComponent<LogSlider>(), "_slider", radius.GetComponent<Slider>());
         }
 
         // A list that rows are dragged in: stacked top to bottom.
@@ -323,20 +343,70 @@ namespace Player
         private static void Timeline(GameObject canvas)
         {
             GameObject timeline = Child(canvas, "Timeline", typeof(TimelineCursorController), typeof(VideoPlayer));
-            Child(timeline, "timeLine", typeof(TimelineHoverDetector));
+            GameObject line = Child(timeline, "timeLine", typeof(TimelineHoverDetector));
+            // A strip along the bottom of the screen (the player's UI clicks leave the mouse at 0,0, off it); the
+            // slider and its areas fill it, and show with the label and the play button while it does.
+            ((RectTransform)timeline.transform).anchoredPosition = new Vector2(960, 60);
+            ((RectTransform)timeline.transform).sizeDelta = new Vector2(1600, 80);
+            GameObject slider = Stretch(Child(line, "slider", typeof(Slider), typeof(SliderHoverDetector)));
+            Stretch(line);
+            var controller = timeline.GetComponent<TimelineCursorController>();
+            Set(controller, "_timeLine", slider.GetComponent<Slider>());
+            Set(controller, "_sliderHoverDetector", slider.GetComponent<SliderHoverDetector>());
+            Set(controller, "_slideArea", slider.transform);
+            Set(controller, "_tickArea", Stretch(Child(line, "ticks")).transform);
+            Set(controller, "_timeText", Child(line, "timeText", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            Set(timeline.GetComponent<VideoPlayer>(), "_togglePlayPauseButton", Child(line, "playButton", typeof(Image), typeof(Button)).GetComponent<Button>());
         }
 
-        // The record button and what a recording switches: the aspect ratio view, the progress circle.
+        private static GameObject Stretch(GameObject child)
+        {
+            var rect = (RectTransform)child.transform;
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
+            return child;
+        }
+
+        // The record button and what a recording switches: the aspect ratio view with its frame, the progress circle,
+        // the generation panel, the input blocker; the encoder's warm-up on the recorder.
         private static void Recorder(GameObject canvas, GameObject map)
         {
-            GameObject recorder = Child(canvas, "Recorder", typeof(RecorderController));
-            GameObject ratio = Child(recorder, "AspectRatio", typeof(AspectRatio.AspectRatioView));
-            Set(recorder.GetComponent<RecorderController>(), "recordingCanvas", canvas.GetComponent<Canvas>());
-            Set(recorder.GetComponent<RecorderController>(), "mainCamera", map.GetComponentInChildren<Camera>());
+            GameObject recorder = Child(canvas, "Recorder", typeof(RecorderController), typeof(FFmpegWarmupper), typeof(UIBlocker));
+            var controller = recorder.GetComponent<RecorderController>();
+            // Shown while a clip is open.
+            GameObject top = Child(recorder, "RecordingTopPanel");
+            Set(controller, "RecordingTopPanel", top);
+            Set(controller, "recordButton", Child(top, "recordButton", typeof(Image), typeof(Button)).GetComponent<Button>());
+            GameObject ratio = Child(top, "AspectRatio", typeof(AspectRatio.AspectRatioView));
+            Set(controller, "aspectRatioView", ratio.GetComponent<AspectRatio.AspectRatioView>());
+            GameObject frame = Child(ratio, "_panelsParent");
+            foreach (string side in new[] { "Top", "Bottom", "Left", "Right" })
+            {
+                Child(frame, side, typeof(Image));
+            }
+            top.SetActive(false);
+            GameObject progress = Child(recorder, "progressContainer");
+            Set(controller, "progressCircle", Child(progress, "progressCircle", typeof(Image)).GetComponent<Image>());
+            progress.SetActive(false);
+            GameObject generation = Child(canvas, "RecordingGeneration", typeof(RecordingGeneration));
+            GameObject panel = Child(generation, "recordingPanel", typeof(TextMeshProUGUI));
+            panel.GetComponent<TextMeshProUGUI>().text = "Generating video";
+            panel.SetActive(false);
+            Set(controller, "recordingController", generation.GetComponent<RecordingGeneration>());
+            Set(recorder.GetComponent<UIBlocker>(), "blockedGroup", canvas.AddComponent<CanvasGroup>());
+            // The warm-up's capture starts disabled: an enabled CameraCapture records every frame.
+            GameObject warmup = Child(recorder, "warmupCamera", typeof(Camera), typeof(CameraCapture));
+            warmup.GetComponent<Camera>().enabled = false;
+            warmup.GetComponent<CameraCapture>().enabled = false;
+            Set(recorder.GetComponent<FFmpegWarmupper>(), "_warmupCamera", warmup.GetComponent<Camera>());
+            Set(recorder.GetComponent<FFmpegWarmupper>(), "_warmupCapture", warmup.GetComponent<CameraCapture>());
+            Set(controller, "recordingCanvas", canvas.GetComponent<Canvas>());
+            Set(controller, "mainCamera", map.GetComponentInChildren<Camera>());
             CameraCapture world = map.transform.Find("ArcGISCamera/worldUiCamera").GetComponent<CameraCapture>();
             CameraCapture mapUi = map.transform.Find("ArcGISCamera/mapUiCamera").GetComponent<CameraCapture>();
-            Set(recorder.GetComponent<RecorderController>(), "_mainCameraCapture", world);
-            Set(recorder.GetComponent<RecorderController>(), "cameraCaptures", new[] { world, mapUi });
+            Set(controller, "_mainCameraCapture", world);
+            Set(controller, "cameraCaptures", new[] { world, mapUi });
         }
     }
 }
