@@ -109,12 +109,13 @@ namespace Esri.ArcGISMapsSDK.Components
             }
         }
 
+        // Setting a mode on the ground, even the one it has, puts the object back on the ground at its offset.
         public ArcGISSurfacePlacementMode SurfacePlacementMode
         {
             get => surfacePlacementMode;
             set
             {
-                if (value == surfacePlacementMode)
+                if (value == surfacePlacementMode && value == ArcGISSurfacePlacementMode.AbsoluteHeight)
                 {
                     return;
                 }

@@ -64,6 +64,46 @@ namespace Player
             map.AddComponent<MapCMB>();
             Recorder(canvas, map);
             MessageBox(canvas);
+            MapView(map, canvas, volume);
+        }
+
+        // Around the map: mouse navigation and the Z and M flights on the camera (the orbit's point, hidden until an orbit
+        // starts, on the map; the M flight at 1000 m/s), the sky switch on the volume (whose profile has the HDRI sky),
+        // the scaled panels' groups, the explorer's width (left, full height), the top bar's anchors in a window (along
+        // the top), the timeline's resizable top edge.
+        private static void MapView(GameObject map, GameObject canvas, GameObject volume)
+        {
+            GameObject camera = map.transform.Find("ArcGISCamera").gameObject;
+            Add(camera, new[] { typeof(GroundElevationTracker), typeof(ArcGISCameraMovementComponent), typeof(AutoArcGisCameraMovement),
+                typeof(AutoCameraMover), typeof(AutoCameraController) });
+            var location = camera.GetComponent<ArcGISLocationComponent>();
+            GameObject rotationPoint = Child(map, "RotationPoint", typeof(ArcGISLocationComponent));
+            rotationPoint.SetActive(false);
+            Set(camera.GetComponent<ArcGISCameraMovementComponent>(), "rotationPoint", rotationPoint.GetComponent<ArcGISLocationComponent>());
+            Set(camera.GetComponent<AutoArcGisCameraMovement>(), "arcgisCameraLocation", location);
+            Set(camera.GetComponent<AutoCameraMover>(), "hpTransform", camera.GetComponent<HPTransform>());
+            Set(camera.GetComponent<AutoCameraController>(), "speed", 1000f);
+
+            var profile = ScriptableObject.CreateInstance<VolumeProfile>();
+            profile.Add<VisualEnvironment>().skyType.value = (int)SkyType.HDRI;
+            volume.GetComponent<Volume>().sharedProfile = profile;
+            Set(volume.AddComponent<SkySwitcherToggle>(), "skyToggle", Child(canvas, "SkyToggle", typeof(Toggle)).GetComponent<Toggle>());
+
+            var explorer = (RectTransform)canvas.transform.Find("Explorer");
+            explorer.anchorMin = Vector2.zero;
+            explorer.anchorMax = new Vector2(0, 1);
+            explorer.pivot = new Vector2(0, 0.5f);
+            explorer.sizeDelta = new Vector2(480, 0);
+            foreach (string panel in new[] { "Explorer/WorkspacePanel", "Explorer/EventPanel", "Explorer/ClipPanel", "TopBar", "PropPanel" })
+            {
+                Transform scaled = canvas.transform.Find(panel);
+                scaled.gameObject.AddComponent<UIScaleGroup>().rectList.Add((RectTransform)scaled);
+            }
+
+            GameObject topBar = canvas.transform.Find("TopBar").gameObject;
+            Set(topBar.AddComponent<AnchorRebuilder>(), "presetAnchorMin", new Vector2(0, 1));
+            topBar.AddComponent<WindowModeAdjuster>();
+            canvas.transform.Find("Timeline").gameObject.AddComponent<ResizableVerticalPanel>();
         }
 
         // The map as the SDK's sample scenes have it: the map object (with its HPRoot) on layer Default, and below it
