@@ -14,9 +14,12 @@ public class TrackContext : IEntityClipContext
     IEntityTable IEntityContext.Table => Table;
     public List<PointTable> Points { get; }
     /// <summary>
-    /// The points as universe positions, in order.
+    /// The points as universe positions, in order; worked out once, when first asked (the points have their
+    /// altitudes by then).
     /// </summary>
-    public List<double3> WorldPositions => Points.Select(p => new GeoPoint(p.Longitude, p.Latitude, p.Altitude).ConvertGeographicToWorld()).ToList();
+    public List<double3> WorldPositions => _worldPositions ??= Points.Select(p => new GeoPoint(p.Longitude, p.Latitude, p.Altitude).ConvertGeographicToWorld()).ToList();
+
+    private List<double3> _worldPositions;
 
     public bool IsVisible { get; set; } = true;
     public bool IsPrivate { get; set; }
