@@ -8,8 +8,6 @@ using Unity.Mathematics;
 /// </summary>
 public class TrackContext : IEntityClipContext
 {
-    private const double EarthRadius = 6371008.8;
-
     public TrackTable Table { get; }
     IEntityTable IEntityContext.Table => Table;
     public List<PointTable> Points { get; }
@@ -56,7 +54,7 @@ public class TrackContext : IEntityClipContext
             maxAlt = Math.Max(maxAlt, p.Altitude);
         }
 
-        double extent = GetDistance(minLat, minLon, maxLat, maxLon);
+        double extent = ArcGISHelper.GetDistanceByGeo(minLat, minLon, maxLat, maxLon);
         return new GeoPoint((minLon + maxLon) / 2, (minLat + maxLat) / 2, maxAlt + extent);
     }
 
@@ -76,15 +74,5 @@ public class TrackContext : IEntityClipContext
     /// </summary>
     void IEntityClipContext.MigratePropertiesTable(PropertyObjectTable from)
     {
-    }
-
-    private static double GetDistance(double lat1, double lon1, double lat2, double lon2)
-    {
-        double toRad = Math.PI / 180;
-        double dLat = (lat2 - lat1) * toRad;
-        double dLon = (lon2 - lon1) * toRad;
-        double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2)
-                 + Math.Cos(lat1 * toRad) * Math.Cos(lat2 * toRad) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
-        return 2 * EarthRadius * Math.Asin(Math.Min(1, Math.Sqrt(a)));
     }
 }
