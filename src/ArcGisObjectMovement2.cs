@@ -20,6 +20,7 @@ public class ArcGisObjectMovement2 : MonoBehaviour
     /// </summary>
     private double3 _startUniversePosition;
     private double3 _upDirection;
+    private double3 _offsetVector;
     private float _freq;
     private float _amplitude;
     private bool _isDragging;
@@ -129,6 +130,7 @@ public class ArcGisObjectMovement2 : MonoBehaviour
         }
         _startUniversePosition = _hpTransform.UniversePosition;
         _upDirection = CalculateUpDirection(_startUniversePosition);
+        _offsetVector = default;
     }
 
     private double3 CalculateUpDirection(double3 universePosition)
@@ -159,17 +161,17 @@ public class ArcGisObjectMovement2 : MonoBehaviour
                 if (Time.time - _lastPositionUpdateTime >= _positionUpdateInterval)
                 {
                     // With the 0.1 s default, the base and up direction are re-read about ten
-                    // times a second.
+                    // times a second, less the swing last applied, so the base does not drift.
                     _lastPositionUpdateTime = Time.time;
-                    _startUniversePosition = _hpTransform.UniversePosition;
+                    _startUniversePosition = _hpTransform.UniversePosition - _offsetVector;
                     _upDirection = CalculateUpDirection(_startUniversePosition);
                 }
                 
                 // The period is 2π/freq seconds: freq 3 and amplitude 2 move the object ±2 units
                 // along up every ~2.09 s.
                 float levitationOffset = Mathf.Sin(Time.time * _freq) * _amplitude;
-                double3 offsetVector = _upDirection * levitationOffset;
-                double3 levitatedPosition = _startUniversePosition + offsetVector;
+                _offsetVector = _upDirection * levitationOffset;
+                double3 levitatedPosition = _startUniversePosition + _offsetVector;
                 _hpTransform.UniversePosition = levitatedPosition;
             }
             

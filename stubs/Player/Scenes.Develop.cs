@@ -9,6 +9,10 @@ using MVC.Entity;
 using MVC.EntityProperty;
 using MVC.EntityProperty.Object3D.Movement;
 using MVC.EntityProperty.Object3D.Properties;
+using MVC.EntityProperty.Object3D.Properties.Levitation;
+using MVC.EntityProperty.Object3D.Properties.Operator;
+using MVC.EntityProperty.Object3D.Properties.VerticalMovement;
+using Controls;
 using PeldarenGIS.Geointerface;
 using TMPro;
 using UnityBuildingBlocks;
@@ -251,18 +255,96 @@ namespace Player
         }
 
         // The properties panel: one sections view for 3D objects, one for placemarks, the track view; the save box.
+        // Both start hidden.
         private static void PropPanel(GameObject canvas)
         {
             GameObject panel = Child(canvas, "PropPanel", typeof(CanvasGroup), typeof(PropPanelView));
-            Set(panel.GetComponent<PropPanelView>(), "mode3DView", Child(panel, "Object3DProperties", typeof(PropertiesView)).GetComponent<PropertiesView>());
-            Set(panel.GetComponent<PropPanelView>(), "mode2DView", Child(panel, "PlacemarkProperties", typeof(PropertiesView)).GetComponent<PropertiesView>());
+            GameObject object3D = Child(panel, "Object3DProperties", typeof(PropertiesView));
+            GameObject placemark = Child(panel, "PlacemarkProperties", typeof(PropertiesView));
+            Set(panel.GetComponent<PropPanelView>(), "mode3DView", object3D.GetComponent<PropertiesView>());
+            Set(panel.GetComponent<PropPanelView>(), "mode2DView", placemark.GetComponent<PropertiesView>());
             Child(panel, "sharingContainer", typeof(Toggle));
+            Child(panel, "visibleButton", typeof(Image), typeof(Button));
             GameObject save = Child(canvas, "SaveConfirmView", typeof(CanvasGroup), typeof(SaveConfirmView));
             foreach (string name in new[] { "SaveBtn", "DontSaveBtn", "CancelBtn" })
             {
                 Child(save, name, typeof(Image), typeof(Button));
             }
+            foreach (var group in new[] { panel.GetComponent<CanvasGroup>(), save.GetComponent<CanvasGroup>() })
+            {
+                (group.alpha, group.interactable, group.blocksRaycasts) = (0, false, false);
+            }
             Root("SceneObjectDrag", typeof(SceneObjectDragController));
+            foreach (GameObject view in new[] { object3D, placemark })
+            {
+                MainSection(view);
+                GameObject levitation = Section(view, "LevitationSection", typeof(LevitationSectionView));
+                Child(levitation, "LevitationToggle", typeof(Toggle));
+                InputWithReset(levitation, "FrequencyInput", "Frequency");
+                InputWithReset(levitation, "AmplitudeInput", "Amplitude");
+            }
+            GameObject vertical = Section(object3D, "VMovementSection", typeof(VMovementSectionView));
+            Child(vertical, "IsUpToggle", typeof(Slider), typeof(CustomToggleButton));
+            Child(vertical, "SpeedInput", typeof(TMP_InputField));
+            OperatorSection(object3D);
+        }
+
+        // A section of the properties: its header button turns the arrow, the content root below a frame holds the
+        // controls, found by name.
+        private static GameObject Section(GameObject view, string name, System.Type type)
+        {
+            GameObject section = Child(view, name, type);
+            Child(Child(section, "OpenBtn", typeof(Image), typeof(Button), typeof(OpenSectionButtonView)), "Arrow", typeof(Image));
+            return Child(Child(section, "Content"), "ContentRoot");
+        }
+
+        // A value field with its reset button, named after the value it resets.
+        private static void InputWithReset(GameObject parent, string name, string value)
+        {
+            GameObject field = Child(parent, name, typeof(InputWithResetView));
+            Child(field, "Input", typeof(TMP_InputField));
+            Child(field, value, typeof(Image), typeof(Button));
+        }
+
+        private static void MainSection(GameObject view)
+        {
+            GameObject main = Section(view, "MainSection", typeof(MainSectionView));
+            foreach (string name in new[] { "FacingToViewerFlagToggle", "AutoscaleToggle", "ClockwiseToggle" })
+            {
+                Child(main, name, typeof(Toggle));
+            }
+            Child(main, "DirectionIcon", typeof(Image));
+            Child(main, "BeldashkaToggle", typeof(Slider), typeof(CustomToggleButton));
+            Child(main, "FlagList", typeof(TMP_Dropdown));
+            InputWithReset(main, "OpacityInput", "Opacity");
+            foreach (string name in new[] { "Height", "ObjectSize" })
+            {
+                Child(main, name + "Input", typeof(TMP_InputField));
+                Child(main, name + "ArrowControl", typeof(AltitudeArrowControl));
+            }
+            Child(main, "YDegControl", typeof(RotateAroundPointUI));
+            InputWithReset(main, "RotationSpeedInput", "RotationSpeed");
+        }
+
+        // The operator's catalogue fields (the section hides itself from other users).
+        private static void OperatorSection(GameObject view)
+        {
+            GameObject content = Section(view, "OperatorSection", typeof(OperatorSectionView));
+            foreach (string name in new[] { "UploadBtn", "MakeFramesBtn", "DeletePreviewBtn", "IconBtn" })
+            {
+                Child(content, name, typeof(Image), typeof(Button));
+            }
+            foreach (string name in new[] { "SizeInput", "FramesInput", "RotateInput", "GroupInput", "SortInput", "SearchInput", "AliasInput" })
+            {
+                Child(content, name, typeof(TMP_InputField));
+            }
+            Child(content, "ClockwiseToggle", typeof(Toggle));
+            Child(content, "UploadToggle", typeof(Toggle));
+            Child(content, "FramesCount", typeof(TextMeshProUGUI));
+            Child(content, "RotateDir");
+            Child(content, "IconImage", typeof(Image));
+            Child(content, "RotationModeBtn", typeof(Slider), typeof(CustomToggleButton));
+            Child(content, "SizeControl", typeof(FloatArrowControl));
         }
 
         // The right-click menu (hidden until shown) with its item prefab; the handler that opens it.

@@ -152,6 +152,7 @@ namespace MVC.EntityProperty
         {
             // Бизнес-логика
             UpdateSceneObjectProperties();
+            OnChanged?.Invoke(_currentObjectContext);
         }
 
         public void SetEntityContext(IEntityContext context)

@@ -62,7 +62,8 @@ namespace MVC.EntityProperty
         {
             var table = _currentPlacemarkContext.PropertyObjectTable;
 
-            if (_objectLocationComponent != null && table != null)
+            // Only a table with no height yet takes the builder's offset; a saved height stays.
+            if (_objectLocationComponent != null && table != null && table.Height == 0)
             {
                 table.Height = (float)_objectLocationComponent.SurfacePlacementOffset;
             }
@@ -71,6 +72,7 @@ namespace MVC.EntityProperty
         private void OnPropertyChanged()
         {
             UpdateSceneObjectProperties();
+            OnChanged?.Invoke(_currentPlacemarkContext);
         }
 
         private void UpdateSceneObjectProperties()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
 using UnityEngine;
@@ -9,6 +10,7 @@ namespace MVC.EntityProperty.Object3D.Movement
     /// <summary>
     /// While the properties panel is open, the open entity's map object can be dragged over the
     /// globe with the left mouse button; its row takes the new place when the button is released.
+    /// Its levitation pauses during the drag and resumes around the new place.
     /// </summary>
     public class SceneObjectDragController : MonoBehaviour
     {
@@ -18,6 +20,7 @@ namespace MVC.EntityProperty.Object3D.Movement
         private ArcGISMapComponent _map;
         private IEntityClipContext _context;
         private ArcGISLocationComponent _location;
+        private ArcGisObjectMovement2 _levitation;
         private bool _isDragging;
 
         public void Init()
@@ -33,12 +36,14 @@ namespace MVC.EntityProperty.Object3D.Movement
             _location = sceneObject != null && sceneObject.GetComponent<IDraggable>() != null
                 ? sceneObject.GetComponent<ArcGISLocationComponent>()
                 : null;
+            _levitation = _location != null ? _location.GetComponent<ArcGisObjectMovement2>() : null;
         }
 
         public void Disable()
         {
             _context = null;
             _location = null;
+            _levitation = null;
             _isDragging = false;
         }
 
@@ -52,6 +57,7 @@ namespace MVC.EntityProperty.Object3D.Movement
                 && Physics.Raycast(ray, out RaycastHit objectHit) && objectHit.collider.transform.IsChildOf(_location.transform))
             {
                 _isDragging = true;
+                if (_levitation != null) _levitation.SetDragging(true);
             }
 
             if (_isDragging && Input.GetMouseButton(0)
@@ -65,6 +71,7 @@ namespace MVC.EntityProperty.Object3D.Movement
             if (_isDragging && Input.GetMouseButtonUp(0))
             {
                 _isDragging = false;
+                if (_levitation != null) _levitation.SetDragging(false);
                 if (_context.Table is ObjectTable table)
                 {
                     table.Longitude = _location.Position.X;
@@ -74,6 +81,15 @@ namespace MVC.EntityProperty.Object3D.Movement
             }
         }
 
-        private static bool IsPointerOverUI() => EventSystem.current != null && EventSystem.current.IsPointerOverGameObject();
+        // The object the event system sees under the pointer: the map object itself takes it through the camera's
+        // physics raycaster, anything else (the UI) stops the drag.
+        private bool IsPointerOverUI()
+        {
+            if (EventSystem.current == null)
+                return false;
+            var results = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = Input.mousePosition }, results);
+            return results.Count > 0 && !results[0].gameObject.transform.IsChildOf(_location.transform);
+        }
     }
 }

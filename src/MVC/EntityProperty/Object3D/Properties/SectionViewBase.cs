@@ -105,6 +105,7 @@ namespace MVC.EntityProperty.Object3D.Properties
         public async Task Init(IEntityClipContext ctx)
         {
             Context = ctx;
+            Inited = false;
             // BeforeInit has to set InitialData and CurrentData before HasInitialData compares
             // them.
             await BeforeInit();
@@ -163,7 +164,6 @@ namespace MVC.EntityProperty.Object3D.Properties
         public void Close()
         {
             _isOpened = false;
-            Inited = false;
             _currentContentY = _closedContentY;
 
             _sizeY = _closedSizeY;

@@ -68,8 +68,8 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
             _yDegControl = GetComponentsInChildren<RotateAroundPointUI>(true).FirstOrDefault(x => x.name == "YDegControl");
             _directionIcon = GetComponentsInChildren<Image>(true).FirstOrDefault(x => x.name == "DirectionIcon");
 
-            _leftSprite = Resources.Load<Sprite>("PNG_Sprites/Explorer/Icons/Arrow-Clockwise");
-            _rightSprite = Resources.Load<Sprite>("PNG_Sprites/Explorer/Icons/Arrow-Anti-Clockwise");
+            _leftSprite = Resources.Load<Sprite>("PNG_Sprites/Explorer/Icons/Arrow-Anti-Clockwise");
+            _rightSprite = Resources.Load<Sprite>("PNG_Sprites/Explorer/Icons/Arrow-Clockwise");
         }
 
 		protected override async Task BeforeInit()
@@ -400,8 +400,7 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
             if (_directionIcon == null)
                 return;
 
-            // A true value selects _rightSprite, which is loaded from the Arrow-Anti-Clockwise
-            // path.
+            // A true value selects _rightSprite, the Arrow-Clockwise icon.
             _directionIcon.sprite = clockwise ? _rightSprite : _leftSprite;
         }
 
@@ -447,9 +446,8 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
 
         private void OnYDegChanged(float angle)
         {
-            // The stored angle is the negated control angle, e.g. a control value of 30 is saved
-            // as YDeg -30.
-            PropertyTable.YDeg = -angle;
+            // The control's angle is stored as it is, so it shows the same on the next open.
+            PropertyTable.YDeg = angle;
             UpdateDataAndNotify();
         }
 
@@ -522,12 +520,12 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
 
         /// <summary>
         /// Hides the base method. The reset subscriptions in this class bind to this version, so a
-        /// reset also refreshes the data and raises Changed.
+        /// reset ends the edit of its field: the default goes into the table and Changed is raised.
         /// </summary>
         new protected void ResetProperty(string propName, TMP_InputField input)
         {
             base.ResetProperty(propName, input);
-            UpdateDataAndNotify();
+            input.onEndEdit.Invoke(input.text);
         }
     }
 }

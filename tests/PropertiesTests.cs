@@ -1,0 +1,227 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Esri.ArcGISMapsSDK.Components;
+using Esri.GameEngine.Geometry;
+using MVC.EntityProperty.Object3D.Shared;
+using MVC.Login;
+using Nenuacho.SimpleMessenger.Scripts;
+using Player;
+using Server;
+using SQLite;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The properties panel, driven through the player on an event with tests/Data/flight.kml imported: the track
+// "Flight" (row 0), the placemarks "Harbour" (row 1) and "Castle" (row 2).
+[Collection("Host")]
+public class PropertiesTests : IDisposable
+{
+    private const string Rows = "//EventPanel/entities/EntityRow(Clone)";
+    private const string Main = "//PlacemarkProperties/MainSection/Content/ContentRoot/";
+    private const string Levitation = "//PlacemarkProperties/LevitationSection/Content/ContentRoot/";
+    private const string Object3D = "//Object3DProperties/";
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "properties-tests", Guid.NewGuid().ToString());
+
+    public void Dispose() => Runner.Quit();
+
+    private static string Data(string name, [CallerFilePath] string here = null) => Path.Combine(Path.GetDirectoryName(here), "Data", name);
+
+    private static void Do(params string[] commands)
+    {
+        foreach (string command in commands)
+            Runner.Execute(command);
+    }
+
+    // A run before in this process leaves its subscribers and the defaults it fetched.
+    private void Start()
+    {
+        Runner.Quit();
+        Dispatcher.Default.UnsubAll();
+        PropertiesDataStorage.PropertiesData.Clear();
+        Runner.Start(_dir, "BootScene");
+    }
+
+    // The main window opens the database and the workspace in the background, and answers once its controllers are made.
+    private static bool Started()
+    {
+        var bootstrap = UnityEngine.Object.FindObjectOfType<UiBootstrap>();
+        return bootstrap != null && typeof(UiBootstrap).GetField("_eventController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bootstrap) != null;
+    }
+
+    // A new user's first event, with flight.kml imported, open.
+    private void StartWithFlight()
+    {
+        Start();
+        Assert.True(Runner.Until(Started));
+        Do("click //WorkspacePanel/createEventButton",
+            "until //WorkspacePanel/events/EventRow(Clone)", "click //WorkspacePanel/events/EventRow(Clone)", "until //EventPanel/loadEntityButton",
+            $"files {Data("flight.kml")}", "click //EventPanel/loadEntityButton", $"until {Rows}[2]", "wait 0.5");
+    }
+
+    // A start that cannot read the database replaces it with an empty one: the saves still running end first, and so
+    // does the closing of the quitted run's connection, on a worker thread (sqlite-net pools connections by path, so it
+    // would close the next run's): until no handle of this process holds the file.
+    private void RestartAndOpenTheEvent(int rows = 3, Action<SQLiteConnection> change = null)
+    {
+        string path = Path.Combine(_dir, "help_users_desk.db");
+        Do("wait 1");
+        Runner.Quit();
+        Assert.True(SpinWait.SpinUntil(() => !Directory.EnumerateFiles("/proc/self/fd").Any(fd =>
+            new FileInfo(fd).LinkTarget?.StartsWith(path) == true), 10000));
+        using (var db = new SQLiteConnection(path))
+            change?.Invoke(db);
+        Start();
+        Do("until //WorkspacePanel/events/EventRow(Clone)", "click //WorkspacePanel/events/EventRow(Clone)", $"until {Rows}[{rows - 1}]", "wait 0.5");
+    }
+
+    // The program saves in the background: frames run until the rows read show the values awaited (or the time is up).
+    private void AssertSaved<T>(T expected, Func<SQLiteConnection, T> read)
+    {
+        T actual = default;
+        Runner.Until(() =>
+        {
+            using var db = new SQLiteConnection(Path.Combine(_dir, "help_users_desk.db"));
+            return Equals(actual = read(db), expected);
+        }, 10);
+        Assert.Equal(expected, actual);
+    }
+
+    // The values of the saved properties of the placemark or 3D object of that name.
+    private void AssertSaved<T>(T expected, string name, Func<PropertyObjectTable, T> values) => AssertSaved(expected, db =>
+    {
+        int id = db.Table<ObjectTable>().ToList().Single(o => o.Name == name).Id;
+        return values(db.Table<PropertyObjectTable>().ToList().Single(p => p.OwnerId == id && p.OwnerType == "Event"));
+    });
+
+    private static string Text(string path) => Tree.Find(path).GetComponent<TMP_InputField>().text;
+
+    private static GameObject Harbour => Tree.Find("ArcGISMap/SceneEntities/Placemarks/Placemark(Clone)");
+
+    private static Vector3 Screen(double lon, double lat, double alt) => Camera.main.WorldToScreenPoint(
+        UnityEngine.Object.FindObjectOfType<ArcGISMapComponent>().GeographicToEngine(new ArcGISPoint(lon, lat, alt, ArcGISSpatialReference.WGS84())));
+
+    [Fact]
+    public void APlacemarksHeightSizeLevitationNameAndPlaceFollowOnTheMapAndStayAfterARestart()
+    {
+        StartWithFlight();
+        Do($"dclick {Rows}[1]");
+        Assert.Equal(("Harbour", "30", "1000"), (Text("//PropPanel/NameInputField"), Text(Main + "HeightInput"), Text(Main + "ObjectSizeInput")));
+
+        // Leaving the name field saves (as a rename); the edits after it are saved as they are made.
+        Do($"type {Main}HeightInput 120", "wait 1", $"type {Main}ObjectSizeInput 250", $"set {Levitation}LevitationToggle on",
+            $"type {Levitation}FrequencyInput/Input 3", $"type {Levitation}AmplitudeInput/Input 5");
+        AssertSaved((120f, 0.25f, true, 3f, 5f), "Harbour", p => (p.Height, p.ObjectSize, p.LevitationEnabled, p.LevitationFrequency, p.LevitationAmplitude));
+        Do("type //PropPanel/NameInputField Port");
+        Assert.Equal(0.25f, Harbour.transform.localScale.x);
+        var heights = Enumerable.Range(0, 10).Select(_ => { Do("wait 0.05"); return Harbour.GetComponent<ArcGISLocationComponent>().Position.Z; }).ToList();
+        Assert.All(heights, h => Assert.InRange(h, 110, 130));
+        Assert.True(heights.Distinct().Count() > 1, "the placemark levitates");
+        Assert.Equal("Port", Tree.Find($"{Rows}[1]/nameText/displayText").GetComponent<TMP_Text>().text);
+        // Dragged to another place on the globe while the panel is open.
+        Vector3 from = Screen(6.6, 46.5, Harbour.GetComponent<ArcGISLocationComponent>().Position.Z), to = Screen(6.61, 46.505, 0);
+        Do($"mouse {from.x} {from.y} {to.x} {to.y} 0", "click //PropPanel/quitButton");
+
+        AssertSaved(("Port", 6.61, 46.505), db => db.Table<ObjectTable>().ToList()
+            .Where(o => o.Id == 1).Select(o => (o.Name, Math.Round(o.Longitude, 3), Math.Round(o.Latitude, 3))).Single());
+
+        RestartAndOpenTheEvent();
+        Assert.InRange(Harbour.GetComponent<ArcGISLocationComponent>().Position.Z, 110, 130);
+        Do($"dclick {Rows}[1]");
+        Assert.Equal(("120", "250", "5"), (Text(Main + "HeightInput"), Text(Main + "ObjectSizeInput"), Text(Levitation + "AmplitudeInput/Input")));
+        Do("click //PropPanel/quitButton");
+    }
+
+    [Fact]
+    public void ATracksActiveToggleAndNameAreSaved()
+    {
+        StartWithFlight();
+        Do($"dclick {Rows}[0]");
+        Assert.True(Tree.Find("//PropPanel/trackPropView/TrackActiveToggle").GetComponent<Toggle>().isOn);
+        Do("set //PropPanel/trackPropView/TrackActiveToggle off", "type //PropPanel/NameInputField Glide", "click //PropPanel/quitButton");
+
+        Assert.False(Tree.Find($"{Rows}[0]/activeToggle").GetComponent<Toggle>().isOn);
+        Assert.Contains("Glide", Tree.Find($"{Rows}[0]/nameText/displayText").GetComponent<TMP_Text>().text);
+        AssertSaved(("Glide", false), db => db.Table<TrackTable>().ToList().Select(t => (t.Name, t.IsActive)).Single());
+    }
+
+    // A collapsed section still takes edits; the heading shows as stored; the rotation icon shows the direction.
+    [Fact]
+    public void SectionEditsAreSavedAfterCollapsingAndTheHeadingAndRotationIconShowWhatIsStored()
+    {
+        StartWithFlight();
+        Do($"dclick {Rows}[2]", "click //PlacemarkProperties/MainSection/OpenBtn", $"type {Main}HeightInput 75",
+            $"type {Main}YDegControl/indicatorInput 30", $"set {Main}ClockwiseToggle on");
+
+        Assert.Equal(75, Math.Round(Tree.Find("ArcGISMap/SceneEntities/Placemarks/Placemark(Clone)[1]").GetComponent<ArcGISLocationComponent>().Position.Z, 3));
+        Assert.Equal("Arrow-Clockwise", Tree.Find(Main + "DirectionIcon").GetComponent<Image>().sprite.name);
+        Do($"set {Main}ClockwiseToggle off");
+        Assert.Equal("Arrow-Anti-Clockwise", Tree.Find(Main + "DirectionIcon").GetComponent<Image>().sprite.name);
+        Do("click //PropPanel/quitButton", $"dclick {Rows}[2]");
+        Assert.Equal("30", Text(Main + "YDegControl/indicatorInput"));
+        Do("click //PropPanel/quitButton");
+        AssertSaved((75f, 30f, false), "Castle", p => (p.Height, p.YDeg, p.Clockwise));
+    }
+
+    // Without a catalogue item the defaults are the program's; a reset puts the default into the table; a value that
+    // is no number changes nothing (the heading field shows the old value again).
+    [Fact]
+    public void ResetsGiveTheDefaultsAndTextThatIsNoNumberIsRefused()
+    {
+        StartWithFlight();
+        Do($"dclick {Rows}[1]", $"type {Levitation}FrequencyInput/Input 7", $"type {Main}RotationSpeedInput/Input 12",
+            $"type {Main}YDegControl/indicatorInput 45", $"click {Levitation}FrequencyInput/Frequency", $"click {Main}RotationSpeedInput/RotationSpeed");
+        Assert.Equal(("2", "0"), (Text(Levitation + "FrequencyInput/Input"), Text(Main + "RotationSpeedInput/Input")));
+
+        Do($"type {Main}HeightInput high", $"type {Main}YDegControl/indicatorInput east", $"type {Levitation}AmplitudeInput/Input x");
+        Assert.Equal("45", Text(Main + "YDegControl/indicatorInput"));
+        Assert.Equal(30, Math.Round(Harbour.GetComponent<ArcGISLocationComponent>().Position.Z, 3));
+        Do("click //PropPanel/quitButton");
+        AssertSaved((2f, 0f, 30f, 45f, 0f), "Harbour", p => (p.LevitationFrequency, p.RotationSpeed, p.Height, p.YDeg, p.LevitationAmplitude));
+    }
+
+    // Waits on the 3D browser's start (issue 13): the event's rows and the panel read the catalogue it caches, and
+    // the model loaded for the object must carry ArcGisObjectMovement and Object3D.
+    [Fact(Skip = "needs issue 13: the catalogue cached at the start, a loaded model with ArcGisObjectMovement and Object3D")]
+    public void A3DObjectsSizeHeadingRotationAndVerticalMovementFollowOnTheMapAndAreSaved()
+    {
+        using var server = new AppServer(TestServerAddress.Url);
+        server.Start();
+        var defaults = new StringContent("{\"PrefabId\":\"tower\",\"RotationSpeed\":6}");
+        Assert.True(HttpClientsHolder.Instance.ServerClient.PostAsync("api/updateDefaultProperties", defaults).Result.IsSuccessStatusCode);
+        StartWithFlight();
+        // A 3D object of the catalogue in the event, as the 3D browser places one.
+        var tower = new ObjectTable { Name = "Tower", ObjectType = ObjectType.Object3D, PrefabId = "tower", Longitude = 6.61, Latitude = 46.5, Order = 3 };
+        RestartAndOpenTheEvent(4, db =>
+        {
+            tower.EventTableId = db.Table<EventTable>().Single().Id;
+            db.Insert(tower);
+            db.Insert(new PropertyObjectTable { OwnerId = tower.Id, OwnerType = "Event", ObjectSize = 0.1f, Opacity = 1 });
+        });
+
+        string main = Object3D + "MainSection/Content/ContentRoot/";
+        Do($"dclick {Rows}[3]", $"type {main}ObjectSizeInput 200", $"type {main}YDegControl/indicatorInput 90", $"set {main}ClockwiseToggle on",
+            $"type {main}RotationSpeedInput/Input 15", "wait 1", $"type {Object3D}VMovementSection/Content/ContentRoot/SpeedInput 4",
+            $"type {main}YDegControl/indicatorInput north");
+        // Saved as they are made (leaving the name field saved the first ones as a rename).
+        AssertSaved((0.2f, 90f, true, 15f, 4f), "Tower", p => (p.ObjectSize, p.YDeg, p.Clockwise, p.RotationSpeed, p.VMovementSpeed));
+        var movement = UnityEngine.Object.FindObjectOfType<SceneEntitiesController>()
+            .GetObjectById(tower.EventTableId, tower.Id, typeof(ObjectContext)).GetComponent<ArcGisObjectMovement>();
+        Assert.Equal((15f, -4f), (movement.rotationSpeed, movement.verticalSpeed));
+        Assert.Equal("90", Text(main + "YDegControl/indicatorInput"));
+        // The reset takes the server's default for the tower.
+        Do($"click {main}RotationSpeedInput/RotationSpeed", "click //PropPanel/quitButton");
+        Assert.Equal(6f, movement.rotationSpeed);
+
+        AssertSaved(6f, "Tower", p => p.RotationSpeed);
+        Do($"dclick {Rows}[3]");
+        Assert.Equal(("90", "200"), (Text(main + "YDegControl/indicatorInput"), Text(main + "ObjectSizeInput")));
+        Do("click //PropPanel/quitButton");
+    }
+}
