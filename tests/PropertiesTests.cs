@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
+using MVC.EntityProperty;
 using MVC.EntityProperty.Object3D.Shared;
 using MVC.Login;
 using Nenuacho.SimpleMessenger.Scripts;
@@ -108,6 +109,26 @@ public class PropertiesTests : IDisposable
         UnityEngine.Object.FindObjectOfType<ArcGISMapComponent>().GeographicToEngine(new ArcGISPoint(lon, lat, alt, ArcGISSpatialReference.WGS84())));
 
     [Fact]
+    public void QuittingWithChangesAsksSaveDontSaveOrCancel()
+    {
+        StartWithFlight();
+        Do($"dclick {Rows}[1]", $"type {Main}HeightInput 120", "type //PropPanel/NameInputField Port", "click //PropPanel/quitButton");
+        Assert.Equal(1f, Tree.Find("//SaveConfirmView").GetComponent<CanvasGroup>().alpha);
+        Do("click //SaveConfirmView/CancelBtn");
+        Assert.True(PropPanelController.IsPanelOpen);
+
+        Do("click //PropPanel/quitButton", "click //SaveConfirmView/DontSaveBtn");
+        Assert.False(PropPanelController.IsPanelOpen);
+        AssertSaved((30f, "Harbour"), db => (db.Table<PropertyObjectTable>().ToList().Single(p => p.OwnerId == 1 && p.OwnerType == "Event").Height,
+            db.Table<ObjectTable>().ToList().Single(o => o.Id == 1).Name));
+        Assert.Equal("Harbour", Tree.Find($"{Rows}[1]/nameText/displayText").GetComponent<TMP_Text>().text);
+
+        Do($"dclick {Rows}[1]", $"type {Main}HeightInput 90", "click //PropPanel/quitButton", "click //SaveConfirmView/SaveBtn");
+        Assert.False(PropPanelController.IsPanelOpen);
+        AssertSaved(90f, "Harbour", p => p.Height);
+    }
+
+    [Fact]
     public void APlacemarksHeightSizeLevitationNameAndPlaceFollowOnTheMapAndStayAfterARestart()
     {
         StartWithFlight();
@@ -126,7 +147,7 @@ public class PropertiesTests : IDisposable
         Assert.Equal("Port", Tree.Find($"{Rows}[1]/nameText/displayText").GetComponent<TMP_Text>().text);
         // Dragged to another place on the globe while the panel is open.
         Vector3 from = Screen(6.6, 46.5, Harbour.GetComponent<ArcGISLocationComponent>().Position.Z), to = Screen(6.61, 46.505, 0);
-        Do($"mouse {from.x} {from.y} {to.x} {to.y} 0", "click //PropPanel/quitButton");
+        Do($"mouse {from.x} {from.y} {to.x} {to.y} 0", "click //PropPanel/quitButton", "click //SaveConfirmView/SaveBtn");
 
         AssertSaved(("Port", 6.61, 46.505), db => db.Table<ObjectTable>().ToList()
             .Where(o => o.Id == 1).Select(o => (o.Name, Math.Round(o.Longitude, 3), Math.Round(o.Latitude, 3))).Single());

@@ -70,9 +70,41 @@ namespace MVC.EntityProperty
         {
             if (_somethingChanged == true)
             {
-                Dispatcher.Default.Pub(new NeedSaveMsg(){NeedSave = true});
+                // Save, Don't save (back as before) or Cancel (the panel stays).
+                _onCloseCallback = save =>
+                {
+                    if (!save) RestoreOriginal();
+                    ClosePanel(invokeCallback: false);
+                };
+                _saveConfirmView.Show();
+                return;
             }
             ClosePanel(invokeCallback: false);
+        }
+
+        // Puts the entity back as it was when the panel opened: its row, its properties and its place on the map.
+        private void RestoreOriginal()
+        {
+            var context = _currentEntityContext;
+            context.Table.Name = _originalTable.Name;
+            if (context.Table is TrackTable track)
+            {
+                track.IsActive = ((TrackTable)_originalTable).IsActive;
+            }
+            else if (context is IEntityClipContext clipContext && _originalTable is ObjectTable original)
+            {
+                clipContext.MigrateTable(original);
+                clipContext.MigratePropertiesTable(_originalPropertyTable);
+                var location = _sceneEntitiesController.GetObjectById(context.Table.EventTableId, context.Table.Id, context.GetType())
+                    ?.GetComponent<Esri.ArcGISMapsSDK.Components.ArcGISLocationComponent>();
+                if (location != null)
+                {
+                    var at = location.Position;
+                    location.Position = new Esri.GameEngine.Geometry.ArcGISPoint(original.Longitude, original.Latitude, at.Z, at.SpatialReference);
+                }
+            }
+            ApplyProperties(context);
+            OnEntitiesContextChanged?.Invoke(new List<IEntityContext>() { context }, this);
         }
 
         private void OnSaveConfirmClicked(SaveConfirmView.SaveType obj)

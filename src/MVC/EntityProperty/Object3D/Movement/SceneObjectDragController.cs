@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Esri.ArcGISMapsSDK.Components;
+using Esri.ArcGISMapsSDK.Samples.Components;
 using Esri.GameEngine.Geometry;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -21,12 +22,14 @@ namespace MVC.EntityProperty.Object3D.Movement
         private IEntityClipContext _context;
         private ArcGISLocationComponent _location;
         private ArcGisObjectMovement2 _levitation;
+        private ArcGISCameraMovementComponent _cameraMovement;
         private bool _isDragging;
 
         public void Init()
         {
             _sceneEntitiesController = FindAnyObjectByType<SceneEntitiesController>();
             _map = FindAnyObjectByType<ArcGISMapComponent>();
+            _cameraMovement = FindAnyObjectByType<ArcGISCameraMovementComponent>();
         }
 
         public void Enable(IEntityClipContext context)
@@ -58,6 +61,8 @@ namespace MVC.EntityProperty.Object3D.Movement
             {
                 _isDragging = true;
                 if (_levitation != null) _levitation.SetDragging(true);
+                // The camera stays put while an object is dragged.
+                if (_cameraMovement != null) _cameraMovement.SetCameraMovementLocked(true);
             }
 
             if (_isDragging && Input.GetMouseButton(0)
@@ -72,6 +77,7 @@ namespace MVC.EntityProperty.Object3D.Movement
             {
                 _isDragging = false;
                 if (_levitation != null) _levitation.SetDragging(false);
+                if (_cameraMovement != null) _cameraMovement.SetCameraMovementLocked(false);
                 if (_context.Table is ObjectTable table)
                 {
                     table.Longitude = _location.Position.X;
