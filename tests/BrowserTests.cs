@@ -221,7 +221,7 @@ public class BrowserTests : IDisposable
         MenuTests.Answer("continueButton");
         Assert.True(browser.enabled);
         Do("type //ObjectBrowserView/filterInput mast");
-        Assert.Equal(new[] { "Tower" }, Tree.Find("//Content").GetComponentsInChildren<ItemView>().Select(t => t.ItemName));
+        Assert.Equal(new[] { "Tower" }, Tree.Find("//ObjectBrowserView/Scroll/Content").GetComponentsInChildren<ItemView>().Select(t => t.ItemName));
         Do("type //ObjectBrowserView/filterInput");
         Do($"click {Tile("Tower")}", "click //ObjectBrowserView/_selectBtn");
         Assert.True(Runner.Until(() => Models().Length == 1));
