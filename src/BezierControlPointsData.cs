@@ -1,10 +1,6 @@
-using Unity.Mathematics;
-
 /// <summary>
-/// The two control points of a cubic Bezier segment.
+/// The control points of a Bezier segment; the builders that make one set none.
 /// </summary>
 public struct BezierControlPointsData
 {
-    public double3 ControlPoint1;
-    public double3 ControlPoint2;
 }

@@ -28,14 +28,13 @@ public class HotkeyRouter : MonoBehaviour
             return;
 
         bool ctrl = Keyboard.IsCtrlPressed();
-        bool shift = Keyboard.IsShiftPressed();
         foreach (var context in Contexts.ToList())
         {
             if (!context.IsHotkeyEnabled)
                 continue;
             foreach (var pair in context.GetHotkeys())
             {
-                if (pair.Key.Ctrl == ctrl && pair.Key.Shift == shift && Input.GetKeyDown(pair.Key.Key))
+                if (pair.Key.Ctrl == ctrl && Input.GetKeyDown(pair.Key.Key))
                     pair.Value?.Invoke();
             }
         }

@@ -10,8 +10,6 @@ public class UIBlocker : MonoBehaviour
 
     public static UIBlocker Instance { get; private set; }
 
-    public bool IsLocked { get; private set; }
-
     private void Awake()
     {
         Instance = this;
@@ -23,7 +21,6 @@ public class UIBlocker : MonoBehaviour
 
     private void SetLocked(bool locked)
     {
-        IsLocked = locked;
         blockedGroup.interactable = !locked;
         blockedGroup.blocksRaycasts = !locked;
     }

@@ -92,7 +92,7 @@ public class WorkspaceController : IHotkeyContext, ISelectionVisualConsumer
         _view.HighlightOnly(null);
     }
 
-    public void DeleteHighlightedEvent()
+    private void DeleteHighlightedEvent()
     {
         var context = _highlighted;
         if (context == null)

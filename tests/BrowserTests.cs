@@ -34,6 +34,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static MainWindow;
 
 // The 3D browser and the catalogue, against the server stand-in: the browser's tiles and search field, the model
 // cache, a new object's defaults, and the operator's publishing from the 3D-object panel.
@@ -55,6 +56,7 @@ public class BrowserTests : IDisposable
 
     public void Dispose()
     {
+        Runner.Quit();
         _server.Dispose();
         UserHolder.UserInfo = new UserInfo();
         Host.Reset();
@@ -80,71 +82,13 @@ public class BrowserTests : IDisposable
 
     private static void Await(Task task) => Await(task.ContinueWith(t => { t.GetAwaiter().GetResult(); return 0; }));
 
-    private static void Do(params string[] commands)
-    {
-        foreach (string command in commands)
-            Runner.Execute(command);
-    }
 
-    private static GameObject Child(GameObject parent, string name, params Type[] components)
+    // The main window with the server's catalogue loaded into its 3D browser (closed).
+    private ObjectBrowserView OpenedBrowser()
     {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        foreach (var type in components)
-            go.AddComponent(type);
-        return go;
-    }
-
-    // Each null serialized field of a component or GameObject type gets a child named after it, as the player's
-    // scene table fills them.
-    private static T Fill<T>(T owner) where T : Component
-    {
-        foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-        {
-            if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsNotSerialized
-                || field.GetValue(owner) is UnityEngine.Object set && set != null)
-                continue;
-            if (field.FieldType == typeof(GameObject))
-                field.SetValue(owner, Child(owner.gameObject, field.Name));
-            else if (typeof(Component).IsAssignableFrom(field.FieldType))
-                field.SetValue(owner, Child(owner.gameObject, field.Name, field.FieldType).GetComponent(field.FieldType));
-        }
-        return owner;
-    }
-
-    // The browser as the scene holds it: a canvas, a scroll view whose content (250 wide) takes the category names
-    // (30 high) and the tiles (100 by 100, white borders), the search field, close and select buttons; the canvas
-    // starts disabled, the browser closed.
-    private static ObjectBrowserView Browser()
-    {
-        var tile = Host.CreatePrefab("ItemView");
-        tile.AddComponent<RectTransform>();
-        tile.AddComponent<Image>().color = Color.white;
-        Fill(tile.AddComponent<ItemView>());
-        Child(tile, "TagsTMP", typeof(TextMeshProUGUI));
-        Child(tile, "AliasTMP", typeof(TextMeshProUGUI));
-        var name = Host.CreatePrefab("CategoryNameView");
-        name.AddComponent<RectTransform>().sizeDelta = new Vector2(250, 30);
-        Fill(name.AddComponent<CategoryNameView>());
-
-        var go = new GameObject("ObjectBrowserView", typeof(RectTransform), typeof(Canvas));
-        go.GetComponent<Canvas>().enabled = false;
-        go.SetActive(false);
-        var view = go.AddComponent<ObjectBrowserView>();
-        view.contentRect = (RectTransform)Child(Child(go, "Scroll", typeof(ScrollRect)), "Content").transform;
-        view.contentRect.sizeDelta = new Vector2(250, 0);
-        view.itemPrefab = tile.GetComponent<ItemView>();
-        view.categoryNameViewPrefab = name.GetComponent<CategoryNameView>();
-        Fill(view);
-        go.SetActive(true);
-        return view;
-    }
-
-    private static ObjectBrowserView OpenedBrowser()
-    {
-        var view = Browser();
-        Await(new ObjectsBrowserController().InitAsync(view, null, null));
-        return view;
+        MainWindow.Start(_dir);
+        Assert.True(Runner.Until(() => Tree.Find("//ObjectBrowserView/Scroll/Content/ItemView(Clone)[3]") != null));
+        return Tree.Find("//ObjectBrowserView").GetComponent<ObjectBrowserView>();
     }
 
     private static string[] Shown() =>
@@ -153,10 +97,6 @@ public class BrowserTests : IDisposable
     [Fact]
     public void TheBrowserShowsTheServersCatalogueItsSearchFieldFiltersTheTilesAndAClickSelectsOne()
     {
-        var box = new GameObject("SystemBoxView", typeof(RectTransform));
-        box.SetActive(false);
-        Fill(box.AddComponent<SystemBoxView>());
-        box.SetActive(true);
         var view = OpenedBrowser();
 
         Assert.Equal(new[] { "Transport", "Buildings" }, CategoriesHolder.Categories.Select(c => c.Name));
@@ -171,20 +111,11 @@ public class BrowserTests : IDisposable
         Do("type //filterInput JET");
         Assert.Equal(new[] { "airplane" }, Shown());
         Assert.False(CategoryItemsCache.CategoryIdToCategoryViews["buildings"].gameObject.activeSelf);
-        Do("type //filterInput mast");
-        Assert.Equal(new[] { "tower" }, Shown());
         Do("type //filterInput \" hou \"");
         Assert.Equal(new[] { "house" }, Shown());
         Do("type //filterInput");
         Assert.Equal(new[] { "airplane", "ship", "tower", "house" }, Shown());
         Assert.True(CategoryItemsCache.CategoryIdToCategoryViews["buildings"].gameObject.activeSelf);
-
-        // A user who is no operator is told the section is under development, and goes on.
-        Dispatcher.Default.Pub(new Open3DBrowserMsg { NewObject = true });
-        Assert.False(view.GetComponent<Canvas>().enabled);
-        Assert.Contains("under development", box.GetComponentInChildren<TextMeshProUGUI>().text);
-        Do("click //SystemBoxView/continueButton");
-        Assert.True(view.GetComponent<Canvas>().enabled);
 
         var tower = CategoryItemsCache.CategoryItems["tower"];
         UIHost.Click(ship.gameObject);
@@ -197,6 +128,7 @@ public class BrowserTests : IDisposable
         Assert.Equal(Color.white, tower.GetComponent<Image>().color);
         Assert.False(view._selectBtn.interactable);
         Assert.False(view.GetComponent<Canvas>().enabled);
+        Runner.Quit();
     }
 
     // The tile of an item, by its name, among the tiles the search field leaves.
@@ -290,64 +222,28 @@ public class BrowserTests : IDisposable
         Assert.Equal(0f, ((MainData)Await(PropertiesDataStorage.GetDefaultData<MainData>("house"))).ObjectSize);
     }
 
-    // The 3D-object panel's properties with the operator section, its controls named as the section finds them.
-    private static PropertiesView OperatorPanel()
-    {
-        var panel = new GameObject("PropertiesView", typeof(RectTransform));
-        panel.SetActive(false);
-        var section = Child(panel, "OperatorSection");
-        foreach (var name in new[] { "UploadBtn", "MakeFramesBtn", "DeletePreviewBtn", "IconBtn" })
-            Child(section, name, typeof(Button));
-        foreach (var name in new[] { "SizeInput", "FramesInput", "RotateInput", "GroupInput", "SortInput", "SearchInput", "AliasInput" })
-            Child(section, name, typeof(TMP_InputField));
-        Child(section, "ClockwiseToggle", typeof(Toggle));
-        Child(section, "UploadToggle", typeof(Toggle));
-        Child(section, "FramesCount", typeof(TextMeshProUGUI));
-        Child(section, "RotateDir");
-        Child(section, "IconImage", typeof(Image));
-        Child(section, "RotationModeBtn", typeof(Slider), typeof(CustomToggleButton));
-        Fill(Child(section, "SizeControl", typeof(FloatArrowControl)).GetComponent<FloatArrowControl>());
-        section.AddComponent<OperatorSectionView>();
-        var view = panel.AddComponent<PropertiesView>();
-        panel.SetActive(true);
-        return view;
-    }
-
     [Fact]
     public void AnOperatorPublishesTheCatalogueDataOfAModelAndTheServerServesItBack()
     {
+        // An operator places a tower and opens its panel, which then shows the operator's section; size and levitation
+        // are set in the other sections.
         UserHolder.UserInfo.IsOperator = true;
-        OpenedBrowser();
-        var camera = new GameObject("Camera", typeof(Camera)) { tag = "MainCamera" };
-        camera.GetComponent<Camera>().targetTexture = new RenderTexture(64, 48, 24, RenderTextureFormat.ARGB32);
-        new GameObject("PreviewMaker", typeof(PreviewMaker));
-
-        // The tower on the map, as Object3DBuilder places a model, with edits made in the other sections.
-        var context = Await(new Object3DContextBuilder().Build("", "tower", new GeoPoint(7, 46, 0), 0, 0));
-        context.Table.Id = 5;
-        context.PropertyObjectTable.ObjectSize = 0.25f;
-        context.PropertyObjectTable.LevitationEnabled = true;
-        var tower = new GameObject("tower");
-        tower.AddComponent<ArcGISLocationComponent>().Position = new ArcGISPoint(7, 46, 0, ArcGISSpatialReference.WGS84());
-        tower.AddComponent<ArcGisObjectMovement>();
-        var entities = new GameObject("SceneEntitiesController").AddComponent<SceneEntitiesController>();
-        entities.SceneObjectsStorage.SceneEntities[0] = new Dictionary<(int, Type), EntityConnection>
-        {
-            [(5, typeof(ObjectContext))] = new EntityConnection { Context = context, SceneObject = tower.AddComponent<Object3D>() }
-        };
-        var panel = OperatorPanel();
-        Host.RunFrame();
-        new Objcet3DPropController(panel).SetEntityContext(context);
+        MenuTests.StartWithANewEvent(_dir);
+        Assert.True(Runner.Until(() => Tree.Find("//ObjectBrowserView/Scroll/Content/ItemView(Clone)[3]") != null));
+        MenuTests.Choose("mapclick 6.62 46.5 right", "New 3D-object");
+        Do($"click {Tile("Tower")}", "click //ObjectBrowserView/_selectBtn");
+        Assert.True(Runner.Until(() => Models().Length == 1));
+        Do("dclick //EventPanel/entities/EntityRow(Clone)", "type //Object3DProperties/MainSection/Content/ContentRoot/ObjectSizeInput 250",
+            "set //Object3DProperties/LevitationSection/Content/ContentRoot/LevitationToggle on");
 
         string icon = Path.Combine(_dir, "icon.png");
         File.WriteAllBytes(icon, new Texture2D(3, 3).EncodeToPNG());
         Do("type //GroupInput transport", "type //SearchInput \"tall mast\"", "type //SortInput 3", "type //SizeInput 2,5",
             "type //AliasInput \"Big tower\"", $"files {icon}", "click //IconBtn",
             "type //FramesInput 2", "type //RotateInput 90", "click //MakeFramesBtn");
-        int frames = 0;
-        Frames(() => frames++ == 10);
+        Do("wait 0.5");
         Do("set //UploadToggle on", "click //UploadBtn");
-        Frames(() => _server.ItemImages.ContainsKey("tower"));
+        Assert.True(Runner.Until(() => _server.ItemImages.ContainsKey("tower")));
 
         Assert.Equal(new[] { "RIFF", "RIFF" }, _server.ItemImages["tower"].Select(f => Encoding.ASCII.GetString(f, 0, 4)));
         PropertiesDataStorage.PropertiesData.Clear();

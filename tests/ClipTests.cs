@@ -16,34 +16,22 @@ public class ClipTests : IDisposable
 {
     internal const int CirclingAround = 0, TrackFollowing = 1, PointToPoint = 2;
 
-    private static string Data(string name, [CallerFilePath] string here = null) => Path.Combine(Path.GetDirectoryName(here), "Data", name);
-
-    internal static string Db(string dir) => Path.Combine(dir, "help_users_desk.db");
-
-    // A new data folder with one event holding Flight, Harbour and Castle, open in the event panel.
-    internal static string StartWithTheFlightEvent()
-    {
-        string dir = Path.Combine(Path.GetTempPath(), "clip-tests", Guid.NewGuid().ToString());
-        Runner.Start(dir, "BootScene");
-        // The start has joined the top bar once the import button waits for an open event.
-        Assert.True(Runner.Until(() => Tree.Find("Canvas/TopBar/ExplorerButtonsSection/ImportButton") is { } button
-            && !button.GetComponent<UnityEngine.UI.Button>().interactable));
-        Runner.Execute("click Canvas/TopBar/ExplorerButtonsSection/AddEventButton");
-        Runner.Execute("until //WorkspacePanel/events/EventRow(Clone)");
-        Runner.Execute("click //WorkspacePanel/events/EventRow(Clone)");
-        Runner.Execute("until //EventPanel/loadEntityButton");
-        Runner.Execute("files " + Data("flight.kml"));
-        Runner.Execute("click //EventPanel/loadEntityButton");
-        Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[2]");
-        return dir;
-    }
-
     // The explorer menu's "New Clip …" item: 0 Circling Around, 1 Track Following, 2 Point-to-Point.
     internal static void NewClip(int item)
     {
         Runner.Execute("rclick //EventPanel/entities");
         Runner.Execute($"until Canvas/ContextMenu/Container/ContextMenuItem(Clone)[{item}]");
         Runner.Execute($"click Canvas/ContextMenu/Container/ContextMenuItem(Clone)[{item}]");
+    }
+
+    // An operator's point-to-point clip from Castle to Harbour.
+    internal static void NewPointToPointClip()
+    {
+        Shared.UserHolder.UserInfo.IsOperator = true;
+        NewClip(PointToPoint);
+        Runner.Execute("until //ClipPanel/pointToPointView");
+        Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[2] //ClipPanel/keys");
+        Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[1] //ClipPanel/keys");
     }
 
     // Flight, then Harbour, then Castle: Harbour becomes the start, Castle is dropped before it and takes the start.
@@ -109,7 +97,7 @@ public class ClipTests : IDisposable
     [Fact]
     public void ATrackFollowingClipKeepsItsKeysAndNameOnReopeningAndAfterARestart()
     {
-        string dir = StartWithTheFlightEvent();
+        string dir = MainWindow.StartWithImportedEvent();
         NewTrackFollowingClipFromCastleToHarbour();
         Runner.Execute("click //ClipPanel/clipNameText");
         Runner.Execute("wait 0.3");
@@ -121,13 +109,9 @@ public class ClipTests : IDisposable
         Assert.Contains("Clip \"Lake tour\"", QuitAndReopenTheClip());
         Assert.Equal(new[] { "Castle StartPoint", "Harbour FinishPoint" }, Rows("keys"));
 
-        // The saves that opening starts are done before the program quits, and its connection closes (in the
-        // background) before it starts again.
+        // The saves that opening starts are done before the program quits.
         Runner.Execute("wait 1");
-        Runner.Execute("quit");
-        System.Threading.Thread.Sleep(500);
-        Runner.Start(dir, "BootScene");
-        Runner.Execute("until //WorkspacePanel/events/EventRow(Clone)");
+        MainWindow.Start(dir);
         Runner.Execute("click //WorkspacePanel/events/EventRow(Clone)");
         Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[3]");
         Runner.Execute("dclick //EventPanel/entities/EntityRow(Clone)[3]");
@@ -139,7 +123,7 @@ public class ClipTests : IDisposable
     [Fact]
     public void VersionsComeBackWhenClickedAnEqualSetAddsNoneAndTheOneUsedLastReopens()
     {
-        string dir = StartWithTheFlightEvent();
+        string dir = MainWindow.StartWithImportedEvent();
         NewClip(CirclingAround);
         Runner.Execute("until //ClipPanel/circlingAroundView");
         Runner.Execute("type //ClipPanel/circlingAroundView/_altitudeInput 20000");
@@ -171,7 +155,7 @@ public class ClipTests : IDisposable
         Assert.Equal("15", Input("//ClipPanel/circlingAroundView/_sideTiltInput"));
         Saved();
         Runner.Execute("quit");
-        using var db = new SQLiteConnection(Db(dir), true);
+        using var db = MainWindow.OpenDatabase(dir);
         var version = db.Table<CirclingAroundTable>().Single();
         Assert.Equal((15, true, 1), (version.SideTilt, version.Reverse, version.Order));
         Assert.Equal(version.Id, db.Table<ClipTable>().Single().LastVersionId);
@@ -180,7 +164,7 @@ public class ClipTests : IDisposable
     [Fact]
     public void QuittingAfterAComputeSavesTheEditedParametersAsAVersionAndWithoutOneDropsThem()
     {
-        string dir = StartWithTheFlightEvent();
+        string dir = MainWindow.StartWithImportedEvent();
         NewClip(CirclingAround);
         Runner.Execute("until //ClipPanel/circlingAroundView");
         Runner.Execute("type //ClipPanel/circlingAroundView/_altitudeInput 25000");
@@ -196,7 +180,7 @@ public class ClipTests : IDisposable
         Saved();
         Runner.Execute("quit");
 
-        using var db = new SQLiteConnection(Db(dir), true);
+        using var db = MainWindow.OpenDatabase(dir);
         var clips = db.Table<ClipTable>().OrderBy(c => c.Id).ToList();
         var version = db.Table<CirclingAroundTable>().Single();
         Assert.Equal((clips[1].Id, 26000), (version.ClipTableId, version.Altitude));
@@ -207,7 +191,7 @@ public class ClipTests : IDisposable
     [Fact]
     public void KeysTakeTheirRouteRolesByPlaceAndAKeyDraggedBackLosesItsRole()
     {
-        string dir = StartWithTheFlightEvent();
+        string dir = MainWindow.StartWithImportedEvent();
         NewTrackFollowingClipFromCastleToHarbour();
         Runner.Execute("drag //ClipPanel/keys/EntityRow(Clone) //ClipPanel/entities");
 
@@ -219,7 +203,7 @@ public class ClipTests : IDisposable
         Saved();
         Runner.Execute("quit");
 
-        using var db = new SQLiteConnection(Db(dir), true);
+        using var db = MainWindow.OpenDatabase(dir);
         var keys = db.Table<ClipEntityTable>().Where(e => e.IsKey).OrderBy(e => e.Order).ToList();
         var segments = keys.Select(k => db.Table<ClipEntityKeyTable>().Single(d => d.ClipEntityId == k.Id).Segment).ToList();
         Assert.Equal(new int?[] { (int)SegmentType.StartPoint, (int)SegmentType.FinishPoint }, segments);
@@ -228,7 +212,7 @@ public class ClipTests : IDisposable
     [Fact]
     public void APointToPointClipIsRefusedToANonOperatorAndOpensForAnOperator()
     {
-        StartWithTheFlightEvent();
+        MainWindow.StartWithImportedEvent();
         NewClip(PointToPoint);
         Runner.Execute("until //SystemBoxView/root/messageText \"not ready yet\"");
         Runner.Execute("click //SystemBoxView/root/closeButton");

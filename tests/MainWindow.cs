@@ -1,8 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using Nenuacho.SimpleMessenger.Scripts;
 using Player;
 using SQLite;
+using Xunit;
 
 // Drives the main window as a user does, through the player: a new data folder, events made with the workspace's
 // create button, an event opened by a click on its row, files imported with the event panel's load button.
@@ -19,13 +23,29 @@ internal static class MainWindow
 
     public static string Row(string list, int index) => list + (list == Workspace ? "EventRow(Clone)" : "EntityRow(Clone)") + $"[{index}]";
 
+    // Quits the run before, if any. Its database closes on a worker thread (a real quit ends the process), and sqlite-net
+    // pools connections by path, so that close would end the next run's, whose start then replaces the file it cannot
+    // read: until no handle of this process holds the file.
+    public static void Quit(string dir)
+    {
+        Runner.Quit();
+        string db = Database(dir);
+        Assert.True(SpinWait.SpinUntil(() => !Directory.EnumerateFiles("/proc/self/fd").Any(fd =>
+            new FileInfo(fd).LinkTarget?.StartsWith(db) == true), 10000));
+    }
+
+    public static void Do(params string[] commands)
+    {
+        foreach (string command in commands)
+            Runner.Execute(command);
+    }
+
     // Starts the main window on the folder (past the login) and waits until it has started: the workspace's top bar
-    // then offers no import.
+    // then offers no import. The subscribers of a run before go, as the login drops them.
     public static void Start(string dir)
     {
-        // A quit closes the database in the background (a real quit ends the process): let that close end before the
-        // next start opens the same file.
-        System.Threading.Thread.Sleep(300);
+        Quit(dir);
+        Dispatcher.Default.UnsubAll();
         Runner.Start(dir, "BootScene");
         Runner.Execute("until Canvas/TopBar/ExplorerButtonsSection/ImportButton \"not interactable\"");
     }
@@ -55,10 +75,10 @@ internal static class MainWindow
         }
     }
 
-    // A new folder with one event holding the track "Flight" and the placemarks "Harbour" and "Castle".
-    public static string StartWithImportedEvent()
+    // A new folder (or the one given) with one event holding the track "Flight" and the placemarks "Harbour" and "Castle".
+    public static string StartWithImportedEvent(string dir = null)
     {
-        string dir = NewDataDir();
+        dir ??= NewDataDir();
         Start(dir);
         CreateEvent(0, "Lake");
         OpenEvent(0);

@@ -16,6 +16,7 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.UI;
 using Xunit;
+using static MainWindow;
 
 // The map view of the main window: the camera on the mouse and keys, the view settings, the track lines.
 [Collection("Host")]
@@ -29,11 +30,6 @@ public class MapViewTests : IDisposable
 
     private static string Data(string name, [CallerFilePath] string here = null) => Path.Combine(Path.GetDirectoryName(here), "Data", name);
 
-    private static void Do(params string[] commands)
-    {
-        foreach (string command in commands)
-            Runner.Execute(command);
-    }
 
     private static ArcGISMapComponent Map => UnityEngine.Object.FindObjectOfType<ArcGISMapComponent>();
 
@@ -125,9 +121,7 @@ public class MapViewTests : IDisposable
         // The smallest scale: half-size panels, the explorer at its narrowest; saved, and so after a restart.
         Do("set //UIScale/slider 0", "wait 0.1");
         Assert.Equal(0, JsonConvert.DeserializeObject<UserSettings>(File.ReadAllText(Path.Combine(_dir, "user_settings.json"))).UIScale);
-        Runner.Quit();
-        // The closed program's database connection closes on another thread; a new process would start after it.
-        Thread.Sleep(300);
+        MainWindow.Quit(_dir);
         StartWithAnEvent();
         Do("wait 0.2");
         Assert.Equal(0, Tree.Find("//UIScale/slider").GetComponent<Slider>().value);

@@ -12,6 +12,7 @@ using UnityBuildingBlocks;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static MainWindow;
 
 // The right-click menus of the map and of map objects, and the hotkeys of the event panel, in the main window.
 [Collection("Host")]
@@ -22,30 +23,20 @@ public class MenuTests : IDisposable
 
     public void Dispose() => Runner.Quit();
 
-    private static string Data(string name, [CallerFilePath] string here = null) => Path.Combine(Path.GetDirectoryName(here), "Data", name);
-
-    internal static void Do(params string[] commands)
-    {
-        foreach (string command in commands)
-            Runner.Execute(command);
-    }
 
     private void OpenNewEvent() => StartWithANewEvent(_dir);
 
     // The main window on a fresh data folder, with a new event open.
     internal static void StartWithANewEvent(string dir)
     {
-        Dispatcher.Default.UnsubAll();
-        Runner.Start(dir, "BootScene");
-        // The start is over once the top bar shows the workspace's buttons.
-        Assert.True(Runner.Until(() => Tree.Find("//ImportButton")?.GetComponent<Button>().interactable == false));
-        Do("click //WorkspacePanel/createEventButton", "until //WorkspacePanel/events/EventRow(Clone)", "click //WorkspacePanel/events/EventRow(Clone)");
-        Assert.True(Runner.Until(() => Tree.Find("//EventPanel") != null));
+        MainWindow.Start(dir);
+        MainWindow.CreateEvent(0, "Lake");
+        MainWindow.OpenEvent(0);
     }
 
     private static void ImportFlight()
     {
-        Do($"files {Data("flight.kml")}", "click //EventPanel/loadEntityButton");
+        Do($"files {MainWindow.Data("flight.kml")}", "click //EventPanel/loadEntityButton");
         // The camera flies to the imported entities; the map objects are clicked once it stands.
         var camera = Tree.Find("ArcGISMap/ArcGISCamera").transform;
         Vector3 last = Vector3.zero;

@@ -25,7 +25,7 @@ public class PreviewTests : IDisposable
     [Fact]
     public void ATrackFollowingClipPlaysAlongItsTrackPausesOnSpaceAndStopsAtTheEnd()
     {
-        ClipTests.StartWithTheFlightEvent();
+        MainWindow.StartWithImportedEvent();
         ClipTests.NewClip(ClipTests.TrackFollowing);
         Runner.Execute("until //ClipPanel/entities/EntityRow(Clone)[2]");
         Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[2] //ClipPanel/keys");
@@ -55,7 +55,7 @@ public class PreviewTests : IDisposable
     [Fact]
     public void ACirclingClipCirclesTheShownEntitiesAtTheVersionsRadiusAndAltitude()
     {
-        ClipTests.StartWithTheFlightEvent();
+        MainWindow.StartWithImportedEvent();
         ClipTests.NewClip(ClipTests.CirclingAround);
         Runner.Execute("until //ClipPanel/circlingAroundView");
         Runner.Execute("type //ClipPanel/circlingAroundView/_radiusInput 3000");
@@ -77,12 +77,8 @@ public class PreviewTests : IDisposable
     [Fact]
     public void APointToPointClipFliesFromKeyToKeyInItsFlightAndPauseTimes()
     {
-        ClipTests.StartWithTheFlightEvent();
-        Shared.UserHolder.UserInfo.IsOperator = true;
-        ClipTests.NewClip(ClipTests.PointToPoint);
-        Runner.Execute("until //ClipPanel/pointToPointView");
-        Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[2] //ClipPanel/keys");
-        Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[1] //ClipPanel/keys");
+        MainWindow.StartWithImportedEvent();
+        ClipTests.NewPointToPointClip();
         Runner.Execute("click //ClipPanel/computeAndPlayButton");
         Runner.Execute("wait 0.5");
         Runner.Execute("key Space");
@@ -101,7 +97,7 @@ public class PreviewTests : IDisposable
     [Fact]
     public void ABreakingPointBeforeTheStartIsClearedByTheWarningsYes()
     {
-        ClipTests.StartWithTheFlightEvent();
+        MainWindow.StartWithImportedEvent();
         ClipTests.NewTrackFollowingClipWithABreakingPointBeforeTheStart();
         Assert.Equal(new[] { "Mill StartPoint", "Harbour BreakingPoint", "Castle FinishPoint" }, ClipTests.Rows("keys"));
 
@@ -117,7 +113,7 @@ public class PreviewTests : IDisposable
     [Fact]
     public void AnEventsPlayButtonPlaysItsLastUsedClipWithoutOpeningThePanels()
     {
-        ClipTests.StartWithTheFlightEvent();
+        MainWindow.StartWithImportedEvent();
         ClipTests.NewClip(ClipTests.CirclingAround);
         Runner.Execute("until //ClipPanel/circlingAroundView");
         Runner.Execute("click //ClipPanel/saveVersionButton");

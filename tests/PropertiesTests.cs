@@ -18,6 +18,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static MainWindow;
 
 // The properties panel, driven through the player on an event with tests/Data/flight.kml imported: the track
 // "Flight" (row 0), the placemarks "Harbour" (row 1) and "Castle" (row 2).
@@ -32,51 +33,29 @@ public class PropertiesTests : IDisposable
 
     public void Dispose() => Runner.Quit();
 
-    private static string Data(string name, [CallerFilePath] string here = null) => Path.Combine(Path.GetDirectoryName(here), "Data", name);
 
-    private static void Do(params string[] commands)
-    {
-        foreach (string command in commands)
-            Runner.Execute(command);
-    }
 
-    // A run before in this process leaves its subscribers and the defaults it fetched.
+    // A run before in this process leaves the defaults it fetched.
     private void Start()
     {
-        Runner.Quit();
-        Dispatcher.Default.UnsubAll();
         PropertiesDataStorage.PropertiesData.Clear();
-        Runner.Start(_dir, "BootScene");
-    }
-
-    // The main window opens the database and the workspace in the background, and answers once its controllers are made.
-    private static bool Started()
-    {
-        var bootstrap = UnityEngine.Object.FindObjectOfType<UiBootstrap>();
-        return bootstrap != null && typeof(UiBootstrap).GetField("_eventController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bootstrap) != null;
+        MainWindow.Start(_dir);
     }
 
     // A new user's first event, with flight.kml imported, open.
     private void StartWithFlight()
     {
-        Start();
-        Assert.True(Runner.Until(Started));
-        Do("click //WorkspacePanel/createEventButton",
-            "until //WorkspacePanel/events/EventRow(Clone)", "click //WorkspacePanel/events/EventRow(Clone)", "until //EventPanel/loadEntityButton",
-            $"files {Data("flight.kml")}", "click //EventPanel/loadEntityButton", $"until {Rows}[2]", "wait 0.5");
+        PropertiesDataStorage.PropertiesData.Clear();
+        MainWindow.StartWithImportedEvent(_dir);
+        Do("wait 0.5");
     }
 
-    // A start that cannot read the database replaces it with an empty one: the saves still running end first, and so
-    // does the closing of the quitted run's connection, on a worker thread (sqlite-net pools connections by path, so it
-    // would close the next run's): until no handle of this process holds the file.
+    // The saves still running end first.
     private void RestartAndOpenTheEvent(int rows = 3, Action<SQLiteConnection> change = null)
     {
-        string path = Path.Combine(_dir, "help_users_desk.db");
         Do("wait 1");
-        Runner.Quit();
-        Assert.True(SpinWait.SpinUntil(() => !Directory.EnumerateFiles("/proc/self/fd").Any(fd =>
-            new FileInfo(fd).LinkTarget?.StartsWith(path) == true), 10000));
-        using (var db = new SQLiteConnection(path))
+        MainWindow.Quit(_dir);
+        using (var db = MainWindow.OpenDatabase(_dir))
             change?.Invoke(db);
         Start();
         Do("until //WorkspacePanel/events/EventRow(Clone)", "click //WorkspacePanel/events/EventRow(Clone)", $"until {Rows}[{rows - 1}]", "wait 0.5");

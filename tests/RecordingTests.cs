@@ -40,7 +40,7 @@ public class RecordingTests : IDisposable
     [Fact]
     public void ACirclingClipRecordsAtTheChosenRatioInCaptureModeAndTheWindowComesBack()
     {
-        ClipTests.StartWithTheFlightEvent();
+        MainWindow.StartWithImportedEvent();
         ClipTests.NewClip(ClipTests.CirclingAround);
         Runner.Execute("until //ClipPanel/circlingAroundView");
         Runner.Execute("type //ClipPanel/circlingAroundView/_clipTimeInput 2");
@@ -80,7 +80,7 @@ public class RecordingTests : IDisposable
     [Fact]
     public void ATrackFollowingClipRecordsItsFlightAt16To9()
     {
-        ClipTests.StartWithTheFlightEvent();
+        MainWindow.StartWithImportedEvent();
         ClipTests.NewClip(ClipTests.TrackFollowing);
         Runner.Execute("until //ClipPanel/entities/EntityRow(Clone)[2]");
         Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[2] //ClipPanel/keys");
@@ -99,12 +99,8 @@ public class RecordingTests : IDisposable
     [Fact]
     public void APointToPointClipRecordsItsVersionsFlightAndFinishes()
     {
-        ClipTests.StartWithTheFlightEvent();
-        Shared.UserHolder.UserInfo.IsOperator = true;
-        ClipTests.NewClip(ClipTests.PointToPoint);
-        Runner.Execute("until //ClipPanel/pointToPointView");
-        Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[2] //ClipPanel/keys");
-        Runner.Execute("drag //ClipPanel/entities/EntityRow(Clone)[1] //ClipPanel/keys");
+        MainWindow.StartWithImportedEvent();
+        ClipTests.NewPointToPointClip();
         Runner.Execute("type //ClipPanel/pointToPointView/flightDuration 1");
         Runner.Execute("type //ClipPanel/pointToPointView/pauseDuration 0");
         Runner.Execute($"click {RecordButton}");
@@ -119,7 +115,7 @@ public class RecordingTests : IDisposable
     [Fact]
     public void AnInvalidClipStopsBeforeRecordingWithItsWarning()
     {
-        ClipTests.StartWithTheFlightEvent();
+        MainWindow.StartWithImportedEvent();
         ClipTests.NewTrackFollowingClipWithABreakingPointBeforeTheStart();
         Runner.Execute($"click {RecordButton}");
         Runner.Execute("until //SystemBoxView/root/messageText \"Breaking points before the start point\"");
