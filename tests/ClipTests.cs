@@ -47,7 +47,7 @@ public class ClipTests : IDisposable
     // point) breaks before it, Castle finishes.
     internal static void NewTrackFollowingClipWithABreakingPointBeforeTheStart()
     {
-        string mill = Path.Combine(Path.GetTempPath(), "clip-tests", Guid.NewGuid() + "-mill.kml");
+        string mill = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "clip-tests")).FullName, Guid.NewGuid() + "-mill.kml");
         File.WriteAllText(mill, "<kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><Placemark><name>Mill</name>"
             + "<Point><coordinates>6.62,46.51</coordinates></Point></Placemark></Document></kml>");
         Runner.Execute("files " + mill);
