@@ -133,7 +133,7 @@ public class MapViewTests : IDisposable
     public void ZoomingOutWidensTheTrackLineAndAClickOnTheLineSelectsItsTrack()
     {
         StartWithAnEvent();
-        Do("click //WorkspacePanel/events/EventRow(Clone)", "wait 0.5", "files " + Data("flight.kml"), "click //EventPanel/loadEntityButton",
+        Do("click //WorkspacePanel/events/EventRow(Clone)", "until //EventPanel/loadEntityButton", "files " + Data("flight.kml"), "click //EventPanel/loadEntityButton",
             "until //SceneEntities/Tracks/Line", "wait 0.2");
         var line = Tree.Find("//SceneEntities/Tracks/Line").GetComponent<LineRenderer>();
 

@@ -47,6 +47,7 @@ namespace Player
                 throw new CommandException("no scene " + scene + " in the scene table");
             }
             Host.Reset();
+            StandaloneFileBrowser.Answers.Clear();
             Quitted = false;
             Host.SetDataPath(dataDir);
             SceneTable.Register();
