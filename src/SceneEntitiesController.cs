@@ -11,7 +11,7 @@ using UnityEngine.EventSystems;
 /// Builds, shows and removes the map objects of the entities: placemarks, 3D objects and track
 /// lines. Only the open event's objects are shown; in a clip, those of the clip.
 /// </summary>
-public class SceneEntitiesController : MonoBehaviour, ISelectionVisualConsumer
+public class SceneEntitiesController : MonoBehaviour, ISelectionVisualConsumer, IEntityContextConsumer
 {
     [SerializeField] private PlacemarkObjectBuilder placemarkObjectBuilder;
     [SerializeField] private Object3DBuilder object3DBuilder;
@@ -19,6 +19,7 @@ public class SceneEntitiesController : MonoBehaviour, ISelectionVisualConsumer
 
     public SceneObjectsStorage SceneObjectsStorage { get; } = new();
     public SelectionManager SelectionManager { get; set; }
+    public bool IsConsumerOpened => _shownEventId >= 0;
 
     public event Action<IEntityContext> OnSceneObjectClicked;
     public event Action<IEntityContext> OnSceneDoubleClicked;
@@ -148,6 +149,21 @@ public class SceneEntitiesController : MonoBehaviour, ISelectionVisualConsumer
         if (SceneObjectsStorage.TryGetEntity(context, out var connection) && connection.SceneObject is SelectableObject selectable)
         {
             selectable.SetSelected(isSelected);
+        }
+    }
+
+    /// <summary>
+    /// Shows a changed entity (its name, its visibility…) on its map object.
+    /// </summary>
+    public void ApplyEntitiesContextChange(List<IEntityContext> contextList)
+    {
+        foreach (var context in contextList)
+        {
+            if (SceneObjectsStorage.TryGetEntity(context, out var connection) && connection.SceneObject != null)
+            {
+                connection.SceneObject.UpdateContext(context);
+                connection.SceneObject.RefreshStyle();
+            }
         }
     }
 

@@ -161,6 +161,7 @@ public class BrowserTests : IDisposable
         var position = Models()[0].GetComponent<ArcGISLocationComponent>().Position;
         Assert.Equal(("tower", 6.62, 46.5), (ModelOf(Models()[0]), Math.Round(position.X, 4), Math.Round(position.Y, 4)));
         Assert.Single(Tree.Find("//EventPanel/entities").GetComponentsInChildren<EntityStringInfo>());
+        Assert.Equal("Tower", Tree.Find("//EventPanel/entities/EntityRow(Clone)/nameText/displayText").GetComponent<TMP_Text>().text);
 
         Do("dclick //EventPanel/entities/EntityRow(Clone)", "click //MainSection/_targetButton");
         MenuTests.Answer("continueButton");

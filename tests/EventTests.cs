@@ -77,7 +77,8 @@ public class EventTests
         Runner.Execute("click " + Row(Entities, 2));
         Runner.Execute("wait 0.3");
         Runner.Execute("click " + Row(Entities, 2));
-        Runner.Execute($"type {Row(Entities, 2)}/nameText/inputField Chateau");
+        Runner.Execute($"type {Row(Entities, 2)}/nameText/inputField \"  Chateau  \"");
+        Assert.Equal("Chateau", Tree.Find(Row(Entities, 2) + "/nameText/displayText").GetComponent<TMPro.TMP_Text>().text);
         Runner.Execute($"drag {Row(Entities, 2)} {Row(Entities, 0)}");
         Runner.Execute($"set {Row(Entities, 0)}/activeToggle off");
         Assert.True(Saved(dir, db => db.Table<TrackTable>().Single().IsActive == false

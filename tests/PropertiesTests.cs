@@ -84,6 +84,8 @@ public class PropertiesTests : IDisposable
 
     private static GameObject Harbour => Tree.Find("ArcGISMap/SceneEntities/Placemarks/Placemark(Clone)");
 
+    private static string HarboursLabel => Harbour.transform.Find("Panel/MaskText/Lable").GetComponent<TMP_Text>().text;
+
     private static Vector3 Screen(double lon, double lat, double alt) => Camera.main.WorldToScreenPoint(
         UnityEngine.Object.FindObjectOfType<ArcGISMapComponent>().GeographicToEngine(new ArcGISPoint(lon, lat, alt, ArcGISSpatialReference.WGS84())));
 
@@ -91,7 +93,9 @@ public class PropertiesTests : IDisposable
     public void QuittingWithChangesAsksSaveDontSaveOrCancel()
     {
         StartWithFlight();
-        Do($"dclick {Rows}[1]", $"type {Main}HeightInput 120", "type //PropPanel/NameInputField Port", "click //PropPanel/quitButton");
+        Do($"dclick {Rows}[1]", $"type {Main}HeightInput 120", "type //PropPanel/NameInputField Port");
+        Assert.Equal("Port", HarboursLabel);
+        Do("click //PropPanel/quitButton");
         Assert.Equal(1f, Tree.Find("//SaveConfirmView").GetComponent<CanvasGroup>().alpha);
         Do("click //SaveConfirmView/CancelBtn");
         Assert.True(PropPanelController.IsPanelOpen);
@@ -100,7 +104,7 @@ public class PropertiesTests : IDisposable
         Assert.False(PropPanelController.IsPanelOpen);
         AssertSaved((30f, "Harbour"), db => (db.Table<PropertyObjectTable>().ToList().Single(p => p.OwnerId == 1 && p.OwnerType == "Event").Height,
             db.Table<ObjectTable>().ToList().Single(o => o.Id == 1).Name));
-        Assert.Equal("Harbour", Tree.Find($"{Rows}[1]/nameText/displayText").GetComponent<TMP_Text>().text);
+        Assert.Equal(("Harbour", "Harbour"), (Tree.Find($"{Rows}[1]/nameText/displayText").GetComponent<TMP_Text>().text, HarboursLabel));
 
         Do($"dclick {Rows}[1]", $"type {Main}HeightInput 90", "click //PropPanel/quitButton", "click //SaveConfirmView/SaveBtn");
         Assert.False(PropPanelController.IsPanelOpen);

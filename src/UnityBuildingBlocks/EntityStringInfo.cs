@@ -1,4 +1,5 @@
 using System;
+using ObjectsBrowser.Scripts.View;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -67,7 +68,7 @@ namespace UnityBuildingBlocks
         public void RefreshFromContext(IEntityContext context)
         {
             Context = context;
-            nameText.SetText(context.Table.Name);
+            nameText.SetText(DisplayName(context));
             if (context is TrackContext track)
             {
                 activeToggle.SetIsOnWithoutNotify(track.Table.IsActive);
@@ -111,10 +112,18 @@ namespace UnityBuildingBlocks
             newName = newName?.Trim();
             if (string.IsNullOrEmpty(newName) || newName == Context.Table.Name)
             {
-                nameText.SetText(Context.Table.Name);
+                nameText.SetText(DisplayName(Context));
                 return;
             }
+            nameText.SetText(newName);
             OnNameChangedExternally?.Invoke(newName);
         }
+
+        // A 3D object without a name of its own shows its catalogue item's name, once the catalogue is loaded.
+        private static string DisplayName(IEntityContext context) =>
+            context.Table is ObjectTable table && string.IsNullOrEmpty(table.Name)
+                && CategoryItemsCache.CategoryItems.TryGetValue(table.PrefabId, out var item)
+                ? item.ItemName
+                : context.Table.Name;
     }
 }
