@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using UnityEngine;
 
 public static class BuildInfo
@@ -17,7 +18,7 @@ public static class BuildInfo
             if (IsRunningOnRosetta())
                 return Architecture.macOS_Intel;
             else
-                return Architecture.macOS_ARM64;
+                return GetProcessorArchitecture;
         }
     }
 
@@ -26,6 +27,8 @@ public static class BuildInfo
     /// </summary>
     public static Architecture GetProcessorArchitecture {
         get { 
+            if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                 return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? Architecture.Windows : Architecture.Unknown;
             if (IsAppleSilicon())
                  return Architecture.macOS_ARM64;
             else

@@ -111,7 +111,7 @@ public class ContextMenuController : MonoBehaviour
         if (rootCanvas != null && rootCanvas.renderMode != RenderMode.ScreenSpaceOverlay)
         {
             Camera canvasCamera = rootCanvas.worldCamera ?? Camera.main;
-            finalPosition = canvasCamera.ScreenToWorldPoint(new Vector3(position.x, position.y, 0f));
+            finalPosition = canvasCamera.ScreenToWorldPoint(new Vector3(position.x, position.y, canvasCamera.WorldToScreenPoint(transform.position).z));
             finalPosition.z = transform.position.z;
         }
         else
@@ -131,8 +131,7 @@ public class ContextMenuController : MonoBehaviour
             float scaleFactor = rootCanvas.scaleFactor;
             size *= scaleFactor;
         }
-
-        if (canvasScaler != null && canvasScaler.uiScaleMode != CanvasScaler.ScaleMode.ConstantPixelSize)
+        else if (canvasScaler != null && canvasScaler.uiScaleMode != CanvasScaler.ScaleMode.ConstantPixelSize)
         {
             float referenceScale = GetCanvasReferenceScale();
             size *= referenceScale;

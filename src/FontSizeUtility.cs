@@ -12,14 +12,15 @@ public static class FontSizeUtility
     {
         foreach (var group in groups)
         {
+            float sum = 0f;
+            int count = 0;
+
             foreach (var tmp in group.tmpList)
             {
                 if (tmp == null) continue;
 
                 tmp.ForceMeshUpdate();
                 TMP_CharacterInfo[] charInfo = tmp.textInfo.characterInfo;
-                float sum = 0f;
-                int count = 0;
 
                 foreach (var c in charInfo)
                 {
@@ -29,8 +30,13 @@ public static class FontSizeUtility
                         count++;
                     }
                 }
+            }
 
-                float avgSize = (count > 0) ? (sum / count) : charInfo[0].pointSize;
+            foreach (var tmp in group.tmpList)
+            {
+                if (tmp == null) continue;
+
+                float avgSize = (count > 0) ? (sum / count) : tmp.fontSize;
 
                 // Betesszük fixen
                 tmp.enableAutoSizing = false;

@@ -26,6 +26,13 @@ public struct PerformanceScope : IDisposable
     /// </summary>
     public bool IsExceeded => _sw.ElapsedMilliseconds > _criticalThresholdMs;
 
+    /// <summary>
+    /// A scope made with no arguments takes the defaults too (its caller is not known).
+    /// </summary>
+    public PerformanceScope() : this(100, callerFile: "", callerMember: "", callerLine: 0)
+    {
+    }
+
     public PerformanceScope(int thresholdMs = 100, int criticalThresholdMs = 10000, string name = null,
         [CallerFilePath] string callerFile = "",
         [CallerMemberName] string callerMember = "",

@@ -22,9 +22,9 @@ public class ResizableVerticalPanel : MonoBehaviour, IPointerDownHandler, IDragH
     public void OnPointerDown(PointerEventData eventData)
     {
         Vector2 mouseLocal = GetLocalMousePosition();
-        float height = panel.rect.height;
+        float top = panel.rect.yMax;
 
-        if (mouseLocal.y < height - edgeThickness || mouseLocal.y > height)
+        if (mouseLocal.y < top - edgeThickness || mouseLocal.y > top)
             return;
 
         isResizing = true;

@@ -141,7 +141,7 @@ public class RotateAroundPointUI : MonoBehaviour
             case AngleMode.Left0_BottomMinus90_Top90:
                 return Mathf.Atan2(direction.y, -direction.x) * Mathf.Rad2Deg;
             case AngleMode.GeoDirection_North0_East90_WestMinus90:
-                return Mathf.Atan2(direction.x, -direction.y) * Mathf.Rad2Deg;
+                return Mathf.Atan2(direction.x, direction.y) * Mathf.Rad2Deg;
             case AngleMode.Bottom0_Right90_LeftMinus90:
             default:
                 return Mathf.Atan2(direction.x, -direction.y) * Mathf.Rad2Deg;
@@ -164,10 +164,10 @@ public class RotateAroundPointUI : MonoBehaviour
                 offset = new Vector2(-Mathf.Cos(angleRad), Mathf.Sin(angleRad)) * radius;
                 break;
             case AngleMode.Bottom0_UpTo720_ClockwiseOnly:
-                offset = new Vector2(Mathf.Sin(angleRad), Mathf.Cos(angleRad)) * radius;
+                offset = new Vector2(-Mathf.Sin(angleRad), -Mathf.Cos(angleRad)) * radius;
                 break;
             case AngleMode.GeoDirection_North0_East90_WestMinus90:
-                offset = new Vector2(Mathf.Sin(angleRad), -Mathf.Cos(angleRad)) * radius;
+                offset = new Vector2(Mathf.Sin(angleRad), Mathf.Cos(angleRad)) * radius;
                 break;
             case AngleMode.Bottom0_Right90_LeftMinus90:
             default:

@@ -5,11 +5,13 @@ using UnityEngine.UI;
 public class TargetScroll
 {
     private static Coroutine _currentCoroutine;
+    // The frame the scroll last stepped in: a scroll stopped with its host (switched off or destroyed) steps no more.
+    private static int _lastStepFrame;
 
     public static void ScrollToMakeVisible(MonoBehaviour monoBehaviour, GameObject target, ScrollRect scrollRect)
     {
         // Ha már fut egy scroll művelet, akkor ne csináljunk semmit
-        if (_currentCoroutine != null)
+        if (_currentCoroutine != null && Time.frameCount - _lastStepFrame is 0 or 1)
         {
             return;
         }
@@ -44,6 +46,7 @@ public class TargetScroll
 
         while (elapsed < duration)
         {
+            _lastStepFrame = Time.frameCount;
             elapsed += Time.deltaTime;
             float t = elapsed / duration;
             scrollRect.verticalNormalizedPosition = Mathf.Lerp(startPosition, targetPosition, t);

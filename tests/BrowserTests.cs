@@ -104,7 +104,7 @@ public class BrowserTests : IDisposable
         var ship = CategoryItemsCache.CategoryItems["ship"];
         Assert.Equal(new[] { "boat vessel sea", "Ship" }, ship.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
         Assert.Equal(2, ship.transform.Find("_image").GetComponent<Image>().sprite.texture.width);
-        Assert.Equal(Vector2.one, (Vector2)view.contentRect.localScale);
+        Assert.Equal(Vector3.one, view.contentRect.localScale);
         // Two names and, under each, one row of two tiles.
         Assert.Equal(260, view.contentRect.sizeDelta.y);
 

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Esri.ArcGISMapsSDK.Components;
@@ -10,8 +12,10 @@ using Newtonsoft.Json;
 using Player;
 using Shared;
 using SQLite;
+using TMPro;
 using Unity.Mathematics;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.UI;
@@ -151,6 +155,49 @@ public class MapViewTests : IDisposable
         Assert.Null(Tree.Find("//entities/EntityRow(Clone)/highlight"));
         Do($"mapclick {F(behind.X)} {F(behind.Y)}", "wait 0.1");
         Assert.Equal("Flight", Tree.Find("//entities/EntityRow(Clone)/highlight").transform.parent.GetComponentInChildren<TMPro.TMP_Text>().text);
+    }
+
+    // The texts of a scale group take one fixed size, the mean of their visible characters' (an empty text's too); a
+    // group with no visible character keeps its sizes.
+    [Fact]
+    public void AScaleGroupsTextsTakeTheMeanSizeOfTheirCharacters()
+    {
+        Host.Reset();
+        TextMeshProUGUI Text(UIScaleGroup group, string text, float size)
+        {
+            var tmp = new GameObject(text, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            (tmp.text, tmp.fontSize, tmp.enableAutoSizing) = (text, size, true);
+            group.tmpList.Add(tmp);
+            return tmp;
+        }
+        var panel = new GameObject("Panel", typeof(UIScaleGroup)).GetComponent<UIScaleGroup>();
+        var empty = new GameObject("Empty", typeof(UIScaleGroup)).GetComponent<UIScaleGroup>();
+        var texts = new[] { Text(panel, "Save", 20), Text(panel, "Quit", 40), Text(panel, "", 12), Text(empty, "", 16) };
+
+        FontSizeUtility.SetFontSizes(new List<UIScaleGroup> { panel, empty });
+        Assert.Equal(new[] { 30f, 30f, 30f, 16f }, texts.Select(t => t.fontSize));
+        Assert.DoesNotContain(texts, t => t.enableAutoSizing);
+    }
+
+    // The timeline's strip under the map is 80 high about y = 60: a drag from its middle leaves it, one from its top edge
+    // takes the edge along.
+    [Fact]
+    public void DraggingTheTimelinesTopEdgeUpMakesItTaller()
+    {
+        StartWithAnEvent();
+        var timeline = Tree.Find("Canvas/Timeline").GetComponent<ResizableVerticalPanel>();
+        void Drag(float fromY, float toY)
+        {
+            Do($"mouse 960 {fromY} 960 {fromY}");
+            timeline.OnPointerDown(new PointerEventData(EventSystem.current) { position = new Vector2(960, fromY) });
+            timeline.OnDrag(new PointerEventData(EventSystem.current) { position = new Vector2(960, toY) });
+            timeline.OnPointerUp(new PointerEventData(EventSystem.current) { position = new Vector2(960, toY) });
+        }
+
+        Drag(60, 110);
+        Assert.Equal(80, ((RectTransform)timeline.transform).rect.height);
+        Drag(95, 145);
+        Assert.Equal(130, ((RectTransform)timeline.transform).rect.height);
     }
 
     [Fact]

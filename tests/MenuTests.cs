@@ -94,12 +94,23 @@ public class MenuTests : IDisposable
 
         // The entry shows "lat, lon" to 5 places and copies them in full.
         var items = OpenMenu("mapclick 6.6 46.48 right");
+        Vector3 onScreen = Tree.Find("Canvas/ContextMenu").transform.position;
         int at = Array.FindIndex(items, i => i.Label.text.Contains(", "));
         Assert.Matches(@"^46\.4800\d, 6\.6000\d$", items[at].Label.text);
         Do($"click {Menu}/ContextMenuItem(Clone)[{at}]");
         double[] copied = GUIUtility.systemCopyBuffer.Split(", ").Select(double.Parse).ToArray();
         Assert.Equal((46.48, 6.6), (Math.Round(copied[0], 3), Math.Round(copied[1], 3)));
         Assert.Matches(@"^46\.\d{14}, 6\.\d{14}$", GUIUtility.systemCopyBuffer);
+
+        // On a canvas that a camera draws, the menu opens where it opens on the screen's own canvas.
+        var canvas = Tree.Find("Canvas").GetComponent<Canvas>();
+        var canvasCamera = new GameObject("CanvasCamera", typeof(Camera)).GetComponent<Camera>();
+        canvasCamera.transform.position = new Vector3(0, 0, -500);
+        (canvas.renderMode, canvas.worldCamera) = (RenderMode.ScreenSpaceCamera, canvasCamera);
+        OpenMenu("mapclick 6.6 46.48 right");
+        Assert.True(Vector2.Distance(onScreen, canvasCamera.WorldToScreenPoint(Tree.Find("Canvas/ContextMenu").transform.position)) < 0.1f);
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        Do($"click {Menu}/ContextMenuItem(Clone)[{at}]");
 
         // Over the top bar no builder makes a menu: none opens.
         var console = Console.Out;

@@ -21,6 +21,16 @@ public class ParserTests
         return path;
     }
 
+    // The parser times itself in a scope; one made with no arguments takes the defaults and ends as well.
+    [Fact]
+    public void APerformanceScopeWithAllTheDefaultsEndsItsBlock()
+    {
+        var scope = new PerformanceScope();
+        scope.AddInfo("parsed");
+        scope.Dispose();
+        Assert.False(scope.IsExceeded);
+    }
+
     [Fact]
     public void KmzWithGxTrackGivesAnAirRouteNamedAfterItsPlacemark()
     {

@@ -39,6 +39,13 @@ public class PlayerTests
         }
     }
 
+    // Off a Mac (here, on Linux) neither the build nor the processor is taken for a Mac's.
+    [Fact]
+    public void OffAMacTheBuildInfoNamesNoMacArchitecture()
+    {
+        Assert.Equal((BuildInfo.Architecture.Unknown, BuildInfo.Architecture.Unknown), (BuildInfo.GetBuildArchitecture, BuildInfo.GetProcessorArchitecture));
+    }
+
     [Fact]
     public void DatabaseNewerThanTheProgramShowsAFatalBoxWhoseExitQuits()
     {

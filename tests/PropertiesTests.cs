@@ -16,6 +16,7 @@ using Server;
 using SQLite;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static MainWindow;
@@ -226,5 +227,50 @@ public class PropertiesTests : IDisposable
         Do($"dclick {Rows}[3]");
         Assert.Equal(("90", "200"), (Text(main + "YDegControl/indicatorInput"), Text(main + "ObjectSizeInput")));
         Do("click //PropPanel/quitButton");
+    }
+
+    // A dial's handle, in the clockwise mode (0 at the bottom, up to 720) and in the compass mode (0 north, 90 east),
+    // goes where the pointer drags it, and the angle is the one it points at.
+    [Fact]
+    public void ADialsHandleFollowsThePointerInTheClockwiseAndCompassModes()
+    {
+        Host.Reset();
+        new GameObject("EventSystem", typeof(EventSystem));
+        var dial = new GameObject("Dial", typeof(RectTransform), typeof(RotateAroundPointUI)).GetComponent<RotateAroundPointUI>();
+        dial.transform.position = new Vector3(960, 540, 0);
+        dial.rotationPoint = (RectTransform)new GameObject("Point", typeof(RectTransform)).transform;
+        dial.target = (RectTransform)new GameObject("Handle", typeof(RectTransform)).transform;
+        dial.rotationPoint.SetParent(dial.transform, false);
+        dial.target.SetParent(dial.transform, false);
+        (double, double) Handle() => (Math.Round(dial.target.anchoredPosition.x), Math.Round(dial.target.anchoredPosition.y));
+        // Presses the handle where it stands and drags it through the points (about the pivot).
+        void Drag(params Vector2[] points)
+        {
+            Host.PointerTarget = dial.target.gameObject;
+            Host.MousePosition = dial.target.anchoredPosition + new Vector2(960, 540);
+            Host.MouseDown(0);
+            Host.RunFrame();
+            Host.PointerTarget = null;
+            foreach (Vector2 point in points)
+            {
+                Host.MousePosition = point + new Vector2(960, 540);
+                Host.RunFrame();
+            }
+            Host.MouseUp(0);
+            Host.RunFrame();
+        }
+
+        dial.angleMode = RotateAroundPointUI.AngleMode.Bottom0_UpTo720_ClockwiseOnly;
+        dial.SetAngle(0);
+        Assert.Equal((0.0, -100.0), Handle());
+        Drag(new Vector2(-100, 0), new Vector2(0, 100));
+        Assert.Equal((180f, (0.0, 100.0)), (dial.Angle, Handle()));
+
+        dial.angleMode = RotateAroundPointUI.AngleMode.GeoDirection_North0_East90_WestMinus90;
+        dial.SetAngle(90);
+        Drag(new Vector2(0, 100));
+        Assert.Equal((0f, (0.0, 100.0)), (dial.Angle, Handle()));
+        Drag(new Vector2(-100, 0));
+        Assert.Equal((-90f, (-100.0, 0.0)), (dial.Angle, Handle()));
     }
 }

@@ -1,6 +1,8 @@
 using System.Linq;
 using Player;
 using UnityBuildingBlocks;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static MainWindow;
 
@@ -88,5 +90,27 @@ public class WorkspaceTests
         Assert.Equal("Kept", db.Table<EventTable>().Single().Name);
         Assert.Empty(db.Table<TrackTable>().ToList());
         Assert.Empty(db.Table<PointTable>().ToList());
+    }
+
+    // A scroll to a row stops when its list is switched off on the way; the next list's scroll then runs.
+    [Fact]
+    public void AScrollStoppedWithItsListLeavesTheNextListsScrollToRun()
+    {
+        Host.Reset();
+        ScrollRect List(string name) => new GameObject(name, typeof(RectTransform), typeof(ScrollRect)).GetComponent<ScrollRect>();
+        ScrollRect events = List("Events"), entities = List("Entities");
+        var row = new GameObject("Row", typeof(RectTransform));
+        row.transform.position = new Vector3(0, -300, 0);
+        events.verticalNormalizedPosition = entities.verticalNormalizedPosition = 1;
+        Host.RunFrame();
+        Host.RunFrame();
+
+        TargetScroll.ScrollToMakeVisible(events, row, events);
+        Assert.True(events.verticalNormalizedPosition < 1);
+        events.gameObject.SetActive(false);
+        Host.RunFrame();
+        Host.RunFrame();
+        TargetScroll.ScrollToMakeVisible(entities, row, entities);
+        Assert.True(entities.verticalNormalizedPosition < 1);
     }
 }

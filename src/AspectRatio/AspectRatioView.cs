@@ -65,7 +65,8 @@ namespace AspectRatio
                 _togglePanelsButton.onClick.AddListener(TogglePanels);
                 UpdateButtonSprite();
             }
-            _panelsParent.gameObject.SetActive(false);
+            if (_panelsParent != null)
+                _panelsParent.gameObject.SetActive(false);
         }
 
         private void Update()

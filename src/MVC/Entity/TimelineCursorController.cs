@@ -134,25 +134,21 @@ namespace MVC.Entity
                 && IsMouseMoving()
                 && !VideoPlayer.IsPlaying)
             {
-                if (RecorderController.IsRecording)
+                if (!RecorderController.IsRecording)
                 {
-                    return;
+                    UpdateSliderValueFromMousePosition();
                 }
-
-                UpdateSliderValueFromMousePosition();
             }
 
             if (_cursorTick != null)
             {
                 UpdateCursorTickPositionByClipTime();
 
-                if (RecorderController.IsRecording)
+                if (!RecorderController.IsRecording)
                 {
-                    return;
+                    UpdateCursorPositionByHoldingAnchor();
+                    UpdateCursorPositionByClickArea();
                 }
-
-                UpdateCursorPositionByHoldingAnchor();
-                UpdateCursorPositionByClickArea();
             }
 
             UpdateTimeLabel();

@@ -51,7 +51,7 @@ namespace MVC.Entity
             for (int i = 0; i <= _tickCount; i++)
             {
                 // Позиция тика
-                float normalizedPos = (float)i / _tickCount;
+                float normalizedPos = _tickCount > 0 ? (float)i / _tickCount : 0f;
                 float xPos = normalizedPos * containerWidth;
 
                 // Создать тик

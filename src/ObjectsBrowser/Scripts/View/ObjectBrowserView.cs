@@ -49,7 +49,7 @@ namespace ObjectsBrowser.Scripts.View
         }
         public void ShowContent()
         {
-            contentRect.localScale = Vector2.one;
+            contentRect.localScale = Vector3.one;
         }
 
         private void OnClosePressed()
