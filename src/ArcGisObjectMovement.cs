@@ -79,7 +79,7 @@ public class ArcGisObjectMovement : MonoBehaviour
         _hpTransform = GetComponent<HPTransform>();
         if (_hpTransform != null)
         {
-            _hpTransform.UniverseRotation = default(quaternion);
+            _hpTransform.UniverseRotation = quaternion.identity;
         }
 
         _animator = GetComponent<Animator>();
@@ -290,9 +290,8 @@ public class ArcGisObjectMovement : MonoBehaviour
         var category = CategoriesHolder.Categories?.SelectMany(x => x.Items).SingleOrDefault(x => x.Id == commonTable.PrefabId);
         var categorySize = category?.OperatorSize ?? 1.0;
         
-        // The cast truncates: size 0.015 with category 1.0 gives 1.5, applied as scale 1; anything
-        // below 0.01 gives 0.
-        SetSize((int)(po.ObjectSize * 100f * categorySize));
+        // Fractions stay: size 0.015 with category 1.0 gives scale 1.5, and 0.005 gives 0.5.
+        SetSize((float)(po.ObjectSize * 100f * categorySize));
         SetRotationZ(po.RotationZDeg);
         SetRotationX(po.RotationXDeg);
         this.verticalSpeed = po.VMovementSpeed * (po.VMovementIsUp ? 1 : -1);

@@ -6,14 +6,15 @@ using UnityEngine;
 public class CustomColliderHelper : MonoBehaviour
 {
     public bool IsCollided;
+    private int _overlaps;
     
     private void OnTriggerEnter(Collider other)
     {
-        IsCollided = true;
+        IsCollided = ++_overlaps > 0;
     }
 
     private void OnTriggerExit(Collider other)
     {
-        IsCollided = false;
+        IsCollided = --_overlaps > 0;
     }
 }

@@ -18,6 +18,7 @@ public class PlaceMarkersVisibility : MonoBehaviour
 
     public void HidePlaceMarker()
     {
+        StopAllCoroutines();
         if (_canvasGroup.alpha == 0)
             return;
 
@@ -32,6 +33,7 @@ public class PlaceMarkersVisibility : MonoBehaviour
 
     public void ShowPlaceMarker()
     {
+        StopAllCoroutines();
         if (_canvasGroup.alpha == 1)
             return;
 
@@ -58,6 +60,7 @@ public class PlaceMarkersVisibility : MonoBehaviour
 
     public void ShowPlaceMarkerWithDelay(float value)
     {
+        StopAllCoroutines();
         if (_canvasGroup.alpha == 1)
             return; 
 
@@ -72,6 +75,7 @@ public class PlaceMarkersVisibility : MonoBehaviour
 
     public void HidePlaceMarkerWithDelay(float value)
     {
+        StopAllCoroutines();
         if (_canvasGroup.alpha == 0)
             return;
 

@@ -137,7 +137,7 @@ public class PlacemarkObjectBuilder : ObjectBuilder
         iconTransform.localScale = new Vector3(iconScaleFactor, iconScaleFactor, iconScaleFactor);
 
         BoxCollider wrapperCollider = markerInstance.GetComponent<BoxCollider>();
-        BoxCollider helperCollider = markerInstance.GetComponentInChildren<BoxCollider>();
+        BoxCollider helperCollider = components.ColliderHelper;
 
         RectTransform imageRect = components.Icon.GetComponent<RectTransform>();
         RectTransform textRect = components.LableTransform;

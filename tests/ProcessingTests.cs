@@ -200,6 +200,26 @@ public class ProcessingTests
         Assert.Equal(0f, group.alpha);
     }
 
+    // A marker hidden while its delayed show is pending stays hidden, and one shown while its delayed hide is pending
+    // stays shown.
+    [Fact]
+    public void AMarkerKeepsTheLastVisibilityAskedThoughAnOtherIsPending()
+    {
+        NewMap();
+        Time.captureFramerate = 20;
+        var group = new GameObject("Marker", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+        var visibility = group.gameObject.AddComponent<PlaceMarkersVisibility>();
+        foreach (bool shown in new[] { false, true })
+        {
+            group.alpha = shown ? 1 : 0;
+            if (shown) visibility.HidePlaceMarkerWithDelay(0.2f); else visibility.ShowPlaceMarkerWithDelay(0.2f);
+            if (shown) visibility.ShowPlaceMarker(); else visibility.HidePlaceMarker();
+            for (int frame = 0; frame < 20; frame++)
+                Host.RunFrame();
+            Assert.Equal(shown ? 1f : 0f, group.alpha);
+        }
+    }
+
     [Fact]
     public void CirclingStartsAtTheStartAngleAndSweepsTheFlightAngleRoundTheShownEntities()
     {

@@ -86,6 +86,12 @@ public class PropertiesTests : IDisposable
 
     private static string HarboursLabel => Harbour.transform.Find("Panel/MaskText/Lable").GetComponent<TMP_Text>().text;
 
+    // The panel's controller, as the main window made it.
+    private static object Field(object target, string name) => target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+
+    private static PropPanelController Panel => (PropPanelController)Field(Field(Field(
+        UnityEngine.Object.FindObjectOfType<UiBootstrap>(), "_eventController"), "_entityCreatorFactory"), "_propPanelController");
+
     private static Vector3 Screen(double lon, double lat, double alt) => Camera.main.WorldToScreenPoint(
         UnityEngine.Object.FindObjectOfType<ArcGISMapComponent>().GeographicToEngine(new ArcGISPoint(lon, lat, alt, ArcGISSpatialReference.WGS84())));
 
@@ -226,5 +232,62 @@ public class PropertiesTests : IDisposable
         Do($"dclick {Rows}[3]");
         Assert.Equal(("90", "200"), (Text(main + "YDegControl/indicatorInput"), Text(main + "ObjectSizeInput")));
         Do("click //PropPanel/quitButton");
+    }
+
+    // A second entity opened while the panel has changes for the first: the panel closes for the first and opens again.
+    [Fact]
+    public void ThePanelSwitchedToAnotherEntityIsOpenedAgain()
+    {
+        StartWithFlight();
+        Do($"dclick {Rows}[1]", $"type {Main}HeightInput 120");
+        var raised = new System.Collections.Generic.List<string>();
+        Panel.OnOpened += () => raised.Add("opened");
+        Panel.OnClosed += () => raised.Add("closed");
+        Do($"dclick {Rows}[2]");
+        Assert.Equal(("Castle", "opened"), (Text("//PropPanel/NameInputField"), raised.LastOrDefault()));
+    }
+
+    // A size of 15 scales the model by 1.5; a 3D object without a map object (as when its model fails to load) takes
+    // edits that change no other object's.
+    [Fact]
+    public void A3DObjectsFractionalSizeShowsAndOneWithoutAMapObjectChangesNoOtherObject()
+    {
+        using var server = new AppServer(TestServerAddress.Url);
+        server.Start();
+        StartWithFlight();
+        var tower = new ObjectTable { Name = "Tower", ObjectType = ObjectType.Object3D, PrefabId = "tower", Longitude = 6.61, Latitude = 46.5, Order = 3 };
+        var shed = new ObjectTable { Name = "Shed", ObjectType = ObjectType.Object3D, PrefabId = "house", Longitude = 6.62, Latitude = 46.5, Order = 4 };
+        RestartAndOpenTheEvent(5, db =>
+        {
+            foreach (var table in new[] { tower, shed })
+            {
+                table.EventTableId = db.Table<EventTable>().Single().Id;
+                db.Insert(table);
+                db.Insert(new PropertyObjectTable { OwnerId = table.Id, OwnerType = "Event", ObjectSize = 0.1f, Opacity = 1 });
+            }
+        });
+
+        string size = Object3D + "MainSection/Content/ContentRoot/ObjectSizeInput";
+        var scene = UnityEngine.Object.FindObjectOfType<SceneEntitiesController>();
+        Transform model = scene.GetObjectById(tower.EventTableId, tower.Id, typeof(ObjectContext)).transform.GetChild(0);
+        Do($"dclick {Rows}[3]", $"type {size} 15", "click //PropPanel/quitButton", "click //SaveConfirmView/SaveBtn");
+        Assert.Equal(1.5, Math.Round(model.localScale.x, 3));
+        scene.DeleteEntity(new ObjectContext(shed, null));
+        Do($"dclick {Rows}[4]", $"type {size} 300", "click //PropPanel/quitButton", "click //SaveConfirmView/SaveBtn");
+        Assert.Equal(1.5, Math.Round(model.localScale.x, 3));
+        AssertSaved(0.3f, "Shed", p => p.ObjectSize);
+    }
+
+    // The float fields of the 3D-object view take a decimal typed key by key.
+    [Fact]
+    public void AFloatFieldOfThe3DObjectViewTakesADecimal()
+    {
+        var input = new GameObject("Opacity").AddComponent<TMP_InputField>();
+        float value = 0;
+        typeof(Object3DPropView.SettingsPartialView).GetMethod("SetupFloatInputField", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(new Object3DPropView.SettingsPartialView(), new object[] { input, (Action<float>)(v => value = v) });
+        foreach (char key in "0.75")
+            input.text += key;
+        Assert.Equal(("0.75", 0.75f), (input.text, value));
     }
 }

@@ -164,6 +164,8 @@ namespace MVC.EntityProperty
 
             if (currentObjectOnScene == null)
             {
+                // Edits of an entity without a map object touch no other entity's object.
+                _currentObjectOnScene = null;
                 return;
             }
 
@@ -174,7 +176,8 @@ namespace MVC.EntityProperty
 
         private void UpdateSceneObjectProperties()
         {
-            _currentObjectOnScene.UpdateFrom((ObjectContext)_currentObjectContext);
+            if (_currentObjectOnScene != null)
+                _currentObjectOnScene.UpdateFrom((ObjectContext)_currentObjectContext);
         }
 
         public void OnNameChanged()

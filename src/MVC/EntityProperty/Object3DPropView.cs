@@ -163,7 +163,9 @@ namespace MVC.EntityProperty
                            System.Globalization.CultureInfo.InvariantCulture,
                            out float result))
                     {
-                        inputField.text = result.ToString("0.##");
+                        // A decimal being typed keeps its separator and digits.
+                        if (filtered.IndexOfAny(new[] { '.', ',' }) < 0)
+                            inputField.text = result.ToString("0.##");
                         onValueChanged?.Invoke(result);
                     }
                 });

@@ -134,12 +134,17 @@ namespace MVC.EntityProperty
         public void OpenPanel(IEntityContext context, Action onPanelClosed = null, bool focusNameField = false)
         {
             GameObject gameObject = _sceneEntitiesController.GetObjectById(context.Table.EventTableId, context.Table.Id, context.GetType());
-            _currentObject = gameObject.GetComponent<SelectableObject>();
+            SelectableObject previousObject = _currentObject;
+            _currentObject = gameObject?.GetComponent<SelectableObject>();
             if (_currentObject != null) _currentObject.SwapEffect(EffectType.Property);
             if (IsPanelOpen && _currentEntityContext != context)
             {
                 _isSwitchingPanel = true;
                 CloseCurrentPanelWithCallback(() => OpenPanelInternal(context, (onPanelClosed), focusNameField));
+                // The close put the new object back to Selected, not the one open before.
+                if (previousObject != null) previousObject.SwapEffect(EffectType.Selected);
+                if (_currentObject != null) _currentObject.SwapEffect(EffectType.Property);
+                OnOpened?.Invoke();
                 return;
             }
 

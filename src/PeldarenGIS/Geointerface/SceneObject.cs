@@ -10,6 +10,8 @@ namespace PeldarenGIS.Geointerface
         public abstract GeoPoint Coordinate { get; set; }
         public abstract StyleState StyleState { get; }
         public abstract IObjectStyleUpdatable ObjectStyle { get; }
+        private bool _isTimelineHovered;
+        private bool _isVideoPlaying;
 
         protected virtual void OnEnable() {
             Dispatcher.Default.Sub<TimelineHoverChangedMsg>(OnTimelineHoverChanged);
@@ -25,7 +27,8 @@ namespace PeldarenGIS.Geointerface
             if (StyleState == null) {
                 return;
             }
-            StyleState.IsSeeking = msg.IsHovered;
+            _isTimelineHovered = msg.IsHovered;
+            StyleState.IsSeeking = _isTimelineHovered || _isVideoPlaying;
             RefreshStyle();
         }
         
@@ -33,7 +36,8 @@ namespace PeldarenGIS.Geointerface
             if (StyleState == null) {
                 return;
             }
-            StyleState.IsSeeking = msg.IsPlaying;
+            _isVideoPlaying = msg.IsPlaying;
+            StyleState.IsSeeking = _isTimelineHovered || _isVideoPlaying;
             RefreshStyle();
         }
 
