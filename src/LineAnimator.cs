@@ -39,7 +39,7 @@ public class LineAnimator
             {
                 elapsedTime += Time.fixedDeltaTime;
 
-                float distanceWithSpeedAdapt = (elapsedTime / segmentTime) * totalDistance;
+                float distanceWithSpeedAdapt = Mathf.Min(elapsedTime / segmentTime, 1f) * totalDistance;
                 float accumulatedDistance = 0f;
 
                 // Найти сегмент
@@ -54,6 +54,7 @@ public class LineAnimator
                         float localLerpFactor = (distanceWithSpeedAdapt - accumulatedDistance) / segDist;
                         Vector3 animatedPoint = Vector3.Lerp(startPoint, endPoint, localLerpFactor);
 
+                        lineRenderer.positionCount = j + 2;
                         for (int currentLineStep = 0; currentLineStep <= j; currentLineStep++)
                         {
                             lineRenderer.SetPosition(currentLineStep, points[currentLineStep]);

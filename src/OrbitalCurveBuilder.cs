@@ -37,9 +37,9 @@ public static class OrbitalCurveBuilder
         double alt1 = geoA.Z; 
         double alt2 = geoB.Z;
 
-        double centralAngle = Math.Acos(
+        double centralAngle = Math.Acos(Math.Clamp(
             Math.Sin(lat1Rad) * Math.Sin(lat2Rad) +
-            Math.Cos(lat1Rad) * Math.Cos(lat2Rad) * Math.Cos(lon1Rad - lon2Rad)
+            Math.Cos(lat1Rad) * Math.Cos(lat2Rad) * Math.Cos(lon1Rad - lon2Rad), -1.0, 1.0)
         );
 
         double approxDistance = centralAngle * 6371000.0;
@@ -62,9 +62,9 @@ public static class OrbitalCurveBuilder
         {
             float t = (float)i / steps;
 
-            // f,g — дуговые интерполяции (без искажений)
-            double f = Math.Sin((1.0 - t) * centralAngle) / Math.Sin(centralAngle);
-            double g = Math.Sin(t * centralAngle) / Math.Sin(centralAngle);
+            // f,g — дуговые интерполяции (без искажений); при нулевом угле — линейные
+            double f = centralAngle > 0 ? Math.Sin((1.0 - t) * centralAngle) / Math.Sin(centralAngle) : 1.0 - t;
+            double g = centralAngle > 0 ? Math.Sin(t * centralAngle) / Math.Sin(centralAngle) : t;
 
             // Геодезически корректная дуга
             double x = f * Math.Cos(lat1Rad) * Math.Cos(lon1Rad)
@@ -132,6 +132,6 @@ public static class OrbitalCurveBuilder
         double angleCoeff = worlMagnitude * 0.1;
         var offsetedA = ArcGISHelper.GetOrbitalOffset(pointA, pointB, angleCoeff);
         var offsetedB = ArcGISHelper.GetOrbitalOffset(pointB, pointA, angleCoeff);
-        return _bezierGenerator.GenerateBezierSegment(offsetedA, offsetedB, offsetedA, offsetedB, 50);
+        return _bezierGenerator.GenerateBezierSegment(pointA, pointB, offsetedA, offsetedB, 50);
     }
 }

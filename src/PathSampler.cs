@@ -53,7 +53,7 @@ public class PathSampler
         {
             if (t <= _cum[i])
             {
-                float p = math.unlerp(_cum[i - 1], _cum[i], t);
+                float p = _cum[i] > _cum[i - 1] ? math.unlerp(_cum[i - 1], _cum[i], t) : 0;
                 return math.lerp(_path[i - 1], _path[i], p);
             }
         }

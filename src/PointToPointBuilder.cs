@@ -108,6 +108,7 @@ public class PointToPointBuilder : MonoBehaviour
 
         foreach (var marker in Markers)
         {
+            int count = resultDataList.Count;
             // Regex для захвата числа в скобках
             var matches = Regex.Matches(
                 marker.GetComponent<PlacemarkerObject>().Comonents.RootLable, 
@@ -136,12 +137,13 @@ public class PointToPointBuilder : MonoBehaviour
                         
                         // Сохраняем кортеж в список
                         resultDataList.Add(new MarkerData(height, time));
+                        break;
                     }
                 }
             }
-            else
+            if (resultDataList.Count == count)
             {
-                // Если совпадений нет, добавляем данные по умолчанию
+                // Если совпадений с числом нет, добавляем данные по умолчанию
                 resultDataList.Add(new MarkerData(0, 0));
             }
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -60,7 +61,7 @@ public class Provider
 
     private async Task<string> SendAddressQuery(string address)
     {
-        string url = $"{AddressQueryURL}{address}.json?access_token={_mapboxApiKey}";
+        string url = $"{AddressQueryURL}{System.Uri.EscapeDataString(address)}.json?access_token={_mapboxApiKey}";
 
         using HttpClient client = new HttpClient();
         HttpResponseMessage response = await client.GetAsync(url);
@@ -93,13 +94,13 @@ public class Provider
         JArray routes = JObject.Parse(jsonResponse)["routes"] as JArray;
         if (routes != null && routes.Count > 0)
         {
-            // Only the first route and its first leg are read; points from later legs are not
-            // returned.
+            // Only the first route is read; the points of its legs, one leg a stretch between two
+            // waypoints, are returned in order.
             JArray legs = routes[0]["legs"] as JArray;
 
             if (legs != null && legs.Count > 0)
             {
-                JArray points = legs[0]["points"] as JArray;
+                JArray points = new JArray(legs.SelectMany(leg => leg["points"] as JArray ?? new JArray()));
                 
                 if (points != null)
                 {

@@ -74,7 +74,7 @@ public class RouteSearchEngine : MonoBehaviour
 
     private void SaveData()
     {
-        if (RoutesInfo.FileData.ContainsKey(_routeName))
+        if (_routeName == null || RoutesInfo.FileData.ContainsKey(_routeName))
             return;
 
         RoutesInfo.FileData[_routeName] = _currentFileData;

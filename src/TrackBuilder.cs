@@ -66,7 +66,7 @@ public class TrackBuilder : MonoBehaviour
 
             scetorWorldPositions = scetorWorldPositions.Where(sectionPos =>
             {
-                var result = MathHelper.FindClosestPoint(sectionPos, worldPositions);
+                var result = MathHelper.FindClosestPoint(sectionPos, trackWorldPositions);
                 return result.closestIndex >= closestIndex;
             }).ToList();
         }
@@ -379,11 +379,11 @@ public class TrackBuilder : MonoBehaviour
 
         // Средняя часть — цикл-обёртка по кольцу
         if (startIndex <= finishIndex)
-            result.AddRange(worldPositions.GetRange(startIndex + 1, finishIndex - startIndex));
+            result.AddRange(worldPositions.GetRange(startIndex + 1, finishIndex - startIndex - 1));
         else
         {
             result.AddRange(worldPositions.GetRange(startIndex + 1, worldPositions.Count - (startIndex + 1)));
-            result.AddRange(worldPositions.GetRange(0, finishIndex + 1));
+            result.AddRange(worldPositions.GetRange(0, finishIndex));
         }
 
         // Конечная точка

@@ -128,6 +128,66 @@ public class ProcessingTests
     }
 
     [Fact]
+    public void AStartMidTrackKeepsABreakingPointJustAfterItAndTheTrimmedRouteHasEachPointOnce()
+    {
+        var map = NewMap();
+        var scene = Inactive<SceneEntitiesController>();
+        var processing = Inactive<TrackFollowingProcessing>(("_mapMover", Inactive<MapMover>(("_mapComponent", map))));
+        var builder = Awake(Inactive<TrackBuilder>(("sceneEntitiesController", scene), ("_trackFollowingProcessing", processing)));
+        // East in steps of about 80 m to 7.004, then north-east; the start at 7.003, a breaking point by 7.005 two points on.
+        var track = new TrackContext(new TrackTable { Id = 1, EventTableId = 1 }, Enumerable.Range(0, 25)
+            .Select(i => new PointTable { Order = i, Longitude = 7 + i * 0.001, Latitude = 46 + Math.Max(i - 4, 0) * 0.0007 }).ToList());
+        var keys = new List<IKeyContext> { Key(scene, 1, 7.003, SegmentType.StartPoint), Key(scene, 2, 7.0055, SegmentType.BreakingPoint) };
+
+        var (position, _) = builder.GetInitialCameraPose(new List<TrackContext> { track }, 500, 0, 0, 0, false, World(7.003, 46), keys);
+
+        // The camera starts behind the first section, eastwards from the start to the breaking point.
+        var (path, _, _, _) = new TrackFollowingCameraCore(processing, null).GenerateBezierPoints(500, new List<double3> { World(7.003, 46), World(7.004, 46) }, 1);
+        Assert.InRange(math.distance(position, path[0]), 0, 5);
+
+        var route = track.WorldPositions;
+        var trim = typeof(TrackBuilder).GetMethod("GetTrimmedWorldPositions", Members);
+        Assert.Equal(route.GetRange(3, 5), (List<double3>)trim.Invoke(builder, new object[] { route, route[3], route[7] }));
+        Assert.Equal(route.Skip(3), (List<double3>)trim.Invoke(builder, new object[] { route, route[3], double3.zero }));
+    }
+
+    [Fact]
+    public void AnArcBetweenEqualPointsAndAPathFromARepeatedPointStayOnThatPoint()
+    {
+        NewMap();
+        double3 hut = World(7, 46);
+
+        // Rounding puts the cosine of their zero angle at 1 at some latitudes, just above it at others.
+        foreach (double3 point in Enumerable.Range(400, 101).Select(i => World(7, i / 10.0)))
+            Assert.All(OrbitalCurveBuilder.CreateShortBezierWayWithHeight(point, point, 100), p => Assert.InRange(math.distance(p, point), 0, 0.01));
+        var sampler = new PathSampler();
+        sampler.Build(new List<double3> { hut, hut, World(7.01, 46) });
+        Assert.Equal(hut, sampler.Sample(0));
+    }
+
+    [Fact]
+    public void ADrawnLineEndsAtItsTipAndCoversTheWholeTrackAtTheEnd()
+    {
+        Host.Reset();
+        var line = new GameObject("Line", typeof(LineRenderer)).GetComponent<LineRenderer>();
+        // Two turns of 51 points each, 1.01 s each (the last step of each runs past its time), along x from 1000 m.
+        var points = Enumerable.Range(0, 102).Select(i => new Vector3(1000 + i, 0, 0)).ToList();
+        var turns = new[] { 1.01f, 2.02f }.Select(time => new ZigZagData(double3.zero, Quaternion.identity, time, 0, 0, 0, false)).ToList();
+        Vector3[] Drawn()
+        {
+            var drawn = new Vector3[line.positionCount];
+            line.GetPositions(drawn);
+            return drawn;
+        }
+
+        var drawing = new LineAnimator().FillLine(line, points, turns);
+        drawing.MoveNext();
+        Assert.All(Drawn(), p => Assert.InRange(p.x, 1000, 1002));
+        while (drawing.MoveNext()) { }
+        Assert.Equal(points, Drawn());
+    }
+
+    [Fact]
     public void TwoSectionsWaitOnceBetweenThemAndTheFlightReachesTheFinish()
     {
         var map = NewMap();
@@ -251,6 +311,29 @@ public class ProcessingTests
         var getProcessing = typeof(VideoPlayer).GetMethod("GetProcessing", Members);
 
         Assert.Null(getProcessing.Invoke(player, new object[] { ClipType.Points }));
+    }
+
+    [Fact]
+    public void APointToPointKeyTakesHeightAndTimeFromTheFirstNumberInBracketsOfItsOwnLabel()
+    {
+        NewMap();
+        var builder = Inactive<PointToPointBuilder>();
+        foreach (var (lon, label) in new[] { (7.0, "Hut (old)"), (7.1, "Peak (2000/5) (300)") })
+        {
+            var marker = new GameObject("Marker", typeof(HPTransform), typeof(PlacemarkerObject));
+            marker.GetComponent<HPTransform>().UniversePosition = World(lon, 46);
+            var components = new PlacemarkComonents();
+            Set(components, "RootLable", label);
+            Set(marker.GetComponent<PlacemarkerObject>(), "Comonents", components);
+            ((List<GameObject>)Get(builder, "Markers")).Add(marker);
+        }
+
+        builder.UpdateData(6, 1000, 1.5f);
+
+        // Each key is a pause and a flight: the hut at the clip's height and flight time, the peak at its own.
+        var anchors = (List<BezierData>)Get(builder, "AnchorDatas");
+        Assert.Equal(new[] { 1.5f, 6, 1.5f, 5 }, anchors.Select(a => a.Time));
+        Assert.Equal(new[] { 1000.0, 1000, 2000, 2000 }, anchors.Select(a => Math.Round(ArcGISHelper.ConvertWorldToGeographic(a.Position).Z)));
     }
 
     [Fact]
