@@ -7,14 +7,23 @@ public class AutoArcGisCameraMovement : MonoBehaviour
 {
     [SerializeField] private ArcGISLocationComponent arcgisCameraLocation;
     public float movementDuration = 10f;
+
+    private Coroutine moveCoroutine;
     
     private void Update()
     {
         if (Input.GetKeyDown(KeyCode.Z))
         {
-            // Each Z press starts a further endless loop; loops started earlier keep running
-            // alongside it.
-            StartCoroutine(MoveCamera(4000000f, 3000f, movementDuration));
+            // Z toggles the endless loop; stopping all coroutines also ends the leg it is waiting on.
+            if (moveCoroutine == null)
+            {
+                moveCoroutine = StartCoroutine(MoveCamera(4000000f, 3000f, movementDuration));
+            }
+            else
+            {
+                StopAllCoroutines();
+                moveCoroutine = null;
+            }
         }
     }
     

@@ -19,7 +19,10 @@ public class CameraController : MonoBehaviour
     void Update()
     {
         if (EventSystem.current.IsPointerOverGameObject())
+        {
+            lastMousePosition = Input.mousePosition;
             return;
+        }
 
         // Rotate entire scene around the target point
         if (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt))

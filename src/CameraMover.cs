@@ -54,7 +54,7 @@ public class CameraMover : MonoBehaviour
 			while (elapsedTime < segmentTime) // Используем localTime
             {
                 elapsedTime += Time.fixedDeltaTime;
-                float t = elapsedTime / segmentTime; // Нормализуем локальное время
+                float t = Mathf.Clamp01(elapsedTime / segmentTime); // Нормализуем локальное время
 
                 // Финал (заглубление)
                 if (i == segmentCount - 1 && _trackFollowingProcessing.WithUvertureAndFinal)

@@ -81,6 +81,7 @@ public class CirclingAroundProcessing : ClipProcessing, IRecordable
 
     public void Play()
     {
+        Pause();
         _coroutine = StartCoroutine(Processing());
     }
 

@@ -122,7 +122,7 @@ public class CirclingAroundView : MonoBehaviour, IVersionView
             if (float.TryParse(value, out var angle))
             {
                 _startAngleControl.SetAngle(angle, true);
-                OnStartAngleChanged?.Invoke((int)angle);
+                OnStartAngleChanged?.Invoke(Mathf.RoundToInt(angle));
                 OnChanged?.Invoke();
 
                 if (!_isInitializing)

@@ -267,6 +267,7 @@ public class MapMover : MonoBehaviour
         }
 
         // 直接启动飞行协程
+        StopFlyCoroutine();
         flyCoroutine = StartCoroutine(FlyThroughPointsSimple(points, totalDuration, onComplete));
     }
 
@@ -384,7 +385,7 @@ public class MapMover : MonoBehaviour
             if (accumulatedDistance + distance >= distanceToTravel)
             {
                 // 计算当前段的插值比例
-                float t = (distanceToTravel - accumulatedDistance) / distance;
+                float t = distance > 0 ? (distanceToTravel - accumulatedDistance) / distance : 0f;
                 double3 currentPosition = math.lerp(start, end, t);
 
                 // 计算当前位置与焦点的方向作为相机的正方向

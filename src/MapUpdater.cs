@@ -193,7 +193,8 @@ public class MapUpdater : MonoBehaviour
         else
         {
             mapLocationComponent.GetComponent<ArcGISCameraComponent>().qualityScalingFactor = value;
-            tileLODField.text = value.ToString();
+            if (tileLODField != null)
+                tileLODField.text = value.ToString();
         }
     }
 

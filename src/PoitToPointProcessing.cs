@@ -95,6 +95,11 @@ public class PoitToPointProcessing : ClipProcessing, IRecordable
             pm.Add(marker.GetComponent<PlaceMarkersVisibility>());
         }
 
+        if (_animCoroutine != null)
+        {
+            StopCoroutine(_animCoroutine);
+        }
+
         _animCoroutine = StartCoroutine(Processing());
     }
 
@@ -175,6 +180,8 @@ public class PoitToPointProcessing : ClipProcessing, IRecordable
         _recordingInfo.StartRecording();
         _mapUpdater.ResetMapRotation(0f, 0f, 0f);
         _pointToPointBuilder.UpdateData(DefaultFlyTime, DefaultHeight, DefaulDelay);
+        cameraStates = _timelineDataFiller.GetPtpData(_pointToPointBuilder.Double3Positions,
+            _pointToPointBuilder.AnchorDatas,false);
         
         _mapUpdater.SetMapCameraParams(this);
         _mapUpdater.SetScalingFactor(2f); 

@@ -103,7 +103,8 @@ public class RecorderController : MonoBehaviour
     }
     
     /// <summary>
-    /// StartRecording clears this before saving and stops if it is set once the save has finished.
+    /// StartRecording clears this before saving and stops if it is set once the save has finished;
+    /// set by the processing's own check at the recording's start, FinishRecording reports no video.
     /// </summary>
     private void OnInvalidProcessing() => _isProcessingInvalid = true;
     
@@ -187,7 +188,8 @@ public class RecorderController : MonoBehaviour
     }
 
     /// <summary>
-    /// Undoes the StartRecording changes in the same areas, then reports the file.
+    /// Undoes the StartRecording changes in the same areas, then reports the file, if the
+    /// processing did not find the clip invalid.
     /// </summary>
     private async Task FinishRecording()
     {
@@ -205,6 +207,9 @@ public class RecorderController : MonoBehaviour
         aspectRatioView.SetPanelsVisible(_isRatioPanelActive);
         watermarkController.SetWatermarksVisible(false);
         
+        if (_isProcessingInvalid)
+            return;
+        
         await StatisticsCollector.Instance.CollectVideosGenerated(1);
 
         // Must match the folder FFmpegWarmupper cleans up in.
@@ -221,6 +226,15 @@ public class RecorderController : MonoBehaviour
                 Process.Start("open", "\"" + folderPath.Replace("\"", "\\\"") + "\"");
             }
         }).Close(() => {}));
+    }
+
+    private void OnEnable()
+    {
+        if (processing != null)
+        {
+            processing.RecordingFinished += OnRecordingFinished;
+            processing.OnProgress += OnProgressUpdate;
+        }
     }
 
     /// <summary>

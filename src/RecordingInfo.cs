@@ -32,10 +32,10 @@ public class RecordingInfo : GeneralRecordingInfo
 
         var elapsedTime = _stopwatch.Elapsed;
 
-        var elapsedMinutes = elapsedTime.Minutes;
+        var elapsedMinutes = (int)elapsedTime.TotalMinutes;
         var elapsedSeconds = elapsedTime.Seconds;
 
-        // Zero-padded MM:SS, e.g. 83 seconds gives "01:23".
+        // Zero-padded MM:SS with all the minutes, e.g. 83 seconds gives "01:23", 65 minutes "65:00".
         string recordingDuration = string.Format("{0:D2}:{1:D2}", elapsedMinutes, elapsedSeconds);
 
         // The scaling factor is read when recording stops, not when it starts.

@@ -317,6 +317,7 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
 
     public void Play()
     {
+        Pause();
         _mapCoroutine = StartCoroutine(Processing());
     }
 
@@ -388,7 +389,7 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
         placeMarkersVisualController.Rewind(currentTime);
     }
 
-    public void Record(IVersionContext versionContext)
+    public async void Record(IVersionContext versionContext)
     {
         if (versionContext is not TrackFollowingContext context) return;
         TrackFollowingTable versionTable = (TrackFollowingTable)context.Table;
@@ -399,7 +400,7 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
         _angleOffsetX = versionTable.TiltAngle;
         _sideFlyOffset = -versionTable.SideViewAngle;
 
-        Recording();
+        await Recording();
         _recordingInfo.StartRecording();
     }
 
@@ -431,7 +432,11 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
     private async Task Recording()
     {
         placeMarkersVisualController.EnableAllPlacemarks(false);
-        RecalculateProcessing();
+        if (!RecalculateProcessing())
+        {
+            ResetCamera();
+            return;
+        }
 
         MapMover.CurrentTime = 0;
         _mapUpdater.SetMapCameraParams(this);

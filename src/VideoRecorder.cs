@@ -34,7 +34,11 @@ public class VideoRecorder : MonoBehaviour
         
         if (isActive)
         {
-            _originalTargetTexture = _worldCamera.targetTexture;
+            // A texture of an earlier activation is let go; the target saved with it stays.
+            if (_renderTexture == null)
+                _originalTargetTexture = _worldCamera.targetTexture;
+            else
+                Destroy(_renderTexture);
             
             // Sized to the screen at the moment of the call, with a transparent starting colour
             // applied by Update().
@@ -50,10 +54,12 @@ public class VideoRecorder : MonoBehaviour
         }
         else
         {
-            // Both cameras get the world camera's target saved on the last activation; before any
-            // activation that is null, which renders to the screen.
+            // Both cameras get the world camera's target saved on the first activation since the
+            // last switch off; before any activation that is null, which renders to the screen.
             _worldCamera.targetTexture = _originalTargetTexture;
             _worldUiCamera.targetTexture = _originalTargetTexture;
+            Destroy(_renderTexture);
+            _renderTexture = null;
         }
     }
 }

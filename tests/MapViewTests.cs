@@ -172,9 +172,13 @@ public class MapViewTests : IDisposable
         Do("wait 0.2");
         Assert.Equal(flown.X, camera.Position.X, 1e-9);
 
-        // Z flies down from 4000 km to 3 km in 10 s, and back.
+        // Z flies down from 4000 km to 3 km in 10 s, and back, until Z again.
         Do("key Z", "wait 1");
         Assert.InRange(camera.Position.Z, 3_500_000, 3_700_000);
+        Do("key Z");
+        double stopped = camera.Position.Z;
+        Do("wait 0.2");
+        Assert.Equal(stopped, camera.Position.Z, 1);
 
         var topBar = (RectTransform)Tree.Find("Canvas/TopBar").transform;
         Assert.Equal((new Vector2(0, 1), Vector2.one), (topBar.anchorMin, topBar.anchorMax));

@@ -158,15 +158,20 @@ public class ProcessingTests
     public void RecordingTiltsTheCameraAsThePreviewDoes()
     {
         Host.Reset();
+        // A frame puts in the player's main-thread context, which logs the error of a recording that fails.
+        Host.RunFrame();
+        var recordingInfo = Awake(Inactive<RecordingInfo>());
         var processing = Awake(Inactive<TrackFollowingProcessing>(("_trackBuilder", Inactive<TrackBuilder>()),
             ("_trackFollowingView", Inactive<TrackFollowingView>()), ("placeMarkersVisualController", Inactive<PlaceMarkersVisualController>()),
-            ("_recordingInfo", Awake(Inactive<RecordingInfo>()))));
+            ("_recordingInfo", recordingInfo)));
 
         processing.Record(new TrackFollowingContext(new TrackFollowingTable { TiltAngle = 25, ClipTime = 10, Altitude = 800 }));
 
         // The preview puts the tilt angle into the pitch (X) offset and leaves the yaw (Y) offset.
         Assert.Equal(25f, Get(processing, "_angleOffsetX"));
         Assert.Equal(-10f, Get(processing, "_angleOffsetY"));
+        // With no clip to compute the recording fails, and its time is not taken.
+        Assert.False(((System.Diagnostics.Stopwatch)Get(recordingInfo, "_stopwatch")).IsRunning);
     }
 
     [Fact]
@@ -253,8 +258,9 @@ public class ProcessingTests
         Assert.Null(getProcessing.Invoke(player, new object[] { ClipType.Points }));
     }
 
-    [Fact]
-    public void PointToPointRecordingCapturesReportsProgressAndFinishesWhenTheFlightEnds()
+    // A point-to-point processing from a marker at 7.0E to one at 7.1E (46N), with its map updater and the recorder of
+    // the world camera; the capture is on an inactive object: it writes no file here.
+    private static (PoitToPointProcessing, List<GameObject> markers, VideoRecorder, FFmpegOut.CameraCapture) PointToPoint()
     {
         var map = NewMap();
         Time.captureFramerate = 20;
@@ -271,7 +277,6 @@ public class ProcessingTests
             Set(marker.GetComponent<PlacemarkerObject>(), "Comonents", components);
             ((List<GameObject>)Get(builder, "Markers")).Add(marker);
         }
-        // The capture of the recorder's world camera, on an inactive object: it writes no file here.
         var capture = Inactive<FFmpegOut.CameraCapture>();
         var recorder = Inactive<VideoRecorder>(("_worldCamera", Inactive<Camera>()), ("_mapUiCamera", Inactive<Camera>()),
             ("_worldUiCamera", Inactive<Camera>()), ("_worldUiRecorder", capture), ("_worldUiRateController", Inactive<FFmpegOut.FrameRateController>()),
@@ -280,6 +285,13 @@ public class ProcessingTests
             ("_timelineDataFiller", Inactive<TimelineDataFiller>(("_mapComponent", map))),
             ("_mapCameraHpTransform", new GameObject("Camera", typeof(HPTransform)).GetComponent<HPTransform>()),
             ("_recordingInfo", Awake(Inactive<RecordingInfo>())), ("_pauseValue", Inactive<TMP_InputField>()), ("_flightTimeValue", Inactive<TMP_InputField>())));
+        return (processing, (List<GameObject>)Get(builder, "Markers"), recorder, capture);
+    }
+
+    [Fact]
+    public void PointToPointRecordingCapturesReportsProgressAndFinishesWhenTheFlightEnds()
+    {
+        var (processing, _, _, capture) = PointToPoint();
         float progress = 0;
         bool finished = false;
         processing.OnProgress += value => progress = value;
@@ -293,5 +305,44 @@ public class ProcessingTests
         Assert.True(finished);
         Assert.False(capture.enabled);
         Assert.Equal(1f, progress);
+    }
+
+    [Fact]
+    public void PointToPointRecordsTheMarkersWhereTheyAreLetsGoOfItsCaptureTexturesAndPlaysOneFlightAtATime()
+    {
+        var (processing, markers, recorder, _) = PointToPoint();
+        var camera = (HPTransform)Get(processing, "_mapCameraHpTransform");
+        var worldCamera = (Camera)Get(recorder, "_worldCamera");
+        var currentTime = typeof(MapMover).GetProperty("CurrentTime", BindingFlags.Static | BindingFlags.NonPublic);
+        Set(processing, "DefaultFlyTime", 1f);
+        Set(processing, "DefaulDelay", 0f);
+        bool finished = false;
+        processing.RecordingFinished += () => finished = true;
+
+        // Recorded before any play, then with the second marker moved: the flight ends above the marker where it is. The
+        // recorder, switched on before, lets go of that texture and of the recording's, and gives the camera its own back.
+        recorder.SwitchRecorder(true);
+        var textures = new List<RenderTexture> { worldCamera.targetTexture };
+        foreach (double lon in new[] { 7.1, 7.2 })
+        {
+            markers[1].GetComponent<HPTransform>().UniversePosition = World(lon, 46);
+            finished = false;
+            processing.Record();
+            textures.Add(worldCamera.targetTexture);
+            for (int frame = 0; frame < 40 && !finished; frame++)
+                Host.RunFrame();
+            Assert.True(finished);
+            Assert.Equal(lon, ArcGISHelper.ConvertWorldToGeographic(camera.UniversePosition).X, 2);
+        }
+        Assert.All(textures, texture => Assert.True(texture == null));
+        Assert.Null(worldCamera.targetTexture);
+
+        // Played twice, the flight runs once: 20 frames a second.
+        currentTime.SetValue(null, 0f);
+        processing.Play();
+        processing.Play();
+        for (int frame = 0; frame < 10; frame++)
+            Host.RunFrame();
+        Assert.InRange((float)currentTime.GetValue(null), 0.55f, 0.65f);
     }
 }

@@ -124,4 +124,25 @@ public class RecordingTests : IDisposable
         Assert.False(Shown("Canvas/RecordingGeneration/recordingPanel"));
         Assert.Equal(RenderMode.ScreenSpaceOverlay, Tree.Find("Canvas").GetComponent<Canvas>().renderMode);
     }
+
+    [Fact]
+    public void ATrackFollowingRecordingWhoseRouteFailsAtItsStartEndsWithTheWarningAndTheWindowFree()
+    {
+        MainWindow.StartWithImportedEvent();
+        ClipTests.NewTrackFollowingClipWithABreakingPointBeforeTheStart();
+        Runner.Execute("click //ClipPanel/saveVersionButton");
+        Runner.Execute("until //SystemBoxView/root/messageText \"Breaking points before the start point\"");
+        Runner.Execute("click //SystemBoxView/root/closeButton");
+        // The record button's save stops such a clip first; the processing checks the route again as it starts.
+        var processing = UnityEngine.Object.FindObjectOfType<TrackFollowingProcessing>();
+        bool finished = false;
+        processing.RecordingFinished += () => finished = true;
+        processing.Record(processing.ClipController.GetContext.CurrentVersion);
+        Runner.Execute("until //SystemBoxView/root/messageText \"Breaking points before the start point\"");
+        Runner.Execute("wait 3");
+
+        Assert.True(finished);
+        Assert.Contains("Breaking points", Tree.Find("//SystemBoxView/root/messageText").GetComponent<TMP_Text>().text);
+        Assert.True(Tree.Find("Canvas").GetComponent<CanvasGroup>().interactable);
+    }
 }

@@ -101,6 +101,11 @@ namespace Esri.ArcGISMapsSDK.Samples.Components
         private void OnDisable()
         {
         }
+
+        private void OnDestroy()
+        {
+            Application.focusChanged -= FocusChanged;
+        }
     
         #endregion // Monobehavior functions
 
