@@ -4,7 +4,8 @@ using System.Linq;
 
 /// <summary>
 /// A clip of an event: the event's entities as the clip shows them, the clip's key points in
-/// route order, and its versions. The entity and key instances are the event's own.
+/// route order, and its versions. The entity and key instances are the event's own, but for the placemarks
+/// of a saved clip, which share the event's row and hold the clip's properties.
 /// </summary>
 public class ClipContext : IEntityContext
 {

@@ -278,7 +278,7 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
         SelectVersion(version);
     }
 
-    public void SelectVersion(IVersionContext version, bool withCompute = true, bool isFirstOpening = false)
+    public async void SelectVersion(IVersionContext version, bool withCompute = true, bool isFirstOpening = false)
     {
         _versionController.UpdateVersionPanel(version);
         SetCurrentVersion(version);
@@ -287,7 +287,7 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
 
         if (withCompute)
         {
-            Compute(isFirstOpening);
+            await Compute(isFirstOpening);
         }
     }
 
@@ -554,7 +554,7 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
         if (!_context.Keys.Contains(key))
         {
             IKeyContext existing = _context.Keys.FirstOrDefault(k => k.SegmentType == segmentType);
-            if (existing != null)
+            if (existing != null && segmentType != SegmentType.BreakingPoint)
             {
                 MoveKeyBetweenContainers(existing, false);
             }
@@ -571,7 +571,7 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
             return;
 
         IKeyContext oldKey = _context.Keys.FirstOrDefault(k => k.SegmentType == segmentType && k != key);
-        if (oldKey != null)
+        if (oldKey != null && segmentType != SegmentType.BreakingPoint)
         {
             MoveKeyBetweenContainers(oldKey, false);
         }
@@ -826,8 +826,8 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
             PointTable startPoint = null;
             if (selectedTracksFromEvent.Count > 0)
             {
-                var firstTrack = selectedTracksFromEvent.First(t => t.IsActiveInClip);
-                startPoint = firstTrack.Points.First();
+                var firstTrack = selectedTracksFromEvent.FirstOrDefault(t => t.IsActiveInClip);
+                startPoint = firstTrack?.Points?.First();
             }
             else
             {
@@ -860,8 +860,8 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
             PointTable endPoint = null;
             if (selectedTracksFromEvent.Count > 0)
             {
-                var lastTrack = selectedTracksFromEvent.Last(t => t.IsActiveInClip);
-                endPoint = lastTrack.Points.Last();
+                var lastTrack = selectedTracksFromEvent.LastOrDefault(t => t.IsActiveInClip);
+                endPoint = lastTrack?.Points?.Last();
             }
             else
             {

@@ -159,7 +159,8 @@ public class ContextDataLoader
                     }
                 }
 
-                if (entity is PlacemarkContext pc) pc.PropertyObjectTable = pObj;
+                // The clip's placemark shares the event's row but holds the clip's own properties and flags
+                if (entity is PlacemarkContext pc) entity = new PlacemarkContext(pc.Table, pObj);
                 else if (entity is ObjectContext oc)
                 {
                     oc.PropertyObjectTable = pObj;
@@ -202,6 +203,13 @@ public class ContextDataLoader
         // Include event entities that have no entry in clipEntities
         var existingKeys = clipEntities.Select(e => (e.EntityId, e.EntityType)).ToHashSet();
         var noActions = poolForThisEvent.Where(e => !existingKeys.Contains((e.Table.Id, GetEntityType(e.Table)))).ToList();
+        // They show as the event has them, not as the clip opened before left them
+        foreach (var e in noActions)
+        {
+            e.IsPrivate = e.IsClipOwner = false;
+            e.IsVisible = true;
+            if (e is TrackContext t) t.IsActiveInClip = t.Table.IsActive;
+        }
 
         var resultContext = new ClipContext(clipContext.EventTable, clipTable,
             normalEntities.Concat(noActions).Distinct().ToList());

@@ -147,10 +147,10 @@ public class ContextDataSaver
         foreach (var o in objects)
         {
             ObjectContext objectContext = null;
-            PlacemarkContext objectPlacemarkContext = context.Entities.OfType<PlacemarkContext>().FirstOrDefault(c => c.Table.Id == o.Id);
+            PlacemarkContext objectPlacemarkContext = context.Entities.OfType<PlacemarkContext>().FirstOrDefault(c => ReferenceEquals(c.Table, o));
             if (objectPlacemarkContext == null)
             {
-                objectContext = context.Entities.OfType<ObjectContext>().FirstOrDefault(c => c.Table.Id == o.Id);
+                objectContext = context.Entities.OfType<ObjectContext>().FirstOrDefault(c => ReferenceEquals(c.Table, o));
             }
             if (o.Id <= 0)
             {
@@ -347,10 +347,10 @@ public class ContextDataSaver
             .ToHashSet();
 
         var deleted = remote
-            .Where(r => !current.Contains(new { Id = r.EntityId, r.EntityType }))
+            .Where(r => r.IsPrivate && !current.Contains(new { Id = r.EntityId, r.EntityType }))
             .ToList();
 
-        // Delete all entities that the client has removed from the Clip
+        // Delete the private entities that the client has removed from the Clip; a shared one is only unlinked
         foreach (var r in deleted)
         {
             switch (r.EntityType)
@@ -527,6 +527,9 @@ public class ContextDataSaver
                             if (existingObjectProperty != null)
                             {
                                 existingObjectProperty.MigrateProperties(propertyTable);
+                                // The row stays the object's: the context's table may not name its owner yet
+                                existingObjectProperty.OwnerId = objectId;
+                                existingObjectProperty.OwnerType = "Event";
                                 await _service.UpdatePropertyData(existingObjectProperty);
                             }
                             else

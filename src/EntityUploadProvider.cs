@@ -80,7 +80,7 @@ public class EntityUploadProvider
 
         if(geoPoints.Count == 1)
         {
-            FocusCameraOnSinglePoint(entities.First(), geoPoints.First());
+            FocusCameraOnSinglePoint(entities.First(e => e.GetCoordinate().IsValid()), geoPoints.First());
         }
         else
         {

@@ -1,6 +1,6 @@
 /// <summary>
 /// An event entity that can also be shown in a clip. The same instance serves the event and its
-/// clips.
+/// clips, but for a saved clip's placemark: that shares the event's row and holds the clip's properties.
 /// </summary>
 public interface IEntityClipContext : IEntityContext
 {

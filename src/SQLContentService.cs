@@ -525,6 +525,14 @@ public class SqlContentService
         {
             await DeleteTrack(track.Id);
         }
+        foreach (var obj in (await _objectRepo.GetAllAsync()).Where(o => o.EventTableId == eventId))
+        {
+            await DeleteObject(obj.Id);
+        }
+        foreach (var clip in await GetClips(eventId))
+        {
+            await DeleteClip(clip.Id);
+        }
     }
 
     private async Task DeleteClipContent(int clipId)

@@ -1,5 +1,6 @@
 using ObjectsBrowser.Scripts.View;
 using System;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 public static class StringFormatting
@@ -18,7 +19,7 @@ public static class StringFormatting
         }
 
         // Remove existing prefixes/formatting to get clean name
-        var cleanName = newName.Replace("Clip", "").Replace("Track", "").Replace("\"", "").Trim();
+        var cleanName = Regex.Replace(newName.Replace("\"", ""), @"^\s*(Clip|Track)\b", "").Trim();
 
         if (context.Table is ClipTable)
         {
@@ -27,7 +28,7 @@ public static class StringFormatting
 
         if (context.Table is TrackTable)
         {
-            cleanName = cleanName.Replace("Track", "", StringComparison.OrdinalIgnoreCase).Trim();
+            cleanName = Regex.Replace(cleanName, @"^track\b", "", RegexOptions.IgnoreCase).Trim();
             return string.IsNullOrEmpty(cleanName) ? "Track" : $"Track \"{cleanName}\"";
         }
 
@@ -67,11 +68,11 @@ public static class StringFormatting
         switch (context.Table)
         {
             case ClipTable _:
-                var cleanName = currentText.Replace("\"", "").Replace("Clip ", "").Trim();
+                var cleanName = Regex.Replace(currentText.Replace("\"", ""), "^Clip ", "").Trim();
                 return (cleanName == "Clip" || string.IsNullOrEmpty(cleanName)) ? string.Empty : cleanName;
 
             case TrackTable _:
-                cleanName = currentText.Replace("\"", "").Replace("Track ", "").Trim();
+                cleanName = Regex.Replace(currentText.Replace("\"", ""), "^Track ", "").Trim();
                 return (cleanName == "Track" || string.IsNullOrEmpty(cleanName)) ? string.Empty : cleanName;
 
             case ObjectTable _:

@@ -224,4 +224,58 @@ public class ClipTests : IDisposable
         Assert.Null(Tree.Find("//ClipPanel/trackFollowingView"));
         Assert.Contains("Clip \"New\"", Tree.Print("//ClipPanel/clipNameText"));
     }
+
+    // The track selected in the event, switched off in the clip: the compute finds no active track.
+    [Fact]
+    public void AComputeWithTheSelectedTrackSwitchedOffSaysThereIsNoActiveTrack()
+    {
+        MainWindow.StartWithImportedEvent();
+        Runner.Execute("click //EventPanel/entities/EntityRow(Clone)");
+        Runner.Execute("wait 0.3");
+        MenuTests.Choose("mapclick 6.64 46.49 right ctrl", "New Clip Track Following");
+        Runner.Execute("until //ClipPanel/entities/EntityRow(Clone)");
+        Runner.Execute("set //ClipPanel/entities/EntityRow(Clone)/activeToggle off");
+        Runner.Execute("click //ClipPanel/computeButton");
+        Runner.Execute("wait 0.5");
+        Assert.Contains("no active track", Tree.Print("//SystemBoxView"));
+    }
+
+    // Many breaking points are allowed: a key made one keeps the one there is.
+    [Fact]
+    public void AKeyMadeABreakingPointLeavesTheOtherBreakingPointAKey()
+    {
+        MainWindow.StartWithImportedEvent();
+        NewTrackFollowingClipWithABreakingPointBeforeTheStart();
+        var clipController = UnityEngine.Object.FindObjectOfType<TrackFollowingProcessing>().ClipController;
+        var keys = clipController.GetContext.Keys;
+        clipController.HandleEntitySegmentTypeChanged(keys.Single(k => k.SegmentType == SegmentType.FinishPoint), SegmentType.BreakingPoint);
+
+        Assert.Equal(3, keys.Count);
+        Assert.Contains("Harbour", Rows("keys").Select(r => r.Split(' ')[0]));
+    }
+
+    // A point made in the clip is shared with the event: deleted in the clip, it leaves the clip only.
+    [Fact]
+    public void ASharedPointDeletedInTheClipStaysInTheEvent()
+    {
+        string dir = MainWindow.StartWithImportedEvent();
+        NewClip(CirclingAround);
+        Runner.Execute("until //ClipPanel/circlingAroundView");
+        MenuTests.Choose("mapclick 6.62 46.5 right", "New Point");
+        Runner.Execute("until //ClipPanel/entities/EntityRow(Clone)[3]");
+        Runner.Execute("wait 0.5");
+        Runner.Execute("click //PropPanel/quitButton");
+        Runner.Execute("wait 0.5");
+        MenuTests.Choose("mapclick 6.62 46.5 right", "Delete");
+        Runner.Execute("click //SystemBoxView/root/yesButton");
+        Saved();
+        Runner.Execute("click //ClipPanel/quitButton");
+        Runner.Execute("until //EventPanel/entities/EntityRow(Clone)[4]");
+        Saved();
+        Runner.Execute("quit");
+
+        using var db = MainWindow.OpenDatabase(dir);
+        int point = db.Table<ObjectTable>().ToList().Single(o => o.Name == "New Point").Id;
+        Assert.DoesNotContain(db.Table<ClipEntityTable>().ToList(), e => e.EntityType == "Object" && e.EntityId == point);
+    }
 }

@@ -119,6 +119,45 @@ public class DataTests
     }
 
     [Fact]
+    public void NewObjectsKeepTheirOwnPropertiesAndWhatAClipSetsStaysInThatClip()
+    {
+        StartProgram(NewDataDir());
+        var saver = SqlDataBootstrap.Instance.ContextDataSaver;
+        var loader = SqlDataBootstrap.Instance.ContextDataLoader;
+        var ev = new EventContext(new EventTable { UserTableId = 1, Name = "Lake", Order = 0 });
+        Await(saver.SaveEventCreatedAsync(ev));
+        // Both new, the 3D object first; saving a clip with the 3D object keeps its properties the object's.
+        var tower = new Object3DContextBuilder().Build(new ObjectTable { Name = "Tower", PrefabId = "tower" }, new PropertyObjectTable { ObjectSize = 2.5f });
+        var hut = new PlacemarkContextBuilder().Build(new ObjectTable { Name = "Hut", ObjectType = ObjectType.Placemark }, new PropertyObjectTable { ObjectSize = 0.5f });
+        ev.AddEntity(tower, false);
+        ev.AddEntity(hut, false);
+        Await(saver.SaveAllEntitiesAsync(ev));
+        var saved = Await(loader.LoadEventContentAsync(ev.EventTable)).Entities;
+        Assert.Equal((2.5f, 0.5f), (saved.OfType<ObjectContext>().Single().PropertyObjectTable.ObjectSize, saved.OfType<PlacemarkContext>().Single().PropertyObjectTable.ObjectSize));
+        // Clip A hides both and gives the hut a size of its own; clip B is saved without them.
+        tower.IsVisible = false;
+        var hutInA = new PlacemarkContext((ObjectTable)hut.Table, new PropertyObjectTable { ObjectSize = 3 }) { IsVisible = false };
+        foreach (var (name, entities) in new[] { ("A", new List<IEntityClipContext> { tower, hutInA }), ("B", new List<IEntityClipContext>()) })
+        {
+            var clip = Await(saver.AddClipAsync(ev, new ClipContext(ev.EventTable, new ClipTable { Name = name, ClipType = (int)ClipType.CirclingAround }, entities)));
+            Await(saver.SaveClipContentAsync(clip));
+        }
+
+        var loaded = Await(loader.LoadEventContentAsync(ev.EventTable));
+        var loadedHut = loaded.Entities.OfType<PlacemarkContext>().Single();
+        Assert.Equal((2.5f, 0.5f), (loaded.Entities.OfType<ObjectContext>().Single().PropertyObjectTable.ObjectSize, loadedHut.PropertyObjectTable.ObjectSize));
+        var pool = loaded.Entities.OfType<IEntityClipContext>().ToList();
+        var clips = loaded.Entities.OfType<ClipContext>().ToList();
+        var a = Await(loader.LoadClipContentAsync(clips.Single(c => c.Table.Name == "A"), pool));
+        Assert.Equal((3f, false), (a.Entities.OfType<PlacemarkContext>().Single().PropertyObjectTable.ObjectSize, a.Entities.OfType<PlacemarkContext>().Single().IsVisible));
+        Assert.Equal(0.5f, loadedHut.PropertyObjectTable.ObjectSize);
+        var b = Await(loader.LoadClipContentAsync(clips.Single(c => c.Table.Name == "B"), pool));
+        Assert.All(b.Entities, e => Assert.True(e.IsVisible));
+        Assert.Equal(0.5f, b.Entities.OfType<PlacemarkContext>().Single().PropertyObjectTable.ObjectSize);
+        Runner.Execute("quit");
+    }
+
+    [Fact]
     public void DamagedDatabaseIsRebuiltAndAnEventlessOneIsReplacedByTheSeed()
     {
         string dir = NewDataDir();

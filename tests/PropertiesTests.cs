@@ -155,6 +155,17 @@ public class PropertiesTests : IDisposable
         AssertSaved(("Glide", false), db => db.Table<TrackTable>().ToList().Select(t => (t.Name, t.IsActive)).Single());
     }
 
+    // Only a leading "Track" is the prefix: a name with the word inside keeps it, as shown and as saved.
+    [Fact]
+    public void ATrackNamedWithThePrefixWordInsideKeepsIt()
+    {
+        StartWithFlight();
+        Do($"dclick {Rows}[0]", "type //PropPanel/NameInputField Racetrack");
+        Assert.Equal("Track \"Racetrack\"", Text("//PropPanel/NameInputField"));
+        Do("type //PropPanel/NameInputField \"Old Track 5\"", "click //PropPanel/quitButton");
+        AssertSaved("Old Track 5", db => db.Table<TrackTable>().ToList().Single().Name);
+    }
+
     // A collapsed section still takes edits; the heading shows as stored; the rotation icon shows the direction.
     [Fact]
     public void SectionEditsAreSavedAfterCollapsingAndTheHeadingAndRotationIconShowWhatIsStored()

@@ -71,9 +71,16 @@ public class WorkspaceTests
     }
 
     [Fact]
-    public void DeletingAnEventRemovesItAndItsTracksAndPointsFromTheDatabase()
+    public void DeletingAnEventRemovesItAndItsTracksPointsObjectsAndClipsFromTheDatabase()
     {
         string dir = StartWithImportedEvent();
+        ClipTests.NewClip(ClipTests.CirclingAround);
+        Runner.Execute("until //ClipPanel/circlingAroundView");
+        Runner.Execute("click //ClipPanel/computeButton");
+        Runner.Execute("wait 0.2");
+        Runner.Execute("click //ClipPanel/quitButton");
+        Runner.Execute("until " + Row(Entities, 3));
+        Runner.Execute("wait 0.5");
         Runner.Execute("click //EventPanel/quitButton");
         CreateEvent(1, "Kept");
         OpenEvent(0);
@@ -88,5 +95,10 @@ public class WorkspaceTests
         Assert.Equal("Kept", db.Table<EventTable>().Single().Name);
         Assert.Empty(db.Table<TrackTable>().ToList());
         Assert.Empty(db.Table<PointTable>().ToList());
+        Assert.Empty(db.Table<ObjectTable>().ToList());
+        Assert.Empty(db.Table<PropertyObjectTable>().ToList());
+        Assert.Empty(db.Table<ClipTable>().ToList());
+        Assert.Empty(db.Table<ClipEntityTable>().ToList());
+        Assert.Empty(db.Table<CirclingAroundTable>().ToList());
     }
 }
