@@ -22,7 +22,7 @@ public class CameraMover : MonoBehaviour
             int startIndex = i * pointsPerSegment;
             int endIndex = math.min(startIndex + pointsPerSegment, anchors.Count - 1);
             // Находим время для текущего отрезка как разницу между временем текущей и предыдущей точки
-            float segmentTime = (float)(datas[i].Time - (i > 0 ? datas[i-1].Time : 0));
+            float segmentTime = datas[i].Time - (i > 0 ? datas[i-1].Time : 0);
             TrackFollowingProcessing.LOGClipTime += segmentTime;
             // Рассчитываем суммарное расстояние текущего отрезка
             float totalDistance = 0;

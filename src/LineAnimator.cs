@@ -23,7 +23,7 @@ public class LineAnimator
             int endIndex = Mathf.Min(startIndex + 51, points.Count) - 1;
             
             // время на отрисовку
-            float segmentTime = (float)(zigZagDataList[i].Time - (i > 0 ? zigZagDataList[i-1].Time : 0));
+            float segmentTime = zigZagDataList[i].Time - (i > 0 ? zigZagDataList[i-1].Time : 0);
             
             float totalDistance = 0f;
             for (int a = startIndex; a < endIndex; a++)

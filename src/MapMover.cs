@@ -30,8 +30,8 @@ public class MapMover : MonoBehaviour
 
         for (int segmentIndex = 0; segmentIndex < numSegments; segmentIndex++)
         {
-            int startIndex = segmentIndex * (int)pointsPerSegment;
-            int endIndex = math.min(startIndex + (int)pointsPerSegment, positions.Count - 1);
+            int startIndex = segmentIndex * pointsPerSegment;
+            int endIndex = math.min(startIndex + pointsPerSegment, positions.Count - 1);
             if (startIndex >= positions.Count && RecorderController.IsRecording)
             {
                 continue;

@@ -267,7 +267,7 @@ public class TrackBuilder : MonoBehaviour
             .Select(p => ArcGISHelper.ConvertGeographicToWorld(new GeoPoint(p.Longitude, p.Latitude, p.Altitude)))
             .ToList();
 
-        float totalDistance = (float)trackContexts.Sum(t => ((TrackTable)t.Table).Distance);
+        float totalDistance = trackContexts.Sum(t => ((TrackTable)t.Table).Distance);
 
         // Start point
         var startContext = keysContext
@@ -539,7 +539,7 @@ public class TrackBuilder : MonoBehaviour
             float mid = (minDist + maxDist) / 2f;
             List<ZigZagData> zigzagDatas = new();
             float result = MathHelper.CalculateScreenTime(_cameraCore.GetMathematicBesierPoints(mid, out zigzagDatas, worldPositions), zigzagDatas, worldPositions[0]);
-            float error = Math.Abs((float)result - target);
+            float error = Math.Abs(result - target);
 
             if (error < bestError)
             {
