@@ -36,9 +36,8 @@ public class TrackAnimationContollerCir : IMarkerPositionProvider
             return;
         }
 
-        // The literal 0.85 must match fillSpeedFactor. With ClipTime 10, time 4.25 gives 0.5, and
-        // progress reaches 1 at 8.5.
-        float progress = math.clamp(time * (1.0f / 0.85f) / duration, 0f, 1f);
+        // With ClipTime 10, time 4.25 gives 0.5, and progress reaches 1 at 8.5.
+        float progress = math.clamp(time * (1.0f / fillSpeedFactor) / duration, 0f, 1f);
 
         _trackAnimator.progressAll = progress;
     }
