@@ -236,8 +236,7 @@ public class MapUpdater : MonoBehaviour
         foreach (var position in positions)
         {
             double3 hpPosition = new double3((float3)position);
-            double3 hpTransform = hpRoot.InverseTransformPoint(hpPosition);
-            result.Add(hpTransform);
+            result.Add(hpRoot.InverseTransformPoint(hpPosition));
         }
 
         return result;

@@ -554,7 +554,6 @@ public class TrackBuilder : MonoBehaviour
             MonitorState.ScreenTime = result;
         }
 
-        float finalHeight = bestDist;
-        return finalHeight;
+        return bestDist;
     }
 }

@@ -62,9 +62,7 @@ public class WayDiagnostics
         if (geoPos is null || geoPos.Count < 2)
             return 4f;
 
-        double dis = HaversineDistance(geoPos[0].Latitude, geoPos[0].Longitude, geoPos[geoPos.Count - 1].Latitude, geoPos[geoPos.Count - 1].Longitude);
-
-        return (float)dis;
+        return HaversineDistance(geoPos[0].Latitude, geoPos[0].Longitude, geoPos[geoPos.Count - 1].Latitude, geoPos[geoPos.Count - 1].Longitude);
     }
 
     public static float GetDistanceBetweenPoints(GeoPoint p1, GeoPoint p2)

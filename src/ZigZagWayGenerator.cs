@@ -23,7 +23,6 @@ public class ZigZagWayGenerator
             totalDistance += (float)math.distance(anchors[i], anchors[i + 1]);
         }
 
-        var preV = clipTime;
         for (int i = 0; i < anchors.Count - 2; i++)
         {
             var A = anchors[i];
@@ -58,7 +57,7 @@ public class ZigZagWayGenerator
         }
 
         //Расстановка времени опорных точек + пронормированного времени клипа
-        SetTime(preV);
+        SetTime(clipTime);
 
         //Заполнение угла по XZ
         for (int i = 1; i < anchors.Count; i++)
