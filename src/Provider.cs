@@ -45,10 +45,10 @@ public class Provider
                 // GeoJSON center is [longitude, latitude], so index 1 becomes Latitude and index 0
                 // becomes Longitude.
                 JToken centerArray = firstFeature.SelectToken("center");
-                double lat = (double) centerArray[0];
-                double lon = (double) centerArray[1];
-                result.Latitude = lon;
-                result.Longitude = lat;
+                double lon = (double) centerArray[0];
+                double lat = (double) centerArray[1];
+                result.Latitude = lat;
+                result.Longitude = lon;
             }
             else
             {
