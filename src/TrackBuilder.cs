@@ -56,7 +56,7 @@ public class TrackBuilder : MonoBehaviour
 
         // Обрезка трека, если задана стартовая точка
         List<double3> worldPositions = trackWorldPositions;
-        List<double3> scetorWorldPositions = sectionWorldPositions;
+        List<double3> sectionPositions = sectionWorldPositions;
         if (!math.all(startPoint == double3.zero))
         {
             var (closestPoint, closestIndex) = MathHelper.FindClosestPoint(startPoint, worldPositions);
@@ -64,7 +64,7 @@ public class TrackBuilder : MonoBehaviour
                 worldPositions = worldPositions.Skip(closestIndex).ToList();
 
 
-            scetorWorldPositions = scetorWorldPositions.Where(sectionPos =>
+            sectionPositions = sectionPositions.Where(sectionPos =>
             {
                 var result = MathHelper.FindClosestPoint(sectionPos, trackWorldPositions);
                 return result.closestIndex >= closestIndex;
@@ -74,9 +74,9 @@ public class TrackBuilder : MonoBehaviour
         CameraSettings.Init(altitude);
 
         var anchorDatas = new List<AnchorData>();
-        if (scetorWorldPositions.Count > 0)
+        if (sectionPositions.Count > 0)
         {
-            anchorDatas = GenerateSegmentedRoute(worldPositions, scetorWorldPositions, altitude);
+            anchorDatas = GenerateSegmentedRoute(worldPositions, sectionPositions, altitude);
         }
         else
         {
@@ -231,7 +231,7 @@ public class TrackBuilder : MonoBehaviour
     /// <summary>
     /// Инициализирует узлы кэша для трэк-анимации, расчитывает параметры анимации, отображает трэк.
     /// </summary>
-    public (ValidationResult result, bool boolNotNull) InitAndDisplayRoutes(ClipContext clipContext)
+    public (ValidationResult result, bool isRouteBuilt) InitAndDisplayRoutes(ClipContext clipContext)
     {
         var trackContexts = clipContext.Entities
                                 .OfType<TrackContext>()
@@ -253,8 +253,8 @@ public class TrackBuilder : MonoBehaviour
         _finishPosition = finishPosition;
         bool customAltitudeMode = _trackFollowingController.GetCurrentContext().IsCustomAlitudeModeActivated;
 
-        bool boolIsNull = ProcessRoute(fullWorldPositions, customAltitudeMode, trackContexts);
-        return (validationResult, boolIsNull);
+        bool isRouteBuilt = ProcessRoute(fullWorldPositions, customAltitudeMode, trackContexts);
+        return (validationResult, isRouteBuilt);
     }
     private (List<double3> worldPositions, double3 startPosition, List<double3> sectionPositions, double3 finishPosition, float totalDistance)
     PrepareRouteData(
@@ -441,7 +441,7 @@ public class TrackBuilder : MonoBehaviour
     private bool RebuildRoute(float cameraHeight, List<double3> fullWorldPositions, List<double3> trimmedWorldPositions, List<TrackContext> trackContexts)
     {
         // Подготавливаем данные
-        ClearAndInit(cameraHeight);
+        InitCameraSettings(cameraHeight);
         var worldPositions = trimmedWorldPositions;
         var anchorGeoCoordinates = new List<AnchorData>();
 
@@ -518,7 +518,7 @@ public class TrackBuilder : MonoBehaviour
     // Область вычислений оптимальной высоты пролета камеры
 
 
-    private void ClearAndInit(float cameraHeight)
+    private void InitCameraSettings(float cameraHeight)
     {
         CameraSettings.Init(cameraHeight);
     }
