@@ -154,9 +154,9 @@ public class MapMover : MonoBehaviour
 
         // 旋转四元数计算
         var ENUReference = _mapComponent.View.GetENUReference(points[0]);
-        var cesiumRot = _mapCameraHpTransform.UniverseRotation;
+        var cameraRotation = _mapCameraHpTransform.UniverseRotation;
         var correctionRot =
-            math.mul(math.inverse(HPMath.GetRotation(ENUReference)), cesiumRot);
+            math.mul(math.inverse(HPMath.GetRotation(ENUReference)), cameraRotation);
         if (fastSegments.Count > 0)
         {
             var fastPassLength = fastSegments.Sum(s => s.length);
@@ -195,14 +195,14 @@ public class MapMover : MonoBehaviour
                 // 是否到达减速终点
                 if (traveledSlowDistance >= stopDistanceLimit)
                 {
-                    double length1 = stopDistanceLimit - (traveledSlowDistance - length);
-                    float t = (float)(length1 / length);
+                    double stopLength = stopDistanceLimit - (traveledSlowDistance - length);
+                    float t = (float)(stopLength / length);
                     double3 stopPosition = math.lerp(start, end, t);
                     yield return MoveSegment(start, stopPosition,
-                        (float)(length1 / initialSpeed) * speedMultiplier, correctionRot);
+                        (float)(stopLength / initialSpeed) * speedMultiplier, correctionRot);
                     // 剩余距离以十倍耗时缓慢飞完
                     yield return MoveSegment(stopPosition, end,
-                        (float)((length - length1) / initialSpeed) * speedMultiplier * 10f, correctionRot);
+                        (float)((length - stopLength) / initialSpeed) * speedMultiplier * 10f, correctionRot);
                     stopTriggered = true;
                 }
                 else
@@ -318,8 +318,8 @@ public class MapMover : MonoBehaviour
 
             double3 start = points[i];
             double3 end = points[i + 1];
-            double length1 = segmentLengths[i];
-            float segmentDuration = (float)(length1 / totalDistance) * totalDuration;
+            double segmentLength = segmentLengths[i];
+            float segmentDuration = (float)(segmentLength / totalDistance) * totalDuration;
             float t = 0;
             while (t < segmentDuration)
             {
