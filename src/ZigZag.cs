@@ -49,14 +49,14 @@ public struct ZigZagData
     public float AngleXZ;
     public bool IsNextTurnSame;
 
-    public ZigZagData(double3 position, Quaternion rotation, float time, float alpha1, float alpha0, float angle, bool value)
+    public ZigZagData(double3 position, Quaternion rotation, float time, float alpha1, float alpha0, float angleXZ, bool isNextTurnSame)
     {
         Position = position;
         Rotation = rotation;
         Time = time;
         Alpha1 = alpha1;
         Alpha0 = alpha0;
-        AngleXZ = angle;
-        IsNextTurnSame = value;
+        AngleXZ = angleXZ;
+        IsNextTurnSame = isNextTurnSame;
     }
 }

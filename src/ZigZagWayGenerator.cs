@@ -105,11 +105,11 @@ public class ZigZagWayGenerator
             var zigZagData = ZigZagDatas[i];
             var zigZagOffsetData = ZigZagDatas[i + 1];
 
-            float var_ZAngleOffSet = zigZagOffsetData.AngleXZ;
+            float nextAngleXZ = zigZagOffsetData.AngleXZ;
 
             if (zigZagData.AngleXZ == 0)
             {
-                zigZagData.Alpha1 = var_ZAngleOffSet;
+                zigZagData.Alpha1 = nextAngleXZ;
             }
 
             ZigZagDatas[i] = zigZagData;
@@ -120,10 +120,10 @@ public class ZigZagWayGenerator
         {
             var zigZagData = ZigZagDatas[i];
 
-            float var_ZAngle = ZigZagDatas[i].AngleXZ;
-            bool var_NextTurnSame = ZigZagDatas[i + 1].IsNextTurnSame;
+            float angleXZ = ZigZagDatas[i].AngleXZ;
+            bool nextTurnSame = ZigZagDatas[i + 1].IsNextTurnSame;
 
-            if (var_ZAngle != 0)
+            if (angleXZ != 0)
                 {
                     if (ZigZagDatas[i].IsNextTurnSame)
                     {
@@ -143,7 +143,7 @@ public class ZigZagWayGenerator
                 }
                 else
                 {
-                    if (var_NextTurnSame)
+                    if (nextTurnSame)
                     {
                         zigZagData.Alpha0 = ZigZagDatas[i - 1].Alpha1;
 
@@ -174,7 +174,7 @@ public class ZigZagWayGenerator
                     }
                 }
 
-            if (var_ZAngle != 0)
+            if (angleXZ != 0)
             {
                 if (i > 2)
                 {
