@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Esri.GameEngine.Geometry;
-using Esri.HPFramework;
 using Unity.Mathematics;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
 public class AutoTrackRebaseController : MonoBehaviour

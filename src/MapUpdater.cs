@@ -9,13 +9,10 @@ using Esri.ArcGISMapsSDK.Samples.Components;
 using Esri.GameEngine.Geometry;
 using Esri.HPFramework;
 
-using Unity.Mathematics;
-
 using TMPro;
 
 using double3 = Unity.Mathematics.double3;
 using float3 = Unity.Mathematics.float3;
-using quaternion = Unity.Mathematics.quaternion;
 using Vector3 = UnityEngine.Vector3;
 
 public class MapUpdater : MonoBehaviour

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using MVC;
 using MVC.Entity;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// Раскрывает линии треков по одной за раз.

@@ -1,5 +1,4 @@
 using Esri.ArcGISMapsSDK.Components;
-using Esri.HPFramework;
 using Shared;
 using UnityEngine;
 
