@@ -9,13 +9,10 @@ using Esri.ArcGISMapsSDK.Samples.Components;
 using Esri.GameEngine.Geometry;
 using Esri.HPFramework;
 
-using Unity.Mathematics;
-
 using TMPro;
 
 using double3 = Unity.Mathematics.double3;
 using float3 = Unity.Mathematics.float3;
-using quaternion = Unity.Mathematics.quaternion;
 using Vector3 = UnityEngine.Vector3;
 
 public class MapUpdater : MonoBehaviour
@@ -236,8 +233,7 @@ public class MapUpdater : MonoBehaviour
         foreach (var position in positions)
         {
             double3 hpPosition = new double3((float3)position);
-            double3 hpTransform = hpRoot.InverseTransformPoint(hpPosition);
-            result.Add(hpTransform);
+            result.Add(hpRoot.InverseTransformPoint(hpPosition));
         }
 
         return result;

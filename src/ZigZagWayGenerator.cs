@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Unity.Mathematics;
@@ -23,7 +22,6 @@ public class ZigZagWayGenerator
             totalDistance += (float)math.distance(anchors[i], anchors[i + 1]);
         }
 
-        var preV = clipTime;
         for (int i = 0; i < anchors.Count - 2; i++)
         {
             var A = anchors[i];
@@ -58,7 +56,7 @@ public class ZigZagWayGenerator
         }
 
         //Расстановка времени опорных точек + пронормированного времени клипа
-        SetTime(preV);
+        SetTime(clipTime);
 
         //Заполнение угла по XZ
         for (int i = 1; i < anchors.Count; i++)
@@ -106,11 +104,11 @@ public class ZigZagWayGenerator
             var zigZagData = ZigZagDatas[i];
             var zigZagOffsetData = ZigZagDatas[i + 1];
 
-            float var_ZAngleOffSet = zigZagOffsetData.AngleXZ;
+            float nextAngleXZ = zigZagOffsetData.AngleXZ;
 
             if (zigZagData.AngleXZ == 0)
             {
-                zigZagData.Alpha1 = var_ZAngleOffSet;
+                zigZagData.Alpha1 = nextAngleXZ;
             }
 
             ZigZagDatas[i] = zigZagData;
@@ -121,10 +119,10 @@ public class ZigZagWayGenerator
         {
             var zigZagData = ZigZagDatas[i];
 
-            float var_ZAngle = ZigZagDatas[i].AngleXZ;
-            bool var_NextTurnSame = ZigZagDatas[i + 1].IsNextTurnSame;
+            float angleXZ = ZigZagDatas[i].AngleXZ;
+            bool nextTurnSame = ZigZagDatas[i + 1].IsNextTurnSame;
 
-            if (var_ZAngle != 0)
+            if (angleXZ != 0)
                 {
                     if (ZigZagDatas[i].IsNextTurnSame)
                     {
@@ -144,7 +142,7 @@ public class ZigZagWayGenerator
                 }
                 else
                 {
-                    if (var_NextTurnSame)
+                    if (nextTurnSame)
                     {
                         zigZagData.Alpha0 = ZigZagDatas[i - 1].Alpha1;
 
@@ -175,7 +173,7 @@ public class ZigZagWayGenerator
                     }
                 }
 
-            if (var_ZAngle != 0)
+            if (angleXZ != 0)
             {
                 if (i > 2)
                 {
