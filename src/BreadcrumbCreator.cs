@@ -128,7 +128,7 @@ public class BreadcrumbCreator
         return adjusted;
     }
 
-    public List<Vector3> CreateBreadсrumbs(List<GeoPoint> coordinates, float elevationOffset = 0)
+    public List<Vector3> CreateBreadcrumbs(List<GeoPoint> coordinates, float elevationOffset = 0)
     {
         List<Vector3> vectorPositionList = new(coordinates.Count);
         foreach (var i in coordinates)
