@@ -131,11 +131,11 @@ public class BreadcrumbCreator
     public List<Vector3> CreateBreadcrumbs(List<GeoPoint> coordinates, float elevationOffset = 0)
     {
         List<Vector3> vectorPositionList = new(coordinates.Count);
-        foreach (var i in coordinates)
+        foreach (var coordinate in coordinates)
         {
-            var ag = i.Altitude ?? 0;
-            var temPos = new ArcGISPoint(i.Longitude, i.Latitude, ag, ArcGISSpatialReference.WGS84());
-            var vector = ArcGISHelper.ConvertGeographicToVector3(temPos);
+            var altitude = coordinate.Altitude ?? 0;
+            var point = new ArcGISPoint(coordinate.Longitude, coordinate.Latitude, altitude, ArcGISSpatialReference.WGS84());
+            var vector = ArcGISHelper.ConvertGeographicToVector3(point);
             
             vectorPositionList.Add(vector);
         }
@@ -161,8 +161,8 @@ public class BreadcrumbCreator
 
         List<List<Vector3>> result = new List<List<Vector3>>();
 
-        var rg = breadcrumbsPositions.GetRange(0, sectionPointIndexOnRoutes[0]);
-        result.Add(rg);
+        var firstSegment = breadcrumbsPositions.GetRange(0, sectionPointIndexOnRoutes[0]);
+        result.Add(firstSegment);
         for (int i = 0; i < sectionPointIndexOnRoutes.Count - 1; i++)
         {
             int startIndex = sectionPointIndexOnRoutes[i];
@@ -172,8 +172,8 @@ public class BreadcrumbCreator
         }
 
         var last = sectionPointIndexOnRoutes.Last();
-        var listA = breadcrumbsPositions.GetRange(last, breadcrumbsPositions.Count - last);
-        result.Add(listA);
+        var lastSegment = breadcrumbsPositions.GetRange(last, breadcrumbsPositions.Count - last);
+        result.Add(lastSegment);
 
         return result;
     }
