@@ -4,16 +4,16 @@ using UnityEngine;
 
 public class ExplorerPanelCMB : ContextMenuBuilder
 {
-    public override List<ContextMenuEntry> GetMenu(ExplorerControllers enviroment, MapEnviroment mapEnviroment)
+    public override List<ContextMenuEntry> GetMenu(ExplorerControllers controllers, MapEnviroment mapEnviroment)
     {
         switch (ExplorerPanelSwitcher.CurrentPanel)
         {
             case ExplorerPanelType.Workspace:
-                return GetWorkspaceMenu(enviroment.WorkspaceController);
+                return GetWorkspaceMenu(controllers.WorkspaceController);
             case ExplorerPanelType.Event:
-                return GetEventMenu(enviroment.EventController, mapEnviroment);
+                return GetEventMenu(controllers.EventController, mapEnviroment);
             case ExplorerPanelType.Clip:
-                return GetClipMenu(enviroment.ClipController, mapEnviroment);
+                return GetClipMenu(controllers.ClipController, mapEnviroment);
         }
         return null;
     }
