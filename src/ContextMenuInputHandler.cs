@@ -65,7 +65,7 @@ public class ContextMenuInputHandler : MonoBehaviour
                 return;
             }
             
-            if (SystemBoxView.IsMassageBoxEnabled)
+            if (SystemBoxView.IsMessageBoxEnabled)
             {
                 _menuController.Hide();
                 return;

@@ -18,7 +18,7 @@ public class EntityPanelHotkeys : IHotkeyContext
     }
 
     public bool IsHotkeyEnabled =>
-        ExplorerPanelSwitcher.CurrentPanel is ExplorerPanelType.Event or ExplorerPanelType.Clip && !SystemBoxView.IsMassageBoxEnabled;
+        ExplorerPanelSwitcher.CurrentPanel is ExplorerPanelType.Event or ExplorerPanelType.Clip && !SystemBoxView.IsMessageBoxEnabled;
 
     public Dictionary<Hotkey, Action> GetHotkeys()
     {

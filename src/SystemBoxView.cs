@@ -20,7 +20,7 @@ public class SystemBoxView : BaseMessageBoxView
     [SerializeField] private Button exitButton;
     [SerializeField] private Button openInFinderButton;
 
-    public static bool IsMassageBoxEnabled { get; private set; }
+    public static bool IsMessageBoxEnabled { get; private set; }
 
     private BaseMessageRequest _currentRequest;
 
@@ -39,7 +39,7 @@ public class SystemBoxView : BaseMessageBoxView
     protected override void OnOpen(BaseMessageRequest request)
     {
         _currentRequest = request;
-        IsMassageBoxEnabled = true;
+        IsMessageBoxEnabled = true;
         root.SetActive(true);
         messageText.text = request.Text;
 
@@ -62,7 +62,7 @@ public class SystemBoxView : BaseMessageBoxView
     protected override void OnClose()
     {
         _currentRequest = null;
-        IsMassageBoxEnabled = false;
+        IsMessageBoxEnabled = false;
         root.SetActive(false);
     }
 }

@@ -25,7 +25,7 @@ public class WorkspaceController : IHotkeyContext, ISelectionVisualConsumer
     public WorkspaceContext GetContext => _context;
     public SelectionManager SelectionManager { get; set; }
 
-    public bool IsHotkeyEnabled => ExplorerPanelSwitcher.CurrentPanel == ExplorerPanelType.Workspace && !SystemBoxView.IsMassageBoxEnabled;
+    public bool IsHotkeyEnabled => ExplorerPanelSwitcher.CurrentPanel == ExplorerPanelType.Workspace && !SystemBoxView.IsMessageBoxEnabled;
 
     public WorkspaceController(WorkspaceView view)
     {
