@@ -128,13 +128,11 @@ public class ContextMenuController : MonoBehaviour
         
         if (rootCanvas != null && rootCanvas.renderMode != RenderMode.ScreenSpaceOverlay)
         {
-            float scaleFactor = rootCanvas.scaleFactor;
-            size *= scaleFactor;
+            size *= rootCanvas.scaleFactor;
         }
         else if (canvasScaler != null && canvasScaler.uiScaleMode != CanvasScaler.ScaleMode.ConstantPixelSize)
         {
-            float referenceScale = GetCanvasReferenceScale();
-            size *= referenceScale;
+            size *= GetCanvasReferenceScale();
         }
         
         return size;

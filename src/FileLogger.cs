@@ -76,14 +76,12 @@ public class FileLogger : ILoggerTarget
     {
         string msg = log.ToString();
         // Warning and Critical entries get a marker prefix. Other types are written unchanged.
-        string formatted = log.Type switch
+        return log.Type switch
         {
             LogType.Warning => $"⚠️{msg}",
             LogType.Critical => $"❌{msg}",
             _ => msg,
         };
-
-        return formatted;
     }
 
     public void Log(ILogMessage log)
