@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Esri.ArcGISMapsSDK.Samples.Components;
 using Esri.GameEngine.Geometry;
 using Unity.Collections;
 using UnityEngine;

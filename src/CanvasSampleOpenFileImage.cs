@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using System.Collections.Generic;
 using SFB;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Rendering;
 using System.IO;
 using SFB;
 using UnityEngine.UI;

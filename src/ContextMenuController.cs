@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using MVC.View.Explorer.ContextMenu;
-using Nenuacho.SimpleMessenger.Scripts;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Enviroment;
-using UnityEngine;
 
 public class ExplorerPanelCMB : ContextMenuBuilder
 {

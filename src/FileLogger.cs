@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using UnityEngine;
-using System.Collections.Concurrent;
 using Debug = UnityEngine.Debug;
 using System.Text;
 

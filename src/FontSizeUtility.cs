@@ -1,6 +1,5 @@
 using TMPro;
 using System.Collections.Generic;
-using UnityEngine;
 
 public static class FontSizeUtility
 {

@@ -2,19 +2,13 @@ using Esri.HPFramework;
 using Unity.Mathematics;
 using UnityEngine;
 using Esri.ArcGISMapsSDK.Components;
-using Esri.ArcGISMapsSDK.Utils.Math;
 using Esri.GameEngine.Geometry;
-using Esri.GameEngine.View;
-using UnityEngine.UI;
 using EventSystem = UnityEngine.EventSystems.EventSystem;
 using PointerEventData = UnityEngine.EventSystems.PointerEventData;
-using UnityEngine.EventSystems;
 using RaycastResult = UnityEngine.EventSystems.RaycastResult;
 using System.Collections.Generic;
 using Esri.GameEngine.Map;
-using Shared;
 using System.Linq;
-using TMPro;
 using System;
 
 #nullable enable
