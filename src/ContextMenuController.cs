@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using MVC.View.Explorer.ContextMenu;
-using Nenuacho.SimpleMessenger.Scripts;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -128,13 +125,11 @@ public class ContextMenuController : MonoBehaviour
         
         if (rootCanvas != null && rootCanvas.renderMode != RenderMode.ScreenSpaceOverlay)
         {
-            float scaleFactor = rootCanvas.scaleFactor;
-            size *= scaleFactor;
+            size *= rootCanvas.scaleFactor;
         }
         else if (canvasScaler != null && canvasScaler.uiScaleMode != CanvasScaler.ScaleMode.ConstantPixelSize)
         {
-            float referenceScale = GetCanvasReferenceScale();
-            size *= referenceScale;
+            size *= GetCanvasReferenceScale();
         }
         
         return size;

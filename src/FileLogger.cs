@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using UnityEngine;
-using System.Collections.Concurrent;
 using Debug = UnityEngine.Debug;
 using System.Text;
 
@@ -76,14 +75,12 @@ public class FileLogger : ILoggerTarget
     {
         string msg = log.ToString();
         // Warning and Critical entries get a marker prefix. Other types are written unchanged.
-        string formatted = log.Type switch
+        return log.Type switch
         {
             LogType.Warning => $"⚠️{msg}",
             LogType.Critical => $"❌{msg}",
             _ => msg,
         };
-
-        return formatted;
     }
 
     public void Log(ILogMessage log)
