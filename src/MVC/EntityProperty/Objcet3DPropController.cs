@@ -57,7 +57,7 @@ namespace MVC.EntityProperty
             }
         }
 
-        private void UpdatePreview(UploadPreviewMsg a)
+        private void UpdatePreview(UploadPreviewMsg msg)
         {
             if (_currentPreview == null || _currentPreview.Count == 0)
             {
@@ -94,15 +94,15 @@ namespace MVC.EntityProperty
             float operatorSize, string alias, string icon)
         {
             var client = HttpClientsHolder.Instance.ServerClient;
-            var r = $"/api/updateCategoryAndPattern?id={Uri.EscapeDataString(id)}&categoryId={Uri.EscapeDataString(catId)}&searchPattern={Uri.EscapeDataString(searchPattern)}&sort={sort}&operatorSize={operatorSize.ToString(System.Globalization.CultureInfo.InvariantCulture)}&alias={Uri.EscapeDataString(alias ?? string.Empty)}";
+            var url = $"/api/updateCategoryAndPattern?id={Uri.EscapeDataString(id)}&categoryId={Uri.EscapeDataString(catId)}&searchPattern={Uri.EscapeDataString(searchPattern)}&sort={sort}&operatorSize={operatorSize.ToString(System.Globalization.CultureInfo.InvariantCulture)}&alias={Uri.EscapeDataString(alias ?? string.Empty)}";
             
-            HttpResponseMessage response = await client.PostAsync(r, null);
+            HttpResponseMessage response = await client.PostAsync(url, null);
             string responseBody = await response.Content.ReadAsStringAsync();
 
             if (response.IsSuccessStatusCode)
             {
-                r = $"api/updateItemIcon?id={Uri.EscapeDataString(id)}&icon={Uri.EscapeDataString(icon)}"; 
-                response = await client.PostAsync(r, null);
+                url = $"api/updateItemIcon?id={Uri.EscapeDataString(id)}&icon={Uri.EscapeDataString(icon)}"; 
+                response = await client.PostAsync(url, null);
                 if (response.IsSuccessStatusCode)
                 {
                     Console.WriteLine("Update successful");
@@ -177,7 +177,7 @@ namespace MVC.EntityProperty
         private void UpdateSceneObjectProperties()
         {
             if (_currentObjectOnScene != null)
-                _currentObjectOnScene.UpdateFrom((ObjectContext)_currentObjectContext);
+                _currentObjectOnScene.UpdateFrom(_currentObjectContext);
         }
 
         public void OnNameChanged()
