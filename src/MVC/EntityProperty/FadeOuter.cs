@@ -35,14 +35,14 @@ namespace MVC.EntityProperty
 
                     
                     ParticleSystem.Particle[] pArray = new ParticleSystem.Particle[ps.particleCount];
-                    int liver = ps.GetParticles(pArray);
-                    for (int i = 0; i < liver; i++)
+                    int liveCount = ps.GetParticles(pArray);
+                    for (int i = 0; i < liveCount; i++)
                     {
                         Color c = pArray[i].startColor;
                         c.a = 0f;
                         pArray[i].startColor = c;
                     }
-                    ps.SetParticles(pArray, liver);
+                    ps.SetParticles(pArray, liveCount);
                     
                     ps.Stop();
                 }
