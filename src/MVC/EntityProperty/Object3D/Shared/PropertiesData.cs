@@ -207,13 +207,11 @@ namespace MVC.EntityProperty.Object3D.Shared
             var client = HttpClientsHolder.Instance.ServerClient;
             var url = "/api/getDefaultProperties/" + prefabId;
 
-            var messageTask = client.GetAsync(url);
-            var response = await messageTask;
+            var response = await client.GetAsync(url);
 
             if (response.IsSuccessStatusCode)
             {
-                var contentTask = response.Content.ReadAsStringAsync();
-                var content = await contentTask;
+                var content = await response.Content.ReadAsStringAsync();
                 return JsonConvert.DeserializeObject<DefaultPropertiesDTO>(content);
             }
             

@@ -100,9 +100,7 @@ namespace MVC.EntityProperty.Object3D.Properties.Operator
             var categoryId = _groupInput.text;
             // Publishing needs the category text to match an existing id exactly; otherwise only
             // an error is logged.
-            var result = categories.Contains(categoryId);
-            
-            if(result)
+            if(categories.Contains(categoryId))
             { 
                 // int.Parse and float.Parse throw on empty or non-numeric sort and size text. Icon
                 // stays null unless a file was picked in this session.
