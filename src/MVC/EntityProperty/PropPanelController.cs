@@ -107,9 +107,9 @@ namespace MVC.EntityProperty
             OnEntitiesContextChanged?.Invoke(new List<IEntityContext>() { context }, this);
         }
 
-        private void OnSaveConfirmClicked(SaveConfirmView.SaveType obj)
+        private void OnSaveConfirmClicked(SaveConfirmView.SaveType saveType)
         {
-            switch(obj)
+            switch(saveType)
             {
                 case SaveConfirmView.SaveType.Save:
                     Dispatcher.Default.Pub(new NeedSaveMsg(){NeedSave = true});

@@ -61,20 +61,20 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
             _amplitudeInput.Input.SetTextWithoutNotify(Data.Amplitude.ToString(CultureInfo.InvariantCulture));
         }
 
-        private void OnToggleChanged(bool arg0)
+        private void OnToggleChanged(bool isOn)
         {
             if (!Inited)
                 return;
-            PropertyTable.LevitationEnabled = arg0;
+            PropertyTable.LevitationEnabled = isOn;
             UpdateDataAndNotify();
         }
 
-        private void OnAmplitudeChanged(string arg0)
+        private void OnAmplitudeChanged(string text)
         {
             if (!Inited)
                 return;
 
-            if (float.TryParse(arg0, NumberStyles.Float, CultureInfo.InvariantCulture, out var amplitude))
+            if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var amplitude))
             {
                 PropertyTable.LevitationAmplitude = amplitude;
                 // Entering a value switches levitation on. During a reset the toggle is left as it
@@ -88,12 +88,12 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
             }
         }
 
-        private void OnFrequencyChanged(string arg0)
+        private void OnFrequencyChanged(string text)
         {
             if (!Inited)
                 return;
 
-            if (float.TryParse(arg0, NumberStyles.Float, CultureInfo.InvariantCulture, out var frequency))
+            if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var frequency))
             {
                 PropertyTable.LevitationFrequency = frequency;
                 if (!_reseting)

@@ -207,29 +207,29 @@ namespace MVC.EntityProperty.Object3D.Properties.Operator
             _iconImage.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.one * 0.5f);
         }
 
-        private void OnAliasChanged(string arg0)
+        private void OnAliasChanged(string alias)
         {
             // Updates the category item, then tells listeners, then writes the table.
-            CategoriesHolder.GetItem(ObjectTable.PrefabId).Name = arg0;
+            CategoriesHolder.GetItem(ObjectTable.PrefabId).Name = alias;
             Dispatcher.Default.Pub(new AliasChangedMsg
             {
-                NewAlias = arg0
+                NewAlias = alias
             });
-            PropertyTable.Alias = arg0;
+            PropertyTable.Alias = alias;
         }
 
-        private void OnClockwiseChanged(bool arg0)
+        private void OnClockwiseChanged(bool clockwise)
         {
             // Counterclockwise mirrors the direction arrow by flipping its x scale to -1.
-            var dir = arg0 ? 1 : -1;
+            var dir = clockwise ? 1 : -1;
             _rotateDir.localScale = new Vector3(dir, 1, 1);
         }
 
-        private void OnSizeArrow(float obj)
+        private void OnSizeArrow(float value)
         {
             // Set without notify so OnSizeMulChanged doesn't run and write the size a second time.
-            _sizeInput.SetTextWithoutNotify((obj).ToString("F1", CultureInfo.InvariantCulture).Replace(".", ","));
-            CategoriesHolder.GetItem(ObjectTable.PrefabId).OperatorSize = obj;
+            _sizeInput.SetTextWithoutNotify((value).ToString("F1", CultureInfo.InvariantCulture).Replace(".", ","));
+            CategoriesHolder.GetItem(ObjectTable.PrefabId).OperatorSize = value;
             Changed?.Invoke();
         }
 
@@ -246,11 +246,11 @@ namespace MVC.EntityProperty.Object3D.Properties.Operator
             Changed?.Invoke();
         }
 
-        private void OnSortChanged(string arg0)
+        private void OnSortChanged(string text)
         {
         }
 
-        private void OnGroupChanged(string arg0)
+        private void OnGroupChanged(string text)
         {
         }
 

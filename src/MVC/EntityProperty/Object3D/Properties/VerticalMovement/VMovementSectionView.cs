@@ -45,17 +45,17 @@ namespace MVC.EntityProperty.Object3D.Properties.VerticalMovement
             _speedInput.onValueChanged.AddListener(OnSpeedChanged);
         }
 
-        private void OnIsToggleChanged(bool obj)
+        private void OnIsToggleChanged(bool isUp)
         {
-            PropertyTable.VMovementIsUp = obj;
+            PropertyTable.VMovementIsUp = isUp;
             UpdateDataAndNotify();
         }
 
-        private void OnSpeedChanged(string arg0)
+        private void OnSpeedChanged(string text)
         {
             // Text that doesn't parse, such as empty input or a lone minus, leaves the stored
             // speed unchanged.
-            if (float.TryParse(arg0, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
+            if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
             {
                 PropertyTable.VMovementSpeed = result;
                 UpdateDataAndNotify();
