@@ -5,9 +5,6 @@ using UnityEngine;
 using MVC.EntityProperty.Object3D.Movement;
 using MVC.EntityProperty.Object3D.Properties;
 
-using Esri.ArcGISMapsSDK;
-using MVC.EntityProperty.Object3D;
-
 namespace MVC.EntityProperty
 {
     public class PropPanelController : IEntityContextSource

@@ -1,13 +1,4 @@
 using System;
-using System.Collections.Generic;
-using MVC.EntityProperty.Object3D.Properties;
-using MVC.EntityProperty.Object3D.Properties.Animation;
-using MVC.EntityProperty.Object3D.Properties.Axis;
-using MVC.EntityProperty.Object3D.Properties.HorizontalMovement;
-using MVC.EntityProperty.Object3D.Properties.Levitation;
-using MVC.EntityProperty.Object3D.Properties.Operator;
-using MVC.EntityProperty.Object3D.Properties.VerticalMovement;
-using Newtonsoft.Json;
 using ObjectsBrowser.Scripts;
 using ObjectsBrowser.Scripts.DTO;
 using ObjectsBrowser.Scripts.Model;
@@ -15,7 +6,6 @@ using ObjectsBrowser.Scripts.View;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 namespace MVC.EntityProperty
 {

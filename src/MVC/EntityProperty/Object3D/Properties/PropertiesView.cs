@@ -1,12 +1,5 @@
 using System;
-using MVC.EntityProperty.Object3D.Properties.Animation;
-using MVC.EntityProperty.Object3D.Properties.Axis;
-using MVC.EntityProperty.Object3D.Properties.HorizontalMovement;
-using MVC.EntityProperty.Object3D.Properties.Levitation;
-using MVC.EntityProperty.Object3D.Properties.Operator;
-using MVC.EntityProperty.Object3D.Properties.VerticalMovement;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace MVC.EntityProperty.Object3D.Properties
 {

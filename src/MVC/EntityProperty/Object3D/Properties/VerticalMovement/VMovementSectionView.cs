@@ -6,7 +6,6 @@ using MVC.EntityProperty.Object3D.Shared;
 using UnityEngine;
 using Controls;
 using TMPro;
-using Debug = System.Diagnostics.Debug;
 
 namespace MVC.EntityProperty.Object3D.Properties.VerticalMovement
 {
