@@ -150,7 +150,7 @@ namespace MVC.EntityProperty
             {
                 inputField.onValueChanged.AddListener(value =>
                 {
-                    string filtered = ToFloat(value);
+                    string filtered = ToFloatText(value);
                     if (inputField.text != filtered)
                     {
                         inputField.text = filtered;
@@ -170,7 +170,7 @@ namespace MVC.EntityProperty
                     }
                 });
             }
-            public static string ToFloat(string value)
+            public static string ToFloatText(string value)
             {
                 var filtered = System.Text.RegularExpressions.Regex.Replace(value, @"[^\d.,]", "");
                 bool hasSeparator = false;

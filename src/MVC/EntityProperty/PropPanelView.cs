@@ -100,7 +100,7 @@ namespace MVC.EntityProperty
                 }
             }); 
             
-            visibleButton.onClick.AddListener(SetObjectVisible);
+            visibleButton.onClick.AddListener(ToggleObjectVisible);
             
             if (_shareToggle != null)
             {
@@ -225,7 +225,7 @@ namespace MVC.EntityProperty
             _canvasGroup.blocksRaycasts = true;
         }
 
-        private void SetObjectVisible()
+        private void ToggleObjectVisible()
         {
             _isVisible = !_isVisible;
             visibleButton.image.sprite = _isVisible ? visibleSprite : invisibleSprite;
