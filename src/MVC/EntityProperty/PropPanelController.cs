@@ -5,9 +5,6 @@ using UnityEngine;
 using MVC.EntityProperty.Object3D.Movement;
 using MVC.EntityProperty.Object3D.Properties;
 
-using Esri.ArcGISMapsSDK;
-using MVC.EntityProperty.Object3D;
-
 namespace MVC.EntityProperty
 {
     public class PropPanelController : IEntityContextSource
@@ -107,9 +104,9 @@ namespace MVC.EntityProperty
             OnEntitiesContextChanged?.Invoke(new List<IEntityContext>() { context }, this);
         }
 
-        private void OnSaveConfirmClicked(SaveConfirmView.SaveType obj)
+        private void OnSaveConfirmClicked(SaveConfirmView.SaveType saveType)
         {
-            switch(obj)
+            switch(saveType)
             {
                 case SaveConfirmView.SaveType.Save:
                     Dispatcher.Default.Pub(new NeedSaveMsg(){NeedSave = true});
