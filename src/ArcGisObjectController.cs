@@ -8,12 +8,12 @@ public class ArcGisObjectController
 {
     private ArcGISLocationComponent _locationComponent;
     private SceneObjectScaleController _scaleController;
-    private ArcGisObjectMovement2 _arcGisObjectMovement2;
-    public ArcGisObjectController(ArcGISLocationComponent locationComponent, SceneObjectScaleController scaleController, ArcGisObjectMovement2 arcGisObjectMovement2)
+    private ArcGisObjectLevitation _levitation;
+    public ArcGisObjectController(ArcGISLocationComponent locationComponent, SceneObjectScaleController scaleController, ArcGisObjectLevitation levitation)
     {
         _locationComponent = locationComponent;
         _scaleController = scaleController;
-        _arcGisObjectMovement2 = arcGisObjectMovement2;
+        _levitation = levitation;
     }
     
     public void SetRelativeGroundOffset(float offset)
@@ -31,11 +31,11 @@ public class ArcGisObjectController
         // When disabled, freq and amplitude are ignored and levitation stops.
         if (isEnabled)
         {
-            _arcGisObjectMovement2.StartLevitation(freq, amplutude);
+            _levitation.StartLevitation(freq, amplutude);
         }
         else
         {
-            _arcGisObjectMovement2.StopLevitation();
+            _levitation.StopLevitation();
         }
     }
 }

@@ -159,7 +159,7 @@ namespace Player
         {
             GameObject marker = Prefab("Placemark", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(HPTransform),
                 typeof(ArcGISLocationComponent), typeof(BoxCollider), typeof(PlacemarkerObject), typeof(SceneObjectScaleController),
-                typeof(ArcGisObjectMovement2), typeof(PlaceMarkersVisibility), typeof(SceneObjectCMB));
+                typeof(ArcGisObjectLevitation), typeof(PlaceMarkersVisibility), typeof(SceneObjectCMB));
             marker.layer = SceneObjectLayer;
             GameObject panel = Child(marker, "Panel", typeof(CanvasGroup), typeof(VerticalLayoutGroup));
             GameObject maskWrapper = Child(panel, "MaskWrapper", typeof(Image), typeof(Mask));

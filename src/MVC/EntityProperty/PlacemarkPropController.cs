@@ -49,9 +49,9 @@ namespace MVC.EntityProperty
 
             _placemarkComonents = _currentObject.GetComponent<PlacemarkerObject>().Comonents;
             var sceneObjectScaleController = _currentObject.GetComponent<SceneObjectScaleController>();
-            var arcGisObjectMovement2 = _currentObject.GetComponent<ArcGisObjectMovement2>();
+            var levitation = _currentObject.GetComponent<ArcGisObjectLevitation>();
 
-            _objectController = new ArcGisObjectController(_objectLocationComponent, sceneObjectScaleController, arcGisObjectMovement2);
+            _objectController = new ArcGisObjectController(_objectLocationComponent, sceneObjectScaleController, levitation);
 
             SyncSceneToTable();
             _view.Init(_currentPlacemarkContext);

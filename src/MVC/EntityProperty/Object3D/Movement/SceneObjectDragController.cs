@@ -21,7 +21,7 @@ namespace MVC.EntityProperty.Object3D.Movement
         private ArcGISMapComponent _map;
         private IEntityClipContext _context;
         private ArcGISLocationComponent _location;
-        private ArcGisObjectMovement2 _levitation;
+        private ArcGisObjectLevitation _levitation;
         private ArcGISCameraMovementComponent _cameraMovement;
         private bool _isDragging;
 
@@ -39,7 +39,7 @@ namespace MVC.EntityProperty.Object3D.Movement
             _location = sceneObject != null && sceneObject.GetComponent<IDraggable>() != null
                 ? sceneObject.GetComponent<ArcGISLocationComponent>()
                 : null;
-            _levitation = _location != null ? _location.GetComponent<ArcGisObjectMovement2>() : null;
+            _levitation = _location != null ? _location.GetComponent<ArcGisObjectLevitation>() : null;
         }
 
         public void Disable()

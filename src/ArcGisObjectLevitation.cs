@@ -7,7 +7,7 @@ using UnityEngine;
 /// Levitates by moving HPTransform.UniversePosition along the local up direction; pauses while
 /// dragging and resumes on release.
 /// </summary>
-public class ArcGisObjectMovement2 : MonoBehaviour
+public class ArcGisObjectLevitation : MonoBehaviour
 {
     [SerializeField]
     private float _positionUpdateInterval = 0.1f;
