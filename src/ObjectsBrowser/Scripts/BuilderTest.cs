@@ -12,8 +12,8 @@ namespace ObjectsBrowser.Scripts
         
         private async void Start()
         {
-            var b  = new BrowserBuilder(content.GetComponent<RectTransform>(),  FindAnyObjectByType<TMP_InputField>(), itemPrefab, categoryNameViewPrefab);
-            await b.BuildAsync2();
+            var builder = new BrowserBuilder(content.GetComponent<RectTransform>(),  FindAnyObjectByType<TMP_InputField>(), itemPrefab, categoryNameViewPrefab);
+            await builder.BuildAsync();
         }
     }
 }

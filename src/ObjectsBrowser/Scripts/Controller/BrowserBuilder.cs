@@ -33,7 +33,7 @@ namespace ObjectsBrowser.Scripts.Controller
             _categoryNameViewPrefab = categoryNameViewPrefab;
         }
 
-        public async Task BuildAsync2()
+        public async Task BuildAsync()
         {
             var response = await HttpClientsHolder.Instance.ServerClient.GetAsync("api/categories");
             response.EnsureSuccessStatusCode();

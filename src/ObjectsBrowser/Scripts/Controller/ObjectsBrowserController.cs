@@ -46,7 +46,7 @@ namespace ObjectsBrowser.Scripts.Controller
                 _objectBrowserView.categoryNameViewPrefab);
             
             _objectBrowserView.HideContent();
-            await builder.BuildAsync2();
+            await builder.BuildAsync();
             _objectBrowserView.ShowContent();
         }
 
