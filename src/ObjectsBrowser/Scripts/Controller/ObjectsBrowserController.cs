@@ -95,18 +95,18 @@ namespace ObjectsBrowser.Scripts.Controller
             
             if (_isReplacing)
             {
-                var context2D = _replacableObjectContext as ObjectContext;
-                if (context2D != null)
+                var objectContext = _replacableObjectContext as ObjectContext;
+                if (objectContext != null)
                 {
-                    geoPoint = context2D.GetCoordinate();
-                    oldPropsTable = context2D.PropertyObjectTable;
+                    geoPoint = objectContext.GetCoordinate();
+                    oldPropsTable = objectContext.PropertyObjectTable;
                 }
                 
-                var context3D = _replacableObjectContext as PlacemarkContext;
-                if (context3D != null)
+                var placemarkContext = _replacableObjectContext as PlacemarkContext;
+                if (placemarkContext != null)
                 {
-                    geoPoint = context3D.GetCoordinate();
-                    oldPropsTable = context3D.PropertyObjectTable;
+                    geoPoint = placemarkContext.GetCoordinate();
+                    oldPropsTable = placemarkContext.PropertyObjectTable;
                 }
             }
             else
