@@ -118,7 +118,7 @@ namespace ObjectsBrowser.Scripts.Controller
             switch (type)
             {
                 case ObjectTypeDTO.Object2D:
-                    context = await _placemarkContextBuilder.Build("Placemark", geoPoint, 0, 0, (string)null, (byte[])null, 1f, 1f, _selectedItemId);
+                    context = await _placemarkContextBuilder.Build("Placemark", geoPoint, 0, 0, null, null, 1f, 1f, _selectedItemId);
                     ((ObjectTable)context.Table).ObjectType = ObjectType.Placemark;
                     break;
                 case ObjectTypeDTO.Object3D:
