@@ -81,19 +81,19 @@ public class SceneObjectCMB : ContextMenuBuilder
         var menu = new List<ContextMenuEntry>();
         menu.Add(new ContextMenuEntry("Visible / Invisible", "V", onClick: () => clipController.HandleInvertVisibilitySelectedEntities()));
 
-        ClipContext mode = clipController.GetContext;
+        ClipContext clipContext = clipController.GetContext;
 
         if (selection.Count == 1
             && selection.First() is PlacemarkContext placemark
 
-            && mode.Type == ClipType.TrackFollowing)
+            && clipContext.Type == ClipType.TrackFollowing)
         {
-            SegmentType isSegment = placemark.SegmentType;
+            SegmentType segmentType = placemark.SegmentType;
 
-            if (isSegment != SegmentType.None && isSegment != SegmentType.BreakingPoint)
+            if (segmentType != SegmentType.None && segmentType != SegmentType.BreakingPoint)
             {
-                var opposite = isSegment == SegmentType.StartPoint ? SegmentType.FinishPoint : SegmentType.StartPoint;
-                menu.Add(new ContextMenuEntry("Cancel Track " + (isSegment == SegmentType.StartPoint ? "Start" : "Finish"), onClick: () => clipController.HandleEntitySegmentTypeChanged(placemark, SegmentType.None)));
+                var opposite = segmentType == SegmentType.StartPoint ? SegmentType.FinishPoint : SegmentType.StartPoint;
+                menu.Add(new ContextMenuEntry("Cancel Track " + (segmentType == SegmentType.StartPoint ? "Start" : "Finish"), onClick: () => clipController.HandleEntitySegmentTypeChanged(placemark, SegmentType.None)));
                 menu.Add(new ContextMenuEntry("Set as Track " + (opposite == SegmentType.StartPoint ? "Start" : "Finish"), onClick: () => clipController.HandleEntitySegmentTypeChanged(placemark, opposite)));
             }
             else
