@@ -212,8 +212,8 @@ namespace PeldarenGIS.Geointerface
             _sceneEntitiesController.InitEventObjects(context);
             _propPanelController.EventId = _eventController.GetContext.EventTable.Id;
 
-            List<IEntityContext> jobs = context.Entities.ToList();
-            foreach (var entity in jobs) {
+            List<IEntityContext> entities = context.Entities.ToList();
+            foreach (var entity in entities) {
                 _propPanelController.ApplyProperties(entity);
             }
         }
@@ -222,8 +222,8 @@ namespace PeldarenGIS.Geointerface
         {
             _sceneEntitiesController.InitClipObjects(context);
 
-            List<IEntityClipContext> jobs = context.Entities.ToList();
-            foreach (var entity in jobs) {
+            List<IEntityClipContext> entities = context.Entities.ToList();
+            foreach (var entity in entities) {
                 _propPanelController.ApplyProperties(entity);
             }
             List<IKeyContext> keys = context.Keys.ToList();
