@@ -51,8 +51,7 @@ public class Object3DBuilder : ObjectBuilder
         }
         foreach (IEntityContext context in contexts)
         {
-            IEntityTable unknowTable = context.Table;
-            if (unknowTable is ObjectTable table && context is ObjectContext objectContext)
+            if (context.Table is ObjectTable table && context is ObjectContext objectContext)
             {
                 PropertyObjectTable propertyTable = objectContext.PropertyObjectTable;
                 if (propertyTable != null)
