@@ -49,8 +49,7 @@ public class PlacemarkStyleController : IObjectStyleUpdatable
             _pc.MaskText.GetComponent<UnityEngine.UI.Image>().enabled = false;
         }
         
-        string _cleanLabel = ExtractLabelBeforeDoubleSlash(state.Lable);
-        _pc.Lable.text = StringFormatting.GetCleanName(_cleanLabel,  new PlacemarkContext());
+        _pc.Lable.text = StringFormatting.GetCleanName(ExtractLabelBeforeDoubleSlash(state.Lable),  new PlacemarkContext());
     }
     
     private string ExtractLabelBeforeDoubleSlash(string fullLabel)
