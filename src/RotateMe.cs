@@ -14,7 +14,7 @@ public class RotateMe : MonoBehaviour
         Component[] allChild = this.gameObject.GetComponentsInChildren(typeof(Renderer));
 
         foreach (Component child in allChild) {
-            Vector3 center = (Vector3) (child as Renderer).bounds.center;
+            Vector3 center = (child as Renderer).bounds.center;
 
             center_to_ratate = center_to_ratate + center;
         }
