@@ -2,7 +2,6 @@ using System.Collections;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
 using Esri.HPFramework;
-using Unity.Mathematics;
 using UnityEngine;
 
 /// <summary>

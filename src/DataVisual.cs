@@ -1,7 +1,3 @@
-using UnityEngine;
-using UnityEngine.Rendering;
-
-
 /// <summary>
 /// Plain class, not a MonoBehaviour, so it cannot be added as a component.
 /// </summary>

@@ -6,9 +6,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using SceneObjects.SceneSpawners;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Networking;
-using UnityEngine.UI;
 /// <summary>
 /// Places models in two passes: a placeholder for every entity first, then each model is loaded one
 /// at a time and replaces its placeholder.

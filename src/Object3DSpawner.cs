@@ -1,10 +1,5 @@
 using Esri.ArcGISMapsSDK.Components;
-using MVC.EntityProperty;
-using MVC.Login;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.Networking;
-using UnityEngine.UI;
 
 /// <summary>
 /// Holds the provider given to Init and a camera location. Update does nothing each frame.

@@ -1,13 +1,9 @@
 using Esri.ArcGISMapsSDK.Components;
-using MVC.EntityProperty;
-using MVC.Login;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using PeldarenGIS.Geointerface;
 
 public class PlacemarkObjectBuilder : ObjectBuilder

@@ -1,6 +1,3 @@
-using TMPro;
-using Unity.VisualScripting;
-using UnityEngine;
 using PeldarenGIS.Geointerface;
 
 public class PlacemarkStyleController : IObjectStyleUpdatable

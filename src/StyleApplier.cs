@@ -1,5 +1,4 @@
 using System.Xml;
-using System;
 using System.Globalization;
 
 internal static class StyleApplier

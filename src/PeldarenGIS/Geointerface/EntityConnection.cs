@@ -1,7 +1,3 @@
-using Esri.ArcGISMapsSDK.Components;
-using Esri.HPFramework;
-using static System.Net.Mime.MediaTypeNames;
-
 namespace PeldarenGIS.Geointerface
 {
     public class EntityConnection

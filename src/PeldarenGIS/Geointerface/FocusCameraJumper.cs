@@ -2,7 +2,6 @@ using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
 using System.Collections;
 using Esri.HPFramework;
-using PeldarenGIS.Scripts.UserInput;
 using System.Collections.Generic;
 using UnityEngine;
 using Unity.Mathematics;

@@ -1,6 +1,4 @@
 using Esri.ArcGISMapsSDK.Components;
-using Esri.GameEngine.Geometry;
-using Esri.HPFramework;
 using UnityEngine;
 
 namespace PeldarenGIS.Geointerface

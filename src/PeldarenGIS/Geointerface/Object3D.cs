@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace PeldarenGIS.Geointerface
 {
     public class Object3D : SelectableObject

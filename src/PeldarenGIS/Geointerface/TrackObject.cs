@@ -1,4 +1,3 @@
-using Esri.GameEngine.Geometry;
 using UnityEngine;
 
 namespace PeldarenGIS.Geointerface

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
-using MVC;
 using MVC.Models.Builders;
 using MVC.View.Explorer.ContextMenu;
 using Nenuacho.SimpleMessenger.Scripts;
