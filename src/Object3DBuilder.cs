@@ -6,9 +6,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using SceneObjects.SceneSpawners;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Networking;
-using UnityEngine.UI;
 /// <summary>
 /// Places models in two passes: a placeholder for every entity first, then each model is loaded one
 /// at a time and replaces its placeholder.
@@ -51,8 +49,7 @@ public class Object3DBuilder : ObjectBuilder
         }
         foreach (IEntityContext context in contexts)
         {
-            IEntityTable unknowTable = context.Table;
-            if (unknowTable is ObjectTable table && context is ObjectContext objectContext)
+            if (context.Table is ObjectTable table && context is ObjectContext objectContext)
             {
                 PropertyObjectTable propertyTable = objectContext.PropertyObjectTable;
                 if (propertyTable != null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
-using MVC;
 using MVC.Models.Builders;
 using MVC.View.Explorer.ContextMenu;
 using Nenuacho.SimpleMessenger.Scripts;
@@ -46,7 +45,7 @@ namespace ObjectsBrowser.Scripts.Controller
                 _objectBrowserView.categoryNameViewPrefab);
             
             _objectBrowserView.HideContent();
-            await builder.BuildAsync2();
+            await builder.BuildAsync();
             _objectBrowserView.ShowContent();
         }
 
@@ -95,18 +94,18 @@ namespace ObjectsBrowser.Scripts.Controller
             
             if (_isReplacing)
             {
-                var context2D = _replacableObjectContext as ObjectContext;
-                if (context2D != null)
+                var objectContext = _replacableObjectContext as ObjectContext;
+                if (objectContext != null)
                 {
-                    geoPoint = context2D.GetCoordinate();
-                    oldPropsTable = context2D.PropertyObjectTable;
+                    geoPoint = objectContext.GetCoordinate();
+                    oldPropsTable = objectContext.PropertyObjectTable;
                 }
                 
-                var context3D = _replacableObjectContext as PlacemarkContext;
-                if (context3D != null)
+                var placemarkContext = _replacableObjectContext as PlacemarkContext;
+                if (placemarkContext != null)
                 {
-                    geoPoint = context3D.GetCoordinate();
-                    oldPropsTable = context3D.PropertyObjectTable;
+                    geoPoint = placemarkContext.GetCoordinate();
+                    oldPropsTable = placemarkContext.PropertyObjectTable;
                 }
             }
             else
@@ -118,7 +117,7 @@ namespace ObjectsBrowser.Scripts.Controller
             switch (type)
             {
                 case ObjectTypeDTO.Object2D:
-                    context = await _placemarkContextBuilder.Build("Placemark", geoPoint, 0, 0, (string)null, (byte[])null, 1f, 1f, _selectedItemId);
+                    context = await _placemarkContextBuilder.Build("Placemark", geoPoint, 0, 0, null, null, 1f, 1f, _selectedItemId);
                     ((ObjectTable)context.Table).ObjectType = ObjectType.Placemark;
                     break;
                 case ObjectTypeDTO.Object3D:
