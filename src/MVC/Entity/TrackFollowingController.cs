@@ -1,107 +1,54 @@
-using System;
-using System.Collections.Generic;
-using Unity.Mathematics;
-using UnityEngine;
-using static System.Linq.Enumerable;
-
 namespace MVC.Entity
 {
+    /// <summary>
+    /// Keeps the track-following version panel and the version's row in step; while the custom
+    /// altitude mode is off, the route builder's recommended altitude is shown and kept.
+    /// </summary>
     public partial class TrackFollowingController
     {
-        public class TrackAnimationContollerTF : IMarkerPositionProvider
+        private readonly TrackFollowingView _view;
+        private TrackFollowingContext _context;
+        private TrackFollowingTable _table = new();
+
+        public TrackFollowingController(TrackFollowingView view, TrackBuilder trackBuilder)
         {
-            TrackFollowingProcessing _trackProc;
-            private TrackAnimator _trackAnimator;
-            private TimeLengthMapper _mapper = new TimeLengthMapper();
-            private PathSampler _sampler = new PathSampler();
-            private float _startOffset;
-            private float _globalTotalLength;
+            _view = view;
+            _view.OnClipTimeChanged += value => _table.ClipTime = value;
+            _view.OnAltitudeChanged += value => _table.Altitude = value;
+            _view.OnLabelsAppearChanged += value => _table.LabelsAppear = value;
+            _view.OnOuvertureFinalToggled += value => _table.OuvertureFinal = value;
+            _view.OnSideViewAngleChanged += value => _table.SideViewAngle = UnityEngine.Mathf.RoundToInt(value);
+            _view.OnTiltAngleChanged += value => _table.TiltAngle = UnityEngine.Mathf.RoundToInt(value);
+            _view.Init();
 
-            public TrackAnimationContollerTF(TrackFollowingProcessing trackFollowingProcessing,  TrackAnimator trackAnimator)
-            {
-                _trackProc = trackFollowingProcessing;
-                _trackAnimator = trackAnimator; 
-            }
+            trackBuilder.OnRecommendAltitudeSet += OnRecommendAltitudeSet;
+        }
 
-            public void UpdateValues(List<double3> fullPath, List<double3> trimmed, List<double3> sectionPoints, 
-                List<float> sectionTimes, List<AnchorData> anchors, List<TrackContext> trackContexts)
-            {
-                _globalTotalLength = 0;
-                foreach (var context in trackContexts) 
-                {
-                    var pts = context.WorldPositions;
-                    for (int i = 1; i < pts.Count; i++)
-                        _globalTotalLength += (float)math.distance(pts[i - 1], pts[i]);
-                }
+        public void Init(TrackFollowingContext context)
+        {
+            _context = context;
+            _table = (TrackFollowingTable)context.Table;
+            _view.Init(_table);
+        }
 
-                _startOffset = 0f;
-                var firstPoint = trimmed[0];
-                bool found = false;
-                int processed = 0;
-                foreach (var context in trackContexts)
-                {
-                    var pts = context.WorldPositions;
-                    for (int i = 0; i < pts.Count; i++)
-                    {
-                        if (math.distance(pts[i], firstPoint) < 0.001)
-                        {
-                            for (int j = 0; j < processed; j++)
-                            {
-                                var prevPts = trackContexts[j].WorldPositions;
-                                for (int k = 1; k < prevPts.Count; k++)
-                                    _startOffset += (float)math.distance(prevPts[k - 1], prevPts[k]);
-                            }
-                            for (int k = 1; k <= i; k++)
-                                _startOffset += (float)math.distance(pts[k - 1], pts[k]);
-                            
-                            found = true;
-                            break;
-                        }
-                    }
-                    if (found) break;
-                    processed++;
-                }
-                
-                if (!found) 
-                {
-                    _startOffset = 0f;
-                    for (int i = 1; i < fullPath.Count; i++)
-                    {
-                        if (fullPath[i - 1].Equals(firstPoint)) break;
-                        _startOffset += (float)math.distance(fullPath[i - 1], fullPath[i]);
-                    }
-                }
+        public TrackFollowingContext GetCurrentContext() => _context;
 
-                _sampler.Build(trimmed);
-                _mapper.Build(
-                    trimmed,
-                    sectionPoints,
-                    sectionTimes,
-                    anchors,
-                    _trackProc.WithUvertureAndFinal,
-                    _trackProc.UvertureTime,
-                    _trackProc.FinishTime,
-                    _trackProc.SectionWaitTime, 
-                    _trackProc.SectionChangeTime
-                );
-            }
+        public void ActivateCustomAltitudeMode()
+        {
+            if (_context != null) _context.IsCustomAlitudeModeActivated = true;
+        }
 
-            public void Rewind(float time)
-            {
-                float progressFromMapper = _mapper.GetProgress(time);
-                
-                float localDist = progressFromMapper * _sampler.TotalLength;
-                
-                float globalDist = _startOffset + localDist;
-                
-                float globalProgress = globalDist / _globalTotalLength;
-                
-                _trackAnimator.progressAll = globalProgress;
+        public void DeactivateCustomAltitudeMode()
+        {
+            if (_context != null) _context.IsCustomAlitudeModeActivated = false;
+        }
 
-                Debug.Log(globalProgress);
-            }
+        private void OnRecommendAltitudeSet(float altitude)
+        {
+            if (_context == null || _context.IsCustomAlitudeModeActivated) return;
 
-            public float GetTimeFromProgress(float progress) => _mapper.GetTimeFromProgress(progress);
+            _table.Altitude = UnityEngine.Mathf.RoundToInt(altitude);
+            _view.UpdateAltitude(_table.Altitude);
         }
     }
 }
