@@ -1,13 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.HPFramework;
 using TMPro;
-using Unity.Mathematics;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class PoitToPointProcessing : ClipProcessing, IRecordable
 {

@@ -6,8 +6,6 @@ using AspectRatio;
 using FFmpegOut;
 using MVC.EntityProperty;
 using Statistics;
-using TMPro;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;

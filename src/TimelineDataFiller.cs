@@ -1,6 +1,5 @@
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
-using Esri.GameEngine.View;
 using Esri.HPFramework;
 using System;
 using System.Collections.Generic;

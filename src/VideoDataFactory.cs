@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// Builds the VideoData subtype for the mode, copying that mode's current settings.

@@ -1,9 +1,6 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using MVC.Entity;
-using Unity.VisualScripting;
-using Debug = System.Diagnostics.Debug;
 
 namespace MVC.Entity
 {

@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using Unity.Mathematics;
 using UnityEngine;
-using static System.Linq.Enumerable;
 
 namespace MVC.Entity
 {
