@@ -248,7 +248,7 @@ public class PoitToPointProcessing : ClipProcessing, IRecordable
 
     #region ClipProcessing
 
-    public override bool RecalculateProcessing(bool _isFirstComputeComplete)
+    public override bool RecalculateProcessing(bool isFirstProcessing)
     {
         return true;
     }

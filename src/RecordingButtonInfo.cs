@@ -30,7 +30,7 @@ public class RecordingButtonInfo : MonoBehaviour
         mainButton.onClick.AddListener(() => onClick?.Invoke());
 
         // Label is "v." plus the table order, e.g. order 3 shows "v.3".
-        var mode = versionContext.Table.Order.ToString();
-        versionTmp.text = "v." +  mode;
+        var order = versionContext.Table.Order.ToString();
+        versionTmp.text = "v." +  order;
     }
 }

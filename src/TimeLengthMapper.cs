@@ -87,7 +87,7 @@ public class TimeLengthMapper
             // Each anchor snaps to its nearest path index. Sorting makes sections run along the
             // path whatever the input order, and sectionTimes is then indexed in path order, not
             // anchor order.
-            int idx = MathHelper.FindClosestPoint(p, _positions).Item2;
+            int idx = MathHelper.FindClosestPoint(p, _positions).closestIndex;
             sortedAnchorIdx.Add(idx);
         }
         sortedAnchorIdx.Sort();

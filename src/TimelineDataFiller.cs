@@ -138,7 +138,7 @@ public class TimelineDataFiller : MonoBehaviour {
     double3 initialPosition,
     quaternion initialRotation,
     double3 targetPoint,
-    float SectionWaitTime,float _sideFlyOffset,
+    float sectionWaitTime,float sideFlyOffset,
     bool addWaitTime = true) {
         int segmentCount = datas.Count;
         if(segmentCount == 0) return new List<AcgGisCameraData>();
@@ -146,7 +146,7 @@ public class TimelineDataFiller : MonoBehaviour {
         int estimatedPointCount = segmentCount * _pointsPerSegment;
 
         if(addWaitTime) {
-            estimatedPointCount += Mathf.CeilToInt(SectionWaitTime / 0.001f);
+            estimatedPointCount += Mathf.CeilToInt(sectionWaitTime / 0.001f);
         }
 
         List<AcgGisCameraData> result = new List<AcgGisCameraData>(estimatedPointCount);
@@ -172,12 +172,12 @@ public class TimelineDataFiller : MonoBehaviour {
 
             float uvertureRotAngle = 0;
             float finalRotAngle = 0;
-            float sourceUvertureAngle = GetUvertureAngle(_sideFlyOffset);
+            float sourceUvertureAngle = GetUvertureAngle(sideFlyOffset);
 
             if(withUvertureAndFinal) {
                 // 绕对象中心的转环动画
-                float absOffset = Mathf.Abs(_sideFlyOffset);
-                float signOffset = Mathf.Sign(_sideFlyOffset);
+                float absOffset = Mathf.Abs(sideFlyOffset);
+                float signOffset = Mathf.Sign(sideFlyOffset);
                 float finalUvertureMultiplier;
 
                 if(absOffset <= 90f) {
@@ -253,7 +253,7 @@ public class TimelineDataFiller : MonoBehaviour {
             // 添加等待时间
             var pos = result[result.Count-1].Position;
             var rot = result[result.Count-1].Rotation;
-            for(float time = 0;time <= SectionWaitTime;time += 0.001f) {
+            for(float time = 0;time <= sectionWaitTime;time += 0.001f) {
                 result.Add(new AcgGisCameraData(pos, rot));
             }
         }

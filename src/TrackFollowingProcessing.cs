@@ -142,8 +142,8 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
                 _angleOffsetX, _angleOffsetY, _sideFlyOffset, WithUvertureAndFinal,
                 firstPointPosition, context.Keys);
 
-            double3 initialCameraPosition = start.Item1;
-            quaternion initialCameraRotation = start.Item2;
+            double3 initialCameraPosition = start.position;
+            quaternion initialCameraRotation = start.rotation;
 
             if (initialCameraPosition.Equals(double3.zero) || math.any(math.isnan(initialCameraPosition)) ||
                 math.any(math.isinf(initialCameraPosition)))
@@ -240,16 +240,16 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
             
             var bezierPositions = anchorData.BezierPositions;
             var first = anchorData.BreadcrumbsPositions.First();
-            var last2 = anchorData.BreadcrumbsPositions.Last();
+            var lastBreadcrumb = anchorData.BreadcrumbsPositions.Last();
 
-            var pos = _mapMover.CalculateCameraPositionAndRotation(bezierPositions[0], first, _angleOffsetX, _angleOffsetY);
+            var cameraPose = _mapMover.CalculateCameraPositionAndRotation(bezierPositions[0], first, _angleOffsetX, _angleOffsetY);
 
             var list = timelineDataFiller.GetTrackFollowingData(
                 bezierPositions, 
                 anchorData.BezierData,
                 WithUvertureAndFinal, 
-                pos.Item1, 
-                pos.Item2, 
+                cameraPose.Item1, 
+                cameraPose.Item2, 
                 first,
                 SectionWaitTime, _sideFlyOffset, addWaitTime: false);
             
@@ -270,10 +270,10 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
                 {
                     float lerpT = (float)t / (float)transitionSteps;
                     
-                    var pos2 = math.lerp(prev.Position, next.Position, lerpT);
+                    var position = math.lerp(prev.Position, next.Position, lerpT);
                     var rot = math.slerp(prev.Rotation, next.Rotation, lerpT);
                     
-                    cameraStatesArray[writeIndex++] = new(pos2, rot);
+                    cameraStatesArray[writeIndex++] = new(position, rot);
                 }
             }
             
@@ -419,10 +419,10 @@ public class TrackFollowingProcessing : ClipProcessing, IRecordable
     private List<UnityCameraData> GetConvertedCameraData(List<AcgGisCameraData> acgGisCameraDatas)
     {
         List<UnityCameraData> convertedCameraDataList = new(acgGisCameraDatas.Count);
-        foreach (var acgGiDcameraData in acgGisCameraDatas)
+        foreach (var cameraData in acgGisCameraDatas)
         {
-            Vector3 convertedVector3 = acgGiDcameraData.Position.ConvertingDouble3ToVector3();
-            quaternion convertedRotation = ((Quaternion)acgGiDcameraData.Rotation).ConvertArcGisRotationToWorld();
+            Vector3 convertedVector3 = cameraData.Position.ConvertingDouble3ToVector3();
+            quaternion convertedRotation = ((Quaternion)cameraData.Rotation).ConvertArcGisRotationToWorld();
             UnityCameraData convertedData = new(convertedVector3, convertedRotation);
             convertedCameraDataList.Add(convertedData);
         }

@@ -102,9 +102,9 @@ public class TrackFollowingView : MonoBehaviour, IVersionView
 
         _ouvertureFinalToggle.onValueChanged.AddListener(value =>
         {
-            if (int.TryParse(_clipTimeInput.text, out int value1))
+            if (int.TryParse(_clipTimeInput.text, out int clipTime))
             {
-                UpdateTmpClipDuration(value1);
+                UpdateTmpClipDuration(clipTime);
             }
 
             OnChanged?.Invoke();
