@@ -25,7 +25,7 @@ public class CirclingAroundController
     public void Init(CirclingAroundContext context)
     {
         _context = context;
-        _table = (CirclingAroundTable)(object)_context.Table;
+        _table = (CirclingAroundTable)_context.Table;
         _view.Init(_table);
     }
 

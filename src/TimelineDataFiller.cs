@@ -160,7 +160,7 @@ public class TimelineDataFiller : MonoBehaviour {
             int startIndex = segment * _pointsPerSegment;
             int endIndex = Mathf.Min(startIndex + _pointsPerSegment, anchors.Count - 1);
 
-            float segmentDuration = (float)(datas[segment].Time - (segment > 0 ? datas[segment - 1].Time : 0));
+            float segmentDuration = datas[segment].Time - (segment > 0 ? datas[segment - 1].Time : 0);
 
             float totalArcLength = 0;
             float[] segmentLengths = new float[endIndex - startIndex];

@@ -22,9 +22,7 @@ namespace AspectRatio
         private void HandleAspectRatioChanged(AspectRatio ratio)
         {
             var res = _data.GetResolution(ratio);
-            var width = res.width;
-            var height = res.height;
-            OnResolutionChanged?.Invoke((width, height));
+            OnResolutionChanged?.Invoke(res);
         }
 
         public void Dispose()
