@@ -1,6 +1,5 @@
 using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Geometry;
-using Esri.GameEngine.View;
 using Esri.HPFramework;
 using System;
 using System.Collections.Generic;
@@ -139,7 +138,7 @@ public class TimelineDataFiller : MonoBehaviour {
     double3 initialPosition,
     quaternion initialRotation,
     double3 targetPoint,
-    float SectionWaitTime,float _sideFlyOffset,
+    float sectionWaitTime,float sideFlyOffset,
     bool addWaitTime = true) {
         int segmentCount = datas.Count;
         if(segmentCount == 0) return new List<AcgGisCameraData>();
@@ -147,7 +146,7 @@ public class TimelineDataFiller : MonoBehaviour {
         int estimatedPointCount = segmentCount * _pointsPerSegment;
 
         if(addWaitTime) {
-            estimatedPointCount += Mathf.CeilToInt(SectionWaitTime / 0.001f);
+            estimatedPointCount += Mathf.CeilToInt(sectionWaitTime / 0.001f);
         }
 
         List<AcgGisCameraData> result = new List<AcgGisCameraData>(estimatedPointCount);
@@ -161,7 +160,7 @@ public class TimelineDataFiller : MonoBehaviour {
             int startIndex = segment * _pointsPerSegment;
             int endIndex = Mathf.Min(startIndex + _pointsPerSegment, anchors.Count - 1);
 
-            float segmentDuration = (float)(datas[segment].Time - (segment > 0 ? datas[segment - 1].Time : 0));
+            float segmentDuration = datas[segment].Time - (segment > 0 ? datas[segment - 1].Time : 0);
 
             float totalArcLength = 0;
             float[] segmentLengths = new float[endIndex - startIndex];
@@ -173,12 +172,12 @@ public class TimelineDataFiller : MonoBehaviour {
 
             float uvertureRotAngle = 0;
             float finalRotAngle = 0;
-            float sourceUvertureAngle = GetUvertureAngle(_sideFlyOffset);
+            float sourceUvertureAngle = GetUvertureAngle(sideFlyOffset);
 
             if(withUvertureAndFinal) {
                 // 绕对象中心的转环动画
-                float absOffset = Mathf.Abs(_sideFlyOffset);
-                float signOffset = Mathf.Sign(_sideFlyOffset);
+                float absOffset = Mathf.Abs(sideFlyOffset);
+                float signOffset = Mathf.Sign(sideFlyOffset);
                 float finalUvertureMultiplier;
 
                 if(absOffset <= 90f) {
@@ -254,7 +253,7 @@ public class TimelineDataFiller : MonoBehaviour {
             // 添加等待时间
             var pos = result[result.Count-1].Position;
             var rot = result[result.Count-1].Rotation;
-            for(float time = 0;time <= SectionWaitTime;time += 0.001f) {
+            for(float time = 0;time <= sectionWaitTime;time += 0.001f) {
                 result.Add(new AcgGisCameraData(pos, rot));
             }
         }

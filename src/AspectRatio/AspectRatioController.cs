@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 namespace AspectRatio
 {
@@ -23,9 +22,7 @@ namespace AspectRatio
         private void HandleAspectRatioChanged(AspectRatio ratio)
         {
             var res = _data.GetResolution(ratio);
-            var width = res.width;
-            var height = res.height;
-            OnResolutionChanged?.Invoke((width, height));
+            OnResolutionChanged?.Invoke(res);
         }
 
         public void Dispose()
