@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using MVC.EntityProperty;
 using Nenuacho.SimpleMessenger.Scripts;
 
 public class ContextChangeTracker : IEntityContextSource

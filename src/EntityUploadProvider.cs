@@ -1,4 +1,3 @@
-using Esri.ArcGISMapsSDK.Utils.Math;
 using System.Collections.Generic;
 using Esri.GameEngine.Geometry;
 using System.Linq;

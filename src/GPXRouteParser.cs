@@ -3,8 +3,6 @@ using System.IO;
 using System.Xml;
 using UnityEngine;
 using System;
-using Nenuacho.SimpleMessenger.Scripts;
-using System.IO.Compression;
 
 public static class GPXRouteParser
 {

@@ -1,6 +1,5 @@
 using System;
 using SQLite;
-using UnityEngine;
 
 public class ObjectTable : IEntityTable, IEquatable<ObjectTable>
 {
