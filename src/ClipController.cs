@@ -218,7 +218,7 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
     {
         IVersionContext lastVersion = null;
 
-        var table = (ClipTable)_context.Table;
+        var table = _context.Table;
 
         if (table.LastVersionId.HasValue)
         {
@@ -346,7 +346,7 @@ public class ClipController : IEntityContextSource, IEntityContextConsumer, ISel
             {
                 if (entity is TrackContext track)
                 {
-                    var initialValue = ((TrackTable)track.Table).IsActive;
+                    var initialValue = track.Table.IsActive;
                     track.IsActiveInClip = initialValue;
                     entity.IsVisible = initialValue;
                 }

@@ -94,7 +94,7 @@ public class ContextDataLoader
     /// </summary>
     public async Task<ClipContext> LoadClipContentAsync(ClipContext clipContext, List<IEntityClipContext> allEntitiesPool)
     {
-        var clipTable = clipContext.Table as ClipTable;
+        var clipTable = clipContext.Table;
         int clipId = clipTable.Id;
 
         // Re-fetch the ClipTable to refresh Name, Order and LastVersionId

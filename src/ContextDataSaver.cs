@@ -315,7 +315,7 @@ public class ContextDataSaver
 
     async Task SaveClipContentCoreAsync(ClipContext context)
     {
-        var clipTable = (ClipTable)context.Table;
+        var clipTable = context.Table;
         var clip = await _service.GetClipById(clipTable.Id);
         if (clip != null)
         {
@@ -633,7 +633,7 @@ public class ContextDataSaver
     public async Task<ClipContext> AddClipAsync(EventContext eventContext, ClipContext clip)
     {
         var isNew = clip.Table.Id <= 0;
-        var clipTable = (ClipTable)clip.Table;
+        var clipTable = clip.Table;
 
         if (isNew)
         {

@@ -28,7 +28,7 @@ public class EntityCloner
 
     private PlacemarkContext ClonePlacemark(PlacemarkContext src)
     {
-        var objectTable = (ObjectTable)src.Table;
+        var objectTable = src.Table;
         var propObject = src.PropertyObjectTable;
 
         var newTable = new ObjectTable
@@ -93,7 +93,7 @@ public class EntityCloner
 
     private ObjectContext CloneObject(ObjectContext src)
     {
-        var objectTable = (ObjectTable)src.Table;
+        var objectTable = src.Table;
         var propObject = src.PropertyObjectTable;
 
         var newTable = new ObjectTable
@@ -161,7 +161,7 @@ public class EntityCloner
 
     private TrackContext CloneTrack(TrackContext src)
     {
-        var trackTableSrc = (TrackTable)src.Table;
+        var trackTableSrc = src.Table;
 		var newTable = new TrackTable
 		{
             Id = 0,
@@ -173,7 +173,7 @@ public class EntityCloner
             Order = trackTableSrc.Order
 		};
 
-        var newPointsTables = _pointBuilder.Build((IEnumerable<PointTable>)src.Points);
+        var newPointsTables = _pointBuilder.Build(src.Points);
 
         var newCtx = _trackBuilder.Build(newTable, newPointsTables);
         newCtx.IsVisible = src.IsVisible;

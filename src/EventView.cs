@@ -92,7 +92,7 @@ public class EventView : MonoBehaviour
         {
             if (entityContext is ObjectContext objectContext)
             {
-                var objectTable = objectContext.Table as ObjectTable;
+                var objectTable = objectContext.Table;
                 string itemName = ObjectsBrowser.Scripts.View.CategoryItemsCache.CategoryItems[objectTable.PrefabId].ItemName;
 
                 if (newName == itemName)
