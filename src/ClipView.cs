@@ -245,7 +245,7 @@ public class ClipView : MonoBehaviour
             onRightClick: null,
             editMode: false,
             isTracked: context is TrackContext track && track.IsActiveInClip,
-            isActive: context.IsVisible,
+            isVisible: context.IsVisible,
             segmentType: context is IKeyContext key ? key.SegmentType : SegmentType.None);
         row.OnNameChangedExternally += name => OnEntityNameChanged?.Invoke(row.Context, name);
         row.OnVisibilityChanged += isVisible => OnEntityVisibilityChanged?.Invoke((IEntityClipContext)row.Context, isVisible);

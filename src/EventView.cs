@@ -83,7 +83,7 @@ public class EventView : MonoBehaviour
             onRightClick: () => OnEntityUIRightClicked?.Invoke(entityContext),
             editMode: false,
             isTracked: entityContext is TrackContext tc ? tc.Table.IsActive : true,
-            isActive: true,
+            isVisible: true,
             segmentType: SegmentType.None);
 
         entityInfo.DisableVisibilityButton();

@@ -36,7 +36,7 @@ namespace UnityBuildingBlocks
         }
 
         public void Init(IEntityContext context, Action onClick, Action onDoubleClicked, Action onDeleted,
-            Action<bool> onPlayButtonIsActive, Action onRightClick, bool editMode, bool isTracked, bool isActive,
+            Action<bool> onPlayButtonIsActive, Action onRightClick, bool editMode, bool isTracked, bool isVisible,
             SegmentType segmentType)
         {
             _onClick = onClick;
@@ -51,7 +51,7 @@ namespace UnityBuildingBlocks
 
             activeToggle.gameObject.SetActive(context is TrackContext);
             activeToggle.SetIsOnWithoutNotify(isTracked);
-            visibilityToggle.SetIsOnWithoutNotify(isActive);
+            visibilityToggle.SetIsOnWithoutNotify(isVisible);
             RefreshFromContext(context);
             SetSegmentType(segmentType);
             SetHighlight(false);
