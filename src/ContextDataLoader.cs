@@ -202,9 +202,9 @@ public class ContextDataLoader
 
         // Include event entities that have no entry in clipEntities
         var existingKeys = clipEntities.Select(e => (e.EntityId, e.EntityType)).ToHashSet();
-        var noActions = poolForThisEvent.Where(e => !existingKeys.Contains((e.Table.Id, GetEntityType(e.Table)))).ToList();
+        var entitiesWithoutEntry = poolForThisEvent.Where(e => !existingKeys.Contains((e.Table.Id, GetEntityType(e.Table)))).ToList();
         // They show as the event has them, not as the clip opened before left them
-        foreach (var e in noActions)
+        foreach (var e in entitiesWithoutEntry)
         {
             e.IsPrivate = e.IsClipOwner = false;
             e.IsVisible = true;
@@ -212,7 +212,7 @@ public class ContextDataLoader
         }
 
         var resultContext = new ClipContext(clipContext.EventTable, clipTable,
-            normalEntities.Concat(noActions).Distinct().ToList());
+            normalEntities.Concat(entitiesWithoutEntry).Distinct().ToList());
 
         resultContext.AddKeys(keys.OrderBy(k => clipEntities.First(e => e.EntityId == k.Table.Id && e.EntityType == GetEntityType(k.Table) && e.IsKey).Order).ToList());
 

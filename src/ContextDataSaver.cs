@@ -283,7 +283,7 @@ public class ContextDataSaver
             return;
 
         // Insert points directly
-        var t = points.Select(p => new PointTable
+        var newPoints = points.Select(p => new PointTable
         {
             TrackTableId = trackId,
             Latitude = p.Latitude,
@@ -292,7 +292,7 @@ public class ContextDataSaver
             Order = p.Order
         }).ToList();
 
-        await _service.AddPointsToTrack(trackId, t);
+        await _service.AddPointsToTrack(trackId, newPoints);
     }
 
     public async Task SaveClipContentAsync(ClipContext context)

@@ -87,9 +87,9 @@ public class EventController : IEntityContextSource, IEntityContextConsumer, ISe
 
         if (positions.Count == 1)
         {
-            var point = context.Entities[0] as TrackContext;
+            var track = context.Entities[0] as TrackContext;
 
-            if (point != null)
+            if (track != null)
             {
                 height = (float)positions[0].Altitude.Value;
             }
@@ -137,9 +137,9 @@ public class EventController : IEntityContextSource, IEntityContextConsumer, ISe
     
     private void ApplyOpening(EventContext context, List<double3> double3Positions)
     {
-        var id = GetEntityById();
+        var lastEntity = GetEntityById();
         
-        if (id is ClipContext)
+        if (lastEntity is ClipContext)
         {
             _mapMover.FlySimpleCoroutine(double3Positions, 5f);
 

@@ -380,8 +380,8 @@ public class SqlContentService
     // Track Data
     public async Task<ClipEntityTrackTable> GetTrackDataSingle(int clipEntityId)
     {
-        var points = await _clipEntityTrackRepo.GetWhereAsync(t => t.ClipEntityId == clipEntityId);
-        return points.FirstOrDefault();
+        var rows = await _clipEntityTrackRepo.GetWhereAsync(t => t.ClipEntityId == clipEntityId);
+        return rows.FirstOrDefault();
     }
 
     public async Task SaveTrackData(ClipEntityTrackTable data)
@@ -408,9 +408,9 @@ public class SqlContentService
     // Property Data
     public async Task<List<PropertyObjectTable>> GetPropertyDataByOwners(List<int> ownerIds, string ownerType)
     {
-        var owners = await _clipEntityObjectRepo.GetAllAsync();
+        var props = await _clipEntityObjectRepo.GetAllAsync();
 
-        return owners.Where(p => ownerIds.Contains(p.OwnerId) && p.OwnerType == ownerType).ToList();
+        return props.Where(p => ownerIds.Contains(p.OwnerId) && p.OwnerType == ownerType).ToList();
     }
 
     public async Task<PropertyObjectTable> GetPropertyDataSingle(int clipEntityId)

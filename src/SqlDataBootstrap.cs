@@ -69,7 +69,7 @@ public class SqlDataBootstrap : MonoBehaviour
         // The working copy lives in persistent data; the StreamingAssets file is only read as a
         // seed and is never written.
         var dbPath            = Path.Combine(Application.persistentDataPath, "help_users_desk.db");
-        var persistentSamplePath = Path.Combine(Application.streamingAssetsPath, "Samples.db");
+        var bundledSamplePath = Path.Combine(Application.streamingAssetsPath, "Samples.db");
 
         // Check if persistent data path exists, create if needed
         if (!Directory.Exists(Application.persistentDataPath))
@@ -78,7 +78,7 @@ public class SqlDataBootstrap : MonoBehaviour
         }
 
         // Check if sample exists
-        var actualSamplePath = persistentSamplePath;
+        var actualSamplePath = bundledSamplePath;
         // If Samples.db is absent, the first *.db file that the directory listing returns in
         // StreamingAssets becomes the seed.
         if (!File.Exists(actualSamplePath) && Directory.Exists(Application.streamingAssetsPath))
