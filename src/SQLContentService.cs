@@ -12,7 +12,7 @@ public class SqlContentService
     private readonly GenericRepository<ClipEntityTable> _clipEntityRepo;
     private readonly GenericRepository<ClipEntityKeyTable> _clipEntityKeyRepo;
     private readonly GenericRepository<ClipEntityTrackTable> _clipEntityTrackRepo;
-    private readonly GenericRepository<PropertyObjectTable> _clipEntityObjectRepo;
+    private readonly GenericRepository<PropertyObjectTable> _propertyObjectRepo;
     private readonly GenericRepository<PointTable> _pointRepo;
     // New Repos
     private readonly GenericRepository<TrackFollowingTable> _trackFollowingRepo;
@@ -30,7 +30,7 @@ public class SqlContentService
         _clipEntityRepo = new GenericRepository<ClipEntityTable>(db);
         _clipEntityKeyRepo = new GenericRepository<ClipEntityKeyTable>(db);
         _clipEntityTrackRepo = new GenericRepository<ClipEntityTrackTable>(db);
-        _clipEntityObjectRepo = new GenericRepository<PropertyObjectTable>(db);
+        _propertyObjectRepo = new GenericRepository<PropertyObjectTable>(db);
         _pointRepo = new GenericRepository<PointTable>(db);
         _trackFollowingRepo = new GenericRepository<TrackFollowingTable>(db);
         _ptpRepo = new GenericRepository<PtpTable>(db);
@@ -275,11 +275,11 @@ public class SqlContentService
     public async Task DeleteObject(int objectId)
     {
         // Clean up properties
-        var properties = await _clipEntityObjectRepo.GetWhereAsync(p => p.OwnerId == objectId && p.OwnerType == "Event");
+        var properties = await _propertyObjectRepo.GetWhereAsync(p => p.OwnerId == objectId && p.OwnerType == "Event");
 
         foreach (var prop in properties)
         {
-            await _clipEntityObjectRepo.DeleteAsync(prop.Id);
+            await _propertyObjectRepo.DeleteAsync(prop.Id);
         }
 
         await DeleteEntityFromAllClips(objectId, "Object");
@@ -408,62 +408,62 @@ public class SqlContentService
     // Property Data
     public async Task<List<PropertyObjectTable>> GetPropertyDataByOwners(List<int> ownerIds, string ownerType)
     {
-        var props = await _clipEntityObjectRepo.GetAllAsync();
+        var props = await _propertyObjectRepo.GetAllAsync();
 
         return props.Where(p => ownerIds.Contains(p.OwnerId) && p.OwnerType == ownerType).ToList();
     }
 
     public async Task<PropertyObjectTable> GetPropertyDataSingle(int clipEntityId)
     {
-        var props = await _clipEntityObjectRepo.GetWhereAsync(o =>
+        var props = await _propertyObjectRepo.GetWhereAsync(o =>
             o.OwnerId == clipEntityId && o.OwnerType == "Clip");
         return props.FirstOrDefault();
     }
 
     public async Task<List<PropertyObjectTable>> GetPropertyDataByOwner(int ownerId, string ownerType)
     {
-        var props = await _clipEntityObjectRepo.GetAllAsync();
+        var props = await _propertyObjectRepo.GetAllAsync();
         return props.Where(p => p.OwnerId == ownerId && p.OwnerType == ownerType).ToList();
     }
 
     public Task AddPropertyDataBulk(List<PropertyObjectTable> data)
     {
         if (data == null || data.Count == 0) return Task.CompletedTask;
-        return _clipEntityObjectRepo.InsertAllAsync(data);
+        return _propertyObjectRepo.InsertAllAsync(data);
     }
 
     public async Task RemovePropertyDataBulk(List<int> clipEntityIds)
     {
         if (clipEntityIds == null || clipEntityIds.Count == 0) return;
-        var existing = await _clipEntityObjectRepo.GetWhereAsync(p => clipEntityIds.Contains(p.OwnerId) && p.OwnerType == "Clip");
+        var existing = await _propertyObjectRepo.GetWhereAsync(p => clipEntityIds.Contains(p.OwnerId) && p.OwnerType == "Clip");
         
         if (existing.Count > 0)
         {
-            await _clipEntityObjectRepo.DeleteAllAsync(existing.Select(r => r.Id));
+            await _propertyObjectRepo.DeleteAllAsync(existing.Select(r => r.Id));
         }
     }
 
     public async Task SavePropertyData(PropertyObjectTable data)
     {
-        var existing = await _clipEntityObjectRepo.GetWhereAsync(p => p.OwnerId == data.OwnerId &&
+        var existing = await _propertyObjectRepo.GetWhereAsync(p => p.OwnerId == data.OwnerId &&
                                                                       p.OwnerType == data.OwnerType);
         if (existing.FirstOrDefault() == null)
-            await _clipEntityObjectRepo.InsertAsync(data);
+            await _propertyObjectRepo.InsertAsync(data);
         else
         {
             data.Id = existing.FirstOrDefault().Id;
-            await _clipEntityObjectRepo.UpdateAsync(data);
+            await _propertyObjectRepo.UpdateAsync(data);
         }
     }
 
     public async Task UpdatePropertyData(PropertyObjectTable data)
     {
-        await _clipEntityObjectRepo.UpdateAsync(data);
+        await _propertyObjectRepo.UpdateAsync(data);
     }
 
     public async Task DeletePropertyData(int id)
     {
-        await _clipEntityObjectRepo.DeleteAsync(id);
+        await _propertyObjectRepo.DeleteAsync(id);
     }
 
     // Track Following Method
