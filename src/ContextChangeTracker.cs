@@ -76,8 +76,7 @@ public class ContextChangeTracker : IEntityContextSource
         };
         _eventController.OnEventQuit += async (EventContext _) =>
         {
-            var context = _eventController.GetContext;
-            await _saver.SaveEventAsync(1, context);
+            await _saver.SaveEventAsync(1, _eventController.GetContext);
         };
     }
 

@@ -278,8 +278,7 @@ public class ContextDataSaver
     {
         if (points == null || points.Count == 0) return; // nothing to save
 
-        var existingPoints = await _service.HasPointsInTrack(trackId);
-        if (existingPoints)
+        if (await _service.HasPointsInTrack(trackId))
             return;
 
         // Insert points directly

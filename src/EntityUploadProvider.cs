@@ -43,8 +43,7 @@ public class EntityUploadProvider
         {
             if (entities[i] is TrackContext c)
             {
-                var trackWithHeight = await _altitudeUpdater.GetTrackContextWithAltitude(c);
-                entities[i] = trackWithHeight;
+                entities[i] = await _altitudeUpdater.GetTrackContextWithAltitude(c);
             }
 
             eventContext.AddEntity(entities[i], updateTimeRange: false); // without event range updating

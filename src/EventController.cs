@@ -164,10 +164,8 @@ public class EventController : IEntityContextSource, IEntityContextConsumer, ISe
             return null;
         }
 
-        var entityToSelect = _context.Entities
+        return _context.Entities
             .FirstOrDefault(e => e.Table.Id == id.Value && ExplorerConverter.GetEntityType(e.Table) == type.Value);
-        
-        return entityToSelect;
     }
     internal void SelectLastClickedEntity()
     {

@@ -87,8 +87,7 @@ public class SqlContentService
     public async Task<TrackTable> GetTrackByIdRaw(int id)
     {
         var tracks = await _trackRepo.GetWhereAsync(t => t.Id == id);
-        var track = tracks.FirstOrDefault();
-        return track;
+        return tracks.FirstOrDefault();
     }
 
     public async Task<List<EventTable>> GetEvents(int userId)
