@@ -278,12 +278,11 @@ public class ContextDataSaver
     {
         if (points == null || points.Count == 0) return; // nothing to save
 
-        var existingPoints = await _service.HasPointsInTrack(trackId);
-        if (existingPoints)
+        if (await _service.HasPointsInTrack(trackId))
             return;
 
         // Insert points directly
-        var t = points.Select(p => new PointTable
+        var newPoints = points.Select(p => new PointTable
         {
             TrackTableId = trackId,
             Latitude = p.Latitude,
@@ -292,7 +291,7 @@ public class ContextDataSaver
             Order = p.Order
         }).ToList();
 
-        await _service.AddPointsToTrack(trackId, t);
+        await _service.AddPointsToTrack(trackId, newPoints);
     }
 
     public async Task SaveClipContentAsync(ClipContext context)
@@ -315,7 +314,7 @@ public class ContextDataSaver
 
     async Task SaveClipContentCoreAsync(ClipContext context)
     {
-        var clipTable = (ClipTable)context.Table;
+        var clipTable = context.Table;
         var clip = await _service.GetClipById(clipTable.Id);
         if (clip != null)
         {
@@ -633,7 +632,7 @@ public class ContextDataSaver
     public async Task<ClipContext> AddClipAsync(EventContext eventContext, ClipContext clip)
     {
         var isNew = clip.Table.Id <= 0;
-        var clipTable = (ClipTable)clip.Table;
+        var clipTable = clip.Table;
 
         if (isNew)
         {

@@ -1,4 +1,3 @@
-using Esri.ArcGISMapsSDK.Utils.Math;
 using System.Collections.Generic;
 using Esri.GameEngine.Geometry;
 using System.Linq;
@@ -44,8 +43,7 @@ public class EntityUploadProvider
         {
             if (entities[i] is TrackContext c)
             {
-                var trackWithHeight = await _altitudeUpdater.GetTrackContextWithAltitude(c);
-                entities[i] = trackWithHeight;
+                entities[i] = await _altitudeUpdater.GetTrackContextWithAltitude(c);
             }
 
             eventContext.AddEntity(entities[i], updateTimeRange: false); // without event range updating

@@ -83,7 +83,7 @@ public class EventView : MonoBehaviour
             onRightClick: () => OnEntityUIRightClicked?.Invoke(entityContext),
             editMode: false,
             isTracked: entityContext is TrackContext tc ? tc.Table.IsActive : true,
-            isActive: true,
+            isVisible: true,
             segmentType: SegmentType.None);
 
         entityInfo.DisableVisibilityButton();
@@ -92,7 +92,7 @@ public class EventView : MonoBehaviour
         {
             if (entityContext is ObjectContext objectContext)
             {
-                var objectTable = objectContext.Table as ObjectTable;
+                var objectTable = objectContext.Table;
                 string itemName = ObjectsBrowser.Scripts.View.CategoryItemsCache.CategoryItems[objectTable.PrefabId].ItemName;
 
                 if (newName == itemName)
