@@ -1,7 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.Threading.Tasks;
-using MVC.Login.Svc;
 using Nenuacho.SimpleMessenger.Scripts;
 using Statistics;
 using Task = System.Threading.Tasks.Task;

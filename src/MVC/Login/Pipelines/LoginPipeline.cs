@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MVC.Login.Svc;
-using MVC.Login.Messages;
-using Nenuacho.SimpleMessenger.Scripts;
 
 namespace MVC.Login.Pipelines
 {
